@@ -1,0 +1,7 @@
+namespace AccountConfig
+{
+    public class DisplayCertificateParams
+    {
+        public string URL { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace AccountConfig
+{
+    public class SwitchNativeWebViewParams
+    {
+        public String WebView { get; set; }
+        public String referenceUri { get; set; }
+    }
+}
