@@ -62,7 +62,7 @@ namespace DesktopLockConfigHelper
         /// reached, for example "isDesktopLockAllowedOnMachine:True,isStandardUser:False", plus an
         /// Exception entry if a step threw.
         /// </summary>
-        public bool IsDesktopLockEnabled(out string desktopLockInfo, IntPtr loggedInUserToken = 0)
+        public bool IsDesktopLockEnabled(out string desktopLockInfo, nint loggedInUserToken = 0)
         {
             var isDesktopLockEnabled = false;
             var flowInfoMap = new Dictionary<string, string>();
@@ -512,7 +512,7 @@ namespace DesktopLockConfigHelper
         /// is in the administrators role or has a full or limited elevation type token.
         /// </summary>
         /// <param name="loggedInUserToken"></param>
-        private bool IsUserAdmin(IntPtr loggedInUserToken = 0)
+        private bool IsUserAdmin(nint loggedInUserToken = 0)
         {
             bool isAdmin = false;
             IntPtr elevationTypePtr = IntPtr.Zero;

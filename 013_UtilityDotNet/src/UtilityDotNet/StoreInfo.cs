@@ -1,0 +1,24 @@
+namespace UtilityDotNet
+{
+    /// <summary>
+    /// One store as kept under Software\Obrotro\Dazzle\Sites\&lt;StoreId&gt;. CWAHelper fills every
+    /// writable property from the registry value of the same name, so the property names are the
+    /// value names.
+    /// </summary>
+    public class StoreInfo
+    {
+        public string serviceRecordId { get; set; }
+
+        public string configUrl { get; set; }
+
+        /// <summary>
+        /// The name of the store's key under Sites.
+        /// </summary>
+        public string StoreId { get; set; }
+
+        /// <summary>
+        /// The first-time-use address kept for the store's service record.
+        /// </summary>
+        public string FtuUrl { get; set; }
+    }
+}
