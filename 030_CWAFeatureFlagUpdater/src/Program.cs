@@ -112,7 +112,7 @@ namespace CWAFeatureFlagUpdater
                                     case LdValueType.String:
                                         // Bool flags are stored as strings, so readers must
                                         // compare against the text form rather than a DWORD.
-                                        newkey.SetValue(flag.Key, flag.Value, RegistryValueKind.String);
+                                        newkey.SetValue(flag.Key, flag.Value.ToString(), RegistryValueKind.String);
                                         break;
                                 }
                             }
