@@ -1,0 +1,113 @@
+// Stand-in for the store server: an HTTP server on 127.0.0.1 that serves each store of a data
+// folder (data/<store>/resources.json and data/<store>/ica/<resource id>.ica) the way
+// Dazzle.DeliveryServicesClient asks for them:
+//   GET /stores/<store>/resources                  -> the store's resources.json (read per request)
+//   GET /stores/<store>/resources/<id>/launch/ica  -> the resource's ICA file
+// Requests without an Authorization header (given by the AuthManager stand-in) get 401.
+// Usage: mono StoreServer.exe [--port 18080] [--data <folder>]
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace StoreServer
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            int port = 18080;
+            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--port")
+                {
+                    port = int.Parse(args[i + 1]);
+                }
+                else if (args[i] == "--data")
+                {
+                    data = Path.GetFullPath(args[i + 1]);
+                }
+            }
+
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("Store server on http://127.0.0.1:{0}/stores/<store>/ serving {1}", port, data);
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                try
+                {
+                    Serve(context, data);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                    context.Response.StatusCode = 500;
+                }
+                finally
+                {
+                    context.Response.Close();
+                }
+            }
+        }
+
+        private static void Serve(HttpListenerContext context, string data)
+        {
+            string path = context.Request.Url.AbsolutePath;
+            string[] parts = path.Trim('/').Split('/');
+            HttpListenerResponse response = context.Response;
+            Console.WriteLine("{0} {1}", context.Request.HttpMethod, path);
+
+            if (parts.Length < 3 || parts[0] != "stores" || parts[2] != "resources" || !IsSafeName(parts[1]))
+            {
+                response.StatusCode = 404;
+                return;
+            }
+
+            if (string.IsNullOrEmpty(context.Request.Headers["Authorization"]))
+            {
+                response.StatusCode = 401;
+                response.AddHeader("WWW-Authenticate", "Bearer");
+                return;
+            }
+
+            string storeFolder = Path.Combine(data, parts[1]);
+            string file;
+            string contentType;
+            if (parts.Length == 3)
+            {
+                file = Path.Combine(storeFolder, "resources.json");
+                contentType = "application/json";
+            }
+            else if (parts.Length == 6 && parts[4] == "launch" && parts[5] == "ica" && IsSafeName(parts[3]))
+            {
+                file = Path.Combine(storeFolder, "ica", parts[3] + ".ica");
+                contentType = "application/x-ica";
+            }
+            else
+            {
+                response.StatusCode = 404;
+                return;
+            }
+
+            if (!File.Exists(file))
+            {
+                response.StatusCode = 404;
+                return;
+            }
+
+            byte[] body = File.ReadAllBytes(file);
+            response.StatusCode = 200;
+            response.ContentType = contentType + "; charset=utf-8";
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        private static bool IsSafeName(string name)
+        {
+            return name.Length > 0 && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !name.Contains("..");
+        }
+    }
+}
