@@ -1,4 +1,4 @@
-using Dazzle.Shared;
+using Shared;
 
 namespace Dazzle.Model
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Dazzle.Shared;
+using Shared;
 
 namespace Dazzle.Model
 {

@@ -10,7 +10,6 @@ using Dazzle.BaseClassLibrary;
 using Obrotro.Workspace.Client.SDK;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using System.Windows;
-using Dazzle.Api.DTO;
 
 namespace Dazzle.Model
 {

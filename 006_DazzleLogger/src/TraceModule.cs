@@ -57,15 +57,15 @@ namespace Dazzle.Logger {
         }
 
         public void InfoWithAOT(string supportability, string message) {
-            this.Write("AO Info", supportability + message);
+            this.Write("AO Info", supportability + " " + message);
         }
 
         public void LogInfoWithAOT(string supportability, string message) {
-            this.Write("AO Info", supportability + message);
+            this.Write("AO Info", supportability + " " + message);
         }
 
         public void LogErrorWithAOT(string supportability, string message, Exception exception = null) {
-            this.Write("AO Error", supportability + message + (exception == null ? string.Empty : ": " + exception));
+            this.Write("AO Error", supportability + " " + message + (exception == null ? string.Empty : ": " + exception));
         }
 
         public void AOLogImportantInfo(string format, params object[] args) {

@@ -66,7 +66,7 @@ namespace Shared
 
         public static int CustomIndexOf(this String str, char value, StringComparison comparisonType = StringComparison.Ordinal)
         {
-            return (str.IndexOf(value, comparisonType));
+            return (str.IndexOf(value.ToString(), comparisonType));
         }
 
         public static int CustomLastIndexOf(this String str, string value, StringComparison comparisonType = StringComparison.Ordinal)
@@ -96,7 +96,7 @@ namespace Shared
 
         public static Boolean CustomContains(this String str, char value, StringComparison comparisonType = StringComparison.Ordinal)
         {
-            return (str.Contains(value, comparisonType));
+            return (str.IndexOf(value.ToString(), comparisonType) >= 0);
         }
     }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Lanrora.Logger;
+using Dazzle.Logger;
 
 namespace Lanrora.BaseClassLibrary.Utility
 {
