@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Globalization;
-using Microsoft.Toolkit.Uwp.Notifications;
 using System.Diagnostics;
 
 namespace ToastNotificationLibrary
