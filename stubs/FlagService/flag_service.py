@@ -13,7 +13,7 @@ A flag gives the value of its first matching rule, else its "value". A rule's at
 custom attribute name; "contains" matches part of the attribute's text, "equals" the whole of it.
 
 Usage: python3 flag_service.py [--port 8030] [--data flags.json]      (--port 0 takes a free port)
-Prints "listening http://127.0.0.1:PORT/" first, then one line per request.
+Prints "listening http://127.0.0.1:PORT/" first, then one line per request: "served" or "refused" and the JSON asked/sent.
 """
 import argparse
 import json
@@ -56,10 +56,10 @@ def make_handler(data_path):
                 return self.reply(400, {"error": str(e)})
             key = self.headers.get("Authorization", "")
             if key not in environments:
-                print(f"refused: unknown key for user {user.get('key')!r}", flush=True)
+                print("refused " + json.dumps({"user": user}), flush=True)
                 return self.reply(401, {"error": "unknown key"})
             flags = {name: evaluate(flag, user) for name, flag in environments[key].items()}
-            print(f"user {user.get('key')!r} custom {user.get('custom')} -> {json.dumps(flags)}", flush=True)
+            print("served " + json.dumps({"user": user, "flags": flags}), flush=True)
             self.reply(200, flags)
 
         def reply(self, status, body):
