@@ -11,6 +11,7 @@ namespace Obrotro.Settings.Library
 	    ApplicationServersSection_ServerName,
 	    ServerSection_ConnectionBar,
 	    ServerSection_InitialProgram,
+	    UniqueId,
     }
     
     internal static class NativeMethods

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
-using Obrotro.Diagnostics;
+using Tracing = Obrotro.Diagnostics.Tracing;
 
 namespace Obrotro.Settings.Library
 {
@@ -51,24 +51,24 @@ namespace Obrotro.Settings.Library
             // Without a session id or a unique id there is nothing to key the store on, so the
             // store and the events stay null.
             if ((_ccmSessionId == 0) && string.IsNullOrEmpty(UniqueId)) {
-                Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceError("Impossible to initialize settings store.");
+                Tracing.TraceModule<MyTraceModuleInstaller>.TraceError("Impossible to initialize settings store.");
                 return;
             }           
 
             if (string.IsNullOrEmpty(UniqueId))
             {
-                CCM.ClientLibrary.CcmSdk.GetIcaProfileString(_ccmSessionId, CCM.ClientLibrary.CCMIcaProfileStringOption.UniqueId, out var uniqueId);
+                CCM.ClientLibrary.CcmSdk.GetIcaProfileString(_ccmSessionId, CCMIcaProfileStringOption.UniqueId, out var uniqueId);
                 UniqueId = uniqueId;
             }
 
             // The profile lookup can also return nothing; the same null-store fallback applies
             // then.
             if (String.IsNullOrEmpty(UniqueId)) {
-                Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceWarning("Unable to initialize settings store: [CcmSessionId: {0}]", _ccmSessionId);
+                Tracing.TraceModule<MyTraceModuleInstaller>.TraceWarning("Unable to initialize settings store: [CcmSessionId: {0}]", _ccmSessionId);
                 return;
             }
                
-            Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("Initializing settings store: [UniqueId: {0}]", UniqueId);
+            Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Initializing settings store: [UniqueId: {0}]", UniqueId);
 
             this._store = new RegistryDataStore2(UniqueId);
 
@@ -78,11 +78,11 @@ namespace Obrotro.Settings.Library
             // Auto-reset means each Set wakes only one waiter, so only one listener across all
             // processes is released per change.
             this._desktopModeChanged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset, EVENT_DesktopMode);
-            Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DesktopMode);
+            Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DesktopMode);
 
             string EVENT_DisplayMode = $@"Obrotro.Settings.DisplaySetting.{_ccmSessionId}";
             this._displayModeChnaged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset, EVENT_DisplayMode);
-            Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DisplayMode);
+            Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DisplayMode);
         }
 
 
@@ -116,11 +116,11 @@ namespace Obrotro.Settings.Library
                     while (this._desktopModeChanged != null)
                     {
 
-                        Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("Waiting for DesktopMode to change.");
+                        Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Waiting for DesktopMode to change.");
 
                         this._desktopModeChanged_GlobalEventHandle?.WaitOne();
 
-                        Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("DesktopMode has change.");
+                        Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("DesktopMode has change.");
 
                         // The value is read back from the store after the signal rather than
                         // passed with it, so a listener sees the latest stored mode, not
@@ -204,17 +204,17 @@ namespace Obrotro.Settings.Library
                         {
 
                             if (this._displayModeChnaged_GlobalEventHandle == null || _cancelHandle == null) {
-                                Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceError("Rquired handles are null, error!");
+                                Tracing.TraceModule<MyTraceModuleInstaller>.TraceError("Rquired handles are null, error!");
                                 return;
                             }
 
-                            Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("Waiting for DisplayMode to change.");
+                            Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Waiting for DisplayMode to change.");
 
                             // Waking through the cancel handle still falls through to the Invoke
                             // below; the loop then exits only if no subscriber remains.
                             WaitHandle.WaitAny(new WaitHandle[] { this._displayModeChnaged_GlobalEventHandle, _cancelHandle });
 
-                            Tracing.TraceModule<Modules.MyTraceModuleInstaller>.TraceInformation("DisplayMode has changed.");
+                            Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("DisplayMode has changed.");
 
                             this._displayModeChanged?.Invoke(null, new SettingsChangedEventArgs<DisplayMode>()
                             {

@@ -1,6 +1,5 @@
 using System;
 using Obrotro.Diagnostics.Tracing;
-using Obrotro.Settings.Library.Modules;
 using Microsoft.Win32;
 
 namespace Obrotro.Settings.Library

@@ -344,7 +344,7 @@ public readonly record struct MultiMonitorCustomLayout(
     /// Returns the serialized custom-layout value used by desktop configuration data.
     /// </summary>
     /// <returns>A pipe-delimited list of display rectangles represented as <c>"x,y,w,h"</c> tokens.</returns>
-    public override string ToString() => string.Join('|', Displays?.Select(x => x.ToString()) ?? []);
+    public override string ToString() => string.Join("|", Displays?.Select(x => x.ToString()) ?? []);
 
     /// <summary>
     /// Parses a serialized custom-layout value into a <see cref="MultiMonitorCustomLayout"/>.
@@ -360,7 +360,7 @@ public readonly record struct MultiMonitorCustomLayout(
     /// <exception cref="ArgumentNullException">Thrown when <paramref name="layout"/> is <see langword="null"/>.</exception>
     public static MultiMonitorCustomLayout Parse(string layout)
     {
-        ArgumentNullException.ThrowIfNull(layout);
+        if (layout == null) throw new ArgumentNullException(nameof(layout));
 
         // Splits on the same '|' that ToString joins with, so a serialized layout round-trips. A
         // string with no '|' yields one token.

@@ -58,7 +58,7 @@ namespace Obrotro.Settings.Library
         /// </summary>
         public static MultiMonitorDisplayInfo Parse(string info)
         {
-            ArgumentNullException.ThrowIfNull(info, "info");
+            if (info == null) throw new ArgumentNullException("info");
 
             // Each field is an integer that may be negative.
             string expr = Regex.Escape("{") + @"(-?\d+)," + @"(-?\d+)," + @"(-?\d+)," + @"(-?\d+)" + Regex.Escape("}");
