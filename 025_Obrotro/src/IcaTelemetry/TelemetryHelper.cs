@@ -83,7 +83,7 @@ namespace Obrotro.IcaTelemetry
         {
             // Rejects an empty list or a count beyond the allocation before any native memory is
             // read.
-            if (size == UIntPtr.Zero || size > capacity)
+            if (size == UIntPtr.Zero || size.ToUInt64() > capacity.ToUInt64())
             {
                 throw new ArgumentException("Invalid size or capacity.");
             }

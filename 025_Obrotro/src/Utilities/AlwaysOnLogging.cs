@@ -31,17 +31,17 @@ namespace Obrotro.Utilities
     {
       private const string aolog = "aolog.dll";
 
-      [LibraryImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
-      public static partial int CtxAoLogEnableProvider(Guid providerGuid);
+      [DllImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
+      public static extern int CtxAoLogEnableProvider(Guid providerGuid);
 
-      [LibraryImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
-      public static partial int CtxAoLogFlush();
+      [DllImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
+      public static extern int CtxAoLogFlush();
 
-      [LibraryImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
-      public static partial int CtxAoLogStart();
+      [DllImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
+      public static extern int CtxAoLogStart();
 
-      [LibraryImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
-      public static partial int CtxAoLogStop();
+      [DllImport(aolog), DefaultDllImportSearchPaths(DllImportSearchPath.SafeDirectories)]
+      public static extern int CtxAoLogStop();
     }
 
   }

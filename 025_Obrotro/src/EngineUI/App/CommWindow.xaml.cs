@@ -508,7 +508,7 @@ internal sealed partial class CommWindow : Window {
                     MultiMonitorEventLogger.LogMultiMonitorDesktopModeChangeEventToTap(DisplayHelper.GetDisplayCount(), 0, true);
                 }
             }
-            else if (mode == DesktopMode.Window) {
+            else if (mode == DesktopMode.Windowed) {
                 session.FullscreenDisplayLayout = [];
                 MultiMonitorEventLogger.LogMultiMonitorDesktopModeChangeEventToTap(DisplayHelper.GetDisplayCount(), 0, true);
             }
@@ -685,7 +685,7 @@ internal sealed partial class CommWindow : Window {
                 }
 
                 if (lockAcquired) {
-                    if (session.DesktopMode == DesktopMode.Window) {
+                    if (session.DesktopMode == DesktopMode.Windowed) {
                         if (!PInvoke.GetWindowRect(hWndSession, out RECT rect1)) {
                             break;
                         }

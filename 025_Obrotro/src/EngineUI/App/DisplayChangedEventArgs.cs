@@ -1,5 +1,4 @@
 using System;
-using WinRT;
 
 namespace Obrotro.EngineUI.App
 {

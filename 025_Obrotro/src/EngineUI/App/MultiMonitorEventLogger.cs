@@ -57,8 +57,8 @@ public static class MultiMonitorEventLogger
     /// <param name="boundRectWidth">Optional width of the session window's bounding rectangle.</param>
     /// <param name="boundRectHeight">Optional height of the session window's bounding rectangle.</param>
     /// <param name="fullscreenMode">Optional fullscreen mode configuration: <see cref="FullscreenMode"/>. 
-    /// FullscreenMode.Fullscreen → "MultiMonitor.Fullscreen"
-    /// FullscreenMode.ExtendToAll → "MultiMonitor.ExtendToAll"
+    /// FullscreenMode.FullscreenOnIntersectedDisplays → "MultiMonitor.Fullscreen"
+    /// FullscreenMode.FullscreenOnAllDisplays → "MultiMonitor.ExtendToAll"
     /// FullscreenMode.CustomLayout → "MultiMonitor.CustomLayout"
     /// Any other value → no value logged</param>
     public static void LogMultiMonitorDesktopModeChangeEventToTap(
@@ -100,8 +100,8 @@ public static class MultiMonitorEventLogger
             // fullScreenButton key is sent for them.
             string fullscreenButton = fullscreenMode.Value switch
             {
-                FullscreenMode.Fullscreen => "MultiMonitor.Fullscreen",
-                FullscreenMode.ExtendToAll => "MultiMonitor.ExtendToAll",
+                FullscreenMode.FullscreenOnIntersectedDisplays => "MultiMonitor.Fullscreen",
+                FullscreenMode.FullscreenOnAllDisplays => "MultiMonitor.ExtendToAll",
                 FullscreenMode.CustomLayout => "MultiMonitor.CustomLayout",
                 _ => ""
             };
