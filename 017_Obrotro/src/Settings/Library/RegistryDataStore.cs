@@ -60,10 +60,13 @@ namespace Obrotro.Settings.Library
             }
         }
 
+        /// <summary>
+        /// Writes the user values through. The keys stay open: under Mono every key object of a path
+        /// shares one handle, so closing one would close the keys of the other stores.
+        /// </summary>
         public override void Commit()
         {
-            userKey?.Close();
-            machineKey?.Close();
+            userKey?.Flush();
         }
     }
 }

@@ -77,7 +77,9 @@ internal class RegistryDataStore2
     /// <param name="valueKind">The value type of the setting.</param>
     public void SetSetting(string name, object value, RegistryValueKind valueKind)
     {
-        _userSettingsKey?.SetValue(name, value, valueKind);
+        // Windows stores a non-string value given with kind String as its text; Mono's registry
+        // refuses it, so the text is handed over (enum values are written this way).
+        _userSettingsKey?.SetValue(name, valueKind == RegistryValueKind.String ? value?.ToString() : value, valueKind);
     }
 
     /// <summary>
