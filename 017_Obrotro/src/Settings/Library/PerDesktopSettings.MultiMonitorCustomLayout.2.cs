@@ -250,7 +250,7 @@ public readonly record struct MultiMonitorCustomLayout(
     /// <returns><see langword="true"/> if every selected display index maps to a current connected monitor; otherwise, <see langword="false"/>.</returns>
     public static bool TryDecode(uint bitmask, out MultiMonitorCustomLayout layout)
     {
-        Log.Information($"{nameof(TryDecode)}: bitmask={bitmask:b}");
+        Log.Information($"{nameof(TryDecode)}: bitmask={Convert.ToString(bitmask, 2)}");
         layout = Empty;
         // This is checked first because BitOperations.Log2(0) returns 0, which would otherwise
         // pass the range test with one display connected.
