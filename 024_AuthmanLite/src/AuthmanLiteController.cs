@@ -21,7 +21,6 @@ using Dazzle.Model;
 using Shared;
 using Dazzle;
 using static Dazzle.ConfigUtils;
-using DazzleConfig;
 using Analytics;
 using SentryCrashReportingHelper;
 using EventManager = Shared.EventManager;

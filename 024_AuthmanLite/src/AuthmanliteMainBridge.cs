@@ -13,7 +13,6 @@ using static AuthmanLite.EventBusAML;
 
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using AuthmanLite.UI.login_page;
 using Dazzle.BaseClassLibrary.AuthConfigWrapper;
 using Dazzle.BaseClassLibrary.ProxyDetect;
 

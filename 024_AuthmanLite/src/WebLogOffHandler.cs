@@ -164,7 +164,7 @@ namespace AuthmanLite
                 //start a timeout timer, just in case we receive no browser log-off message
                 _webLogOffTimer?.Stop();
                 // AutoReset false fires the timeout once; the timer is reused across calls.
-                _webLogOffTimer ??= new Timer(TimeSpan.FromSeconds(PostLogoutRedirectTimeout)) { AutoReset = false };
+                _webLogOffTimer ??= new Timer(TimeSpan.FromSeconds(PostLogoutRedirectTimeout).TotalMilliseconds) { AutoReset = false };
                 _webLogOffTimer.Elapsed += onWebLogOffTimeout;
                 _webLogOffTimer.Start();
 

@@ -1,0 +1,8 @@
+namespace Dazzle.BaseClassLibrary.Utility
+{
+    public interface IDeviceIdHelper
+    {
+        string FetchDeviceIdJson();
+        void StoreDeviceIdJson(string deviceIdJson);
+    }
+}

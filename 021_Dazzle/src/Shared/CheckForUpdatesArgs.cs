@@ -1,0 +1,9 @@
+using System;
+
+namespace Shared
+{
+    public class CheckForUpdatesArgs : EventArgs
+    {
+        public string source;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Shared
+{
+    public class LoginPageLoadedEventArgs : EventArgs
+    {
+        public LoginPageLoadedEventArgs(DateTime time)
+        {
+            Time = time;
+        }
+
+        public DateTime Time { get; }
+    }
+}
