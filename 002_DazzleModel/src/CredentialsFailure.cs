@@ -15,5 +15,8 @@ namespace Dazzle.Model
     OutsideLogonHours = 7,
     AuthenticatorError = 8,
     AuthDomainChanged = 9,
+    CanAuthenticate = 10,
+    AuthenticationServerUnreachable = 11,
+    AuthDomainDeleted = 12,
   }
 }

@@ -33,7 +33,12 @@ namespace Dazzle.Model
 		NoCredsFailure,
 		GeneralFailure,
 		Cancelled,
-		NotAttempted
+		NotAttempted,
+		Unknown,
+		Abandoned,
+		InteractionRequired,
+		Error,
+		LastKnown
 	};
 	public enum ListState
 	{

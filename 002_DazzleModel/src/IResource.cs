@@ -14,7 +14,8 @@ namespace Dazzle.Model
 	{
 		None,
 		Recommended,
-		Required
+		Required,
+		Normal = None
 	};
 
 	/// <summary>
@@ -41,7 +42,9 @@ namespace Dazzle.Model
 		None = 1,
 		Legacy = 2,
 		Web = 3,
-		AppConfigDummyStore = 4
+		AppConfigDummyStore = 4,
+		Service = 5,
+		InvisibleNonservice = 6
 	};
 
 	/// <summary>
@@ -122,6 +125,18 @@ namespace Dazzle.Model
 		/// </summary>
 		Impossible = 0x200, // something been detected that prevents ever asking the user about the app OR the system admin disallows this resource: it must be removed and marked revoked, when possible
 		Removing = 0x400,
+
+		/// <summary>The client's subscription flag; the same bit as LogicallyGot.</summary>
+		Subscribed = LogicallyGot,
+
+		/// <summary>The user or the provider has turned the subscription off.</summary>
+		Unsubscribed = 0x800,
+
+		/// <summary>A client able to run the resource is present.</summary>
+		HasSuitableClient = 0x1000,
+
+		/// <summary>The resource is gone from a full enumeration of its store.</summary>
+		CapAll = 0x2000,
 	}
 	/// <summary>
 	/// Common flag combinations. Compare the whole State value with these, not single bits.
@@ -459,6 +474,11 @@ namespace Dazzle.Model
 		Network,
 		NetworkIfNeverDone,
 		PeriodicNetwork,
+		Forced = Network,
+		CacheOnly = CachedOnly,
+		CacheOrNetwork = CachedOrNetwork,
+		LaunchTriggered = 6,
+		OldResource = 7,
 	}
 
 	public enum UserIntent
@@ -475,14 +495,19 @@ namespace Dazzle.Model
 		UnSubscribe,
 		Logoff,
         BackgroundRefreshFTU,
-        SilentReconnect
+        SilentReconnect,
+        AppsOnly,
+        None,
+        StoreRemove
     }
 
 	public enum StoreConfigurationStatus
 	{
 		configDone,
 		configPending,
-		configInitiated
+		configInitiated,
+		RequiresAuth,
+		Invalid
 	}
 
 	public enum WSMigrationState

@@ -216,11 +216,9 @@ namespace Dazzle.ResourceProvider
             return CompareTo(obj as OrderMarker);
         }
 
-        [DebuggerStepThrough]
-        public static OrderMarker Zero => new OrderMarker(zerochar.ToString());
+        public static OrderMarker Zero { [DebuggerStepThrough] get => new OrderMarker(zerochar.ToString()); }
 
-        [DebuggerStepThrough]
-        public OrderMarker Next => new OrderMarker(GenNext(_value));
+        public OrderMarker Next { [DebuggerStepThrough] get => new OrderMarker(GenNext(_value)); }
 
         public static OrderMarker Between(OrderMarker a, OrderMarker b)
         {

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using Dazzle.DeliveryServicesClient;
+using Dazzle.Model;
+
+namespace Dazzle.ResourceProvider
+{
+    /// <summary>
+    /// A resource listed by a store, fetched from its server or restored from the disk cache.
+    /// </summary>
+    public sealed class StoreResource : ResourceBase
+    {
+        private readonly IProvider provider;
+        private readonly string rid;
+
+        public StoreResource(IProvider provider, string storeResourceId, string name, string description, ResourceType type, string category, Uri icaLaunchUrl)
+        {
+            this.provider = provider;
+            this.rid = ResourceUtils.MakeRID(provider.ID, storeResourceId);
+            IdWithinFarm = storeResourceId;
+            FriendlyName = name;
+            Description = description;
+            ResourceType = type;
+            IcaLaunchUrl = icaLaunchUrl;
+            Recommended = RecommendedMode.Normal;
+            ServerState = ServerSubscriptionState.NotSpecified;
+            ShowOnStartmenu = true;
+            if (!string.IsNullOrEmpty(category))
+            {
+                PublishedCategories.Add(category);
+            }
+        }
+
+        /// <summary>
+        /// Maps the store's description of a resource; an unknown type counts as an application.
+        /// </summary>
+        public static StoreResource FromStore(IProvider provider, StoreResourceData data)
+        {
+            if (!Enum.TryParse(data.Type, true, out ResourceType type) || type == ResourceType.None)
+            {
+                type = ResourceType.Application;
+            }
+
+            return new StoreResource(provider, data.Id, data.Name, data.Description, type, data.Category, data.IcaLaunchUrl);
+        }
+
+        public override string RID => rid;
+
+        public override IProvider Provider => provider;
+
+        public override bool HaveSuitableClient => true;
+
+        public override string ExtensionClientTypes => null;
+
+        public override IEnumerable<string> FileExtensions => null;
+
+        public override string ToString()
+        {
+            return "StoreResource(" + RID + ")";
+        }
+
+        public override void DbDumpChild(XmlElement parent, string options)
+        {
+            DbDumpSelf(Utils.AppendChild(parent, "StoreResource"), options);
+        }
+    }
+}

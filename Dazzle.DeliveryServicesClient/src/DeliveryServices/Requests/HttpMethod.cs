@@ -1,0 +1,8 @@
+namespace Dazzle.DeliveryServicesClient.DeliveryServices.Requests
+{
+    public enum HttpMethod
+    {
+        GET,
+        POST,
+    }
+}
