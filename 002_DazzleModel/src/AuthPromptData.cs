@@ -18,5 +18,6 @@ namespace Dazzle.Model
     FreeTrial,  // Prompt for online service logon credentials
     Corporate,  // Prompt for Corporate Logon
     NoPrompt,   // No prompt
+    None = NoPrompt,
   }
 }

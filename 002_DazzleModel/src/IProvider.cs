@@ -334,9 +334,9 @@ namespace Dazzle.Model
 		void SetSaasContextInformation(string authDomain, string ngsPolicyUrl, string storeId, string ssoUrl, string contenturl);
 		CallHomeResponseState GetCallHomeResponse(bool allowCredUi, string jsonPayload,
 		int minimumFrequencyInMinutes, bool isSilentLogin = false);
-		Task<Dictionary<string, string>> SendAndReceiveAsync(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile);
-		Task<Dictionary<string, string>> SendAndReceiveAsyncWithToken(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile);
-		void GetDSAuthSecondaryToken(Uri uri, ref string secondaryDSAuthToken);
+		Task<Dictionary<string, string>> SendAndReceiveAsync(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile, bool isSilentLogin = false);
+		Task<Dictionary<string, string>> SendAndReceiveAsyncWithToken(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile, bool isSilentLogin = false);
+		void GetDSAuthSecondaryToken(Uri uri, ref string secondaryDSAuthToken, bool allowCredUi = true);
 
 		void SendCancelOrErrorEventToStorefront(string launchCancellationToken, string launchCancelUrl, string cancellationReason, string cancellationReasonText);
 
@@ -398,7 +398,7 @@ namespace Dazzle.Model
 
 		IList<IResource> GetResourcesCore(bool allowCredUI);
 		IList<IResource> RestoreCachedResourceList();
-		string GetTranslatedUrl();
+		string GetTranslatedUrl(bool allowCredUI = false);
 		Cookie GetSessionCookie();
 
 

@@ -39,7 +39,12 @@ namespace Dazzle.Model
             /// <summary>
             /// Not applicable eg. no package
             /// </summary>
-            NotApplicable = 5
+            NotApplicable = 5,
+
+            /// <summary>
+            /// Nothing was left to do: the resource is ready.
+            /// </summary>
+            Success = 6
         };
 
         /// <summary>

@@ -15,6 +15,8 @@ namespace Dazzle.Logger {
         Positive,
         Extra,
         Background,
-        Misc
+        Misc,
+        Extra1,
+        Extra2
     }
 }

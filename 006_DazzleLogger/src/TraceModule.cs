@@ -96,6 +96,21 @@ namespace Dazzle.Logger {
             this.Write("AO Activity Fatal", format, args);
         }
 
+        public IDisposable Block(TraceKind kind, string format, params object[] args) {
+            return new TraceBlock(this, kind + " " + Format(format, args));
+        }
+
+        public void NetworkError(Exception exception, string format, params object[] args) {
+            this.Write("Network Error", Format(format, args) + ": " + exception?.Message);
+        }
+
+        /// <summary>
+        ///     Writes an XML document, e.g. a state dump, under a title.
+        /// </summary>
+        public void Trace(TraceKind kind, System.Xml.XmlDocument document, string title) {
+            this.Write(kind.ToString(), "{0}: {1}", title, document?.OuterXml);
+        }
+
         private static string Format(string format, object[] args) {
             // A message without arguments is written as it is: it may hold braces.
             return args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);

@@ -14,15 +14,11 @@ namespace Dazzle.ResourceProvider
     using System.Windows.Threading;
     using System.Xml;
     using BaseClassLibrary;
-    using BaseClassLibrary.ADSI;
     using BaseClassLibrary.Helper.Diagnostics;
-    using BaseClassLibrary.Helper.WebHost;
-    using BaseClassLibrary.HTTP;
     using BaseClassLibrary.Net;
     using BaseClassLibrary.Network;
     using BaseClassLibrary.Registry;
     using Cookie = BaseClassLibrary.Net.Cookie;
-    using CookieCollection = BaseClassLibrary.Net.CookieCollection;
     using LaunchUtils.CCM;
     using Dazzle;
     using Dazzle.Model;

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using Dazzle.BaseClassLibrary.SessionLaunchEvent;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using Microsoft.Win32;
+
+namespace Dazzle
+{
+    /// <summary>
+    /// The program's start: creates the global state and one provider per store configured under
+    /// Software\Obrotro\Dazzle\Sites, then runs the job its command line names.
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// How the launcher asks a store to reconnect the user's sessions before a launch.
+        /// </summary>
+        public delegate ReconnectStatus ReconnectAction(
+            IProvider store,
+            string appName,
+            Func<string, string, string, string, bool?, uint> show,
+            Action<uint, string, uint, string, bool> updateLaunchBox,
+            Action<string, string, string, string, string, string> notifyLaunchError,
+            Action<string, string, string> setLaunchErrorCode,
+            Action<string, string> addBreadCrumb,
+            SessionLaunchEvent sessionLaunchEvent,
+            SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties);
+
+        private const string Usage =
+            "Dazzle [-refresh]                      refresh every store's resources and list them\n" +
+            "       -addstore <name> <url>          add a store\n" +
+            "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
+            "       -delete <store>                 delete a store";
+
+        public static int Main(string[] args)
+        {
+            using (GlobalState state = CreateState())
+            {
+                string job = args.Length == 0 ? "-refresh" : args[0].ToLowerInvariant();
+                switch (job)
+                {
+                    case "-refresh":
+                        Refresh(state);
+                        return 0;
+                    case "-addstore" when args.Length == 3:
+                        IProvider added = AddStore(state, args[1], args[2]);
+                        Console.WriteLine("Added store {0}: {1}", added.ID, added.ConfigURL);
+                        return 0;
+                    case "-settings" when args.Length >= 2:
+                        return Settings(state, args[1], args.Skip(2).ToArray());
+                    case "-delete" when args.Length == 2:
+                        return Delete(state, args[1]);
+                    default:
+                        Console.Error.WriteLine(Usage);
+                        return 2;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The global state with one provider per store key.
+        /// </summary>
+        public static GlobalState CreateState()
+        {
+            var state = new GlobalState(new PassthroughClientHelper());
+            var factory = new StoreProviderFactory();
+            using (RegistryKey sites = Registry.CurrentUser.CreateSubKey(StoreProviderFactory.SitesKey))
+            {
+                foreach (string name in sites.GetSubKeyNames())
+                {
+                    using (RegistryKey key = sites.OpenSubKey(name, false))
+                    {
+                        state.Providers.Add(factory.Load(state, key));
+                    }
+                }
+            }
+
+            return state;
+        }
+
+        /// <summary>
+        /// The reconnect action the launcher is given: the store reconnects the user's sessions.
+        /// </summary>
+        public static ReconnectStatus Reconnect(IProvider store, string appName, Func<string, string, string, string, bool?, uint> show, Action<uint, string, uint, string, bool> updateLaunchBox, Action<string, string, string, string, string, string> notifyLaunchError, Action<string, string, string> setLaunchErrorCode, Action<string, string> addBreadCrumb, SessionLaunchEvent sessionLaunchEvent, SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties)
+        {
+            return store.ReconnectUserSessions(true, appName, null, show, updateLaunchBox, notifyLaunchError, setLaunchErrorCode, addBreadCrumb, false, false, sessionLaunchEvent, sessionLaunchAnalyticsProperties);
+        }
+
+        public static IProvider AddStore(GlobalState state, string name, string url)
+        {
+            var factory = new StoreProviderFactory();
+            if (!factory.ValidateURLFormat(url))
+            {
+                throw new ArgumentException("Not a store URL: " + url);
+            }
+
+            using (RegistryKey sites = Registry.CurrentUser.CreateSubKey(StoreProviderFactory.SitesKey))
+            {
+                IProvider provider = factory.Create(state, sites, name, url, string.Empty);
+                state.Providers.Add(provider);
+                return provider;
+            }
+        }
+
+        /// <summary>
+        /// Refreshes every store from its server; a store whose server cannot be reached keeps
+        /// the list of its disk cache. Then lists the resources.
+        /// </summary>
+        public static void Refresh(GlobalState state)
+        {
+            foreach (IProvider provider in state.Providers.ToList())
+            {
+                List<IResource> local = state.Resources.Where(r => r.Provider == provider).ToList();
+                string outcome;
+                try
+                {
+                    provider.RefreshResources(local, RefreshMode.Forced, false, null, UserIntent.Refresh);
+                    provider.CacheResourceList(true, state.Resources.Where(r => r.Provider == provider));
+                    outcome = "refreshed from the store";
+                }
+                catch (CommsError e)
+                {
+                    outcome = "store not reached (" + e.Message + "), " +
+                              (state.Resources.Any(r => r.Provider == provider) ? "list from the disk cache" : "no cached list");
+                }
+
+                Console.WriteLine("Store {0} ({1}) {2}: {3}", provider.ID, provider.FriendlyName, provider.ConfigURL, outcome);
+                foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).OrderBy(r => r.DisplayOrder))
+                {
+                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Without assignments, prints the store's settings; each Name=value sets a writable
+        /// setting of the store (ProviderSettings first, then the provider itself).
+        /// </summary>
+        public static int Settings(GlobalState state, string storeId, string[] assignments)
+        {
+            IProvider provider = state.GetProviderById(storeId);
+            if (provider == null)
+            {
+                Console.Error.WriteLine("No store " + storeId);
+                return 2;
+            }
+
+            foreach (string assignment in assignments)
+            {
+                int eq = assignment.IndexOf('=');
+                string name = eq > 0 ? assignment.Substring(0, eq) : assignment;
+                object target = provider.Settings;
+                PropertyInfo property = FindWritable(target, name);
+                if (property == null)
+                {
+                    target = provider;
+                    property = FindWritable(target, name);
+                }
+
+                if (eq <= 0 || property == null)
+                {
+                    Console.Error.WriteLine("Not a writable store setting: " + name);
+                    return 2;
+                }
+
+                string text = assignment.Substring(eq + 1);
+                object value = text.Length == 0 && !property.PropertyType.IsValueType
+                    ? null
+                    : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text);
+                property.SetValue(target, value);
+            }
+
+            Console.WriteLine("Store {0}", provider.ID);
+            foreach (string name in new[] { "FriendlyName", "Description", "ConfigURL", "ServiceRecordId", "Enabled", "EnabledUserOverride" })
+            {
+                Console.WriteLine("  {0} = {1}", name, typeof(IProvider).GetProperty(name).GetValue(provider));
+            }
+
+            foreach (PropertyInfo property in typeof(IProviderSettings).GetProperties())
+            {
+                Console.WriteLine("  {0} = {1}", property.Name, property.GetValue(provider.Settings));
+            }
+
+            return 0;
+        }
+
+        private static PropertyInfo FindWritable(object target, string name)
+        {
+            PropertyInfo property = target.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            return property != null && property.CanWrite && property.GetSetMethod() != null ? property : null;
+        }
+
+        public static int Delete(GlobalState state, string storeId)
+        {
+            IProvider provider = state.GetProviderById(storeId);
+            if (provider == null)
+            {
+                Console.Error.WriteLine("No store " + storeId);
+                return 2;
+            }
+
+            provider.Delete();
+            Console.WriteLine("Deleted store {0}", storeId);
+            return 0;
+        }
+    }
+}
