@@ -5,12 +5,6 @@ using CtxUtils.CLI;
 
 namespace MeldeTo.CLI
 {
-    /// <summary>A configuration known to the GACS client; HandleString names it across processes.</summary>
-    public interface IGacsClientHandleCLI
-    {
-        string HandleString { get; }
-    }
-
     public class GacsClientHandleCLI : IGacsClientHandleCLI
     {
         public GacsClientHandleCLI(string handleString)
