@@ -3,8 +3,9 @@
  * 029's InternetSecurityManager asks for, the URL security zone manager (urlmon), with the
  * IUnknown methods and MapUrlToZone. Zones follow the zone manager's default rules with no zone
  * map: file URLs are the local machine zone, a host name without a dot is the local intranet zone,
- * every other host is the internet zone. Built by Ole32.csproj (gcc); Mono finds libole32.so
- * through LD_LIBRARY_PATH.
+ * every other host is the internet zone. Built by Ole32.csproj (gcc) and copied beside the exe of
+ * the projects referencing it. mscorlib makes the call, so no assembly's dllmap applies: Mono finds
+ * libole32.so through LD_LIBRARY_PATH (the exe's folder).
  */
 #include <stdint.h>
 #include <stdlib.h>
