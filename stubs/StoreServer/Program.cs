@@ -3,6 +3,8 @@
 // Dazzle.DeliveryServicesClient asks for them:
 //   GET /stores/<store>/resources                  -> the store's resources.json (read per request)
 //   GET /stores/<store>/resources/<id>/launch/ica  -> the resource's ICA file
+//   GET /stores/<store>/config.xml                 -> the store's PNAgent config.xml (its logon
+//                                                     methods), read without signing in
 // Requests without an Authorization header (given by the AuthManager stand-in) get 401.
 // Usage: mono StoreServer.exe [--port 18080] [--data <folder>]
 using System;
@@ -60,13 +62,14 @@ namespace StoreServer
             HttpListenerResponse response = context.Response;
             Console.WriteLine("{0} {1}", context.Request.HttpMethod, path);
 
-            if (parts.Length < 3 || parts[0] != "stores" || parts[2] != "resources" || !IsSafeName(parts[1]))
+            bool config = parts.Length == 3 && parts[2] == "config.xml";
+            if (parts.Length < 3 || parts[0] != "stores" || (parts[2] != "resources" && !config) || !IsSafeName(parts[1]))
             {
                 response.StatusCode = 404;
                 return;
             }
 
-            if (string.IsNullOrEmpty(context.Request.Headers["Authorization"]))
+            if (!config && string.IsNullOrEmpty(context.Request.Headers["Authorization"]))
             {
                 response.StatusCode = 401;
                 response.AddHeader("WWW-Authenticate", "Bearer");
@@ -76,7 +79,12 @@ namespace StoreServer
             string storeFolder = Path.Combine(data, parts[1]);
             string file;
             string contentType;
-            if (parts.Length == 3)
+            if (config)
+            {
+                file = Path.Combine(storeFolder, "config.xml");
+                contentType = "text/xml";
+            }
+            else if (parts.Length == 3)
             {
                 file = Path.Combine(storeFolder, "resources.json");
                 contentType = "application/json";

@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using Dazzle;
 using Dazzle.Install;
 using Dazzle.Logger;
-using BaseClassLibrary;
 using Dazzle.Install.Env;
 
 namespace Cleanup

@@ -40,9 +40,9 @@ namespace Cleanup
                             return;
                         }
 
-                        // The trailing backslash stops a sibling from matching on a shared prefix.
+                        // The trailing separator stops a sibling from matching on a shared prefix.
                         // For example, protecting C:\a\bc does not count as being inside C:\a\b.
-                        if (leaveDirectory.StartsWith(dir + @"\", StringComparison.OrdinalIgnoreCase))
+                        if (leaveDirectory.StartsWith(dir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                         {
                             Tracer.CleanUp.Trace("Leave sub directory {0}", leaveDirectory);
                             // A protected descendant rules out the recursive delete. Per-entry

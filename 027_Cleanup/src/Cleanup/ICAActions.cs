@@ -1,7 +1,6 @@
 using System;
 using Dazzle;
 using Microsoft.Win32;
-using ResourceProvider;
 using System.IO;
 using Dazzle.Install;
 using Dazzle.Logger;

@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Dazzle;
 using Dazzle.ResourceProvider;
 using Dazzle.Install;
-using BaseClassLibrary;
 using Dazzle.Logger;
 
 namespace Cleanup
