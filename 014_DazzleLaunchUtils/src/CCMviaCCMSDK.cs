@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 
+using Dazzle.BaseClassLibrary.PersistentICA;
 using Dazzle.Logger;
 
 namespace Dazzle.LaunchUtils
@@ -156,13 +157,16 @@ namespace Dazzle.LaunchUtils
 
         /// <summary>
         /// Runs on the finalizer thread at an unpredictable time, and stores the result in a field
-        /// nothing may read afterwards. Native uninitialize is called once per instance that gets
-        /// finalized.
+        /// nothing may read afterwards. Native uninitialize is called once per finalized instance
+        /// whose initialize succeeded.
         /// </summary>
         ~CCMviaCCMSDK()
         {
-            //UnSubscribe the events
-            ccmUnInitializeResult = this.Uninitialize();
+            //UnSubscribe the events, only from a session manager that this instance initialized
+            if (ccmInitializeResult == UnsafeNativeMethods.S_OK || ccmInitializeResult == 65522)
+            {
+                ccmUnInitializeResult = this.Uninitialize();
+            }
         }
 
         #region Initialization CCMviaCCMSDK Methods
@@ -560,9 +564,9 @@ namespace Dazzle.LaunchUtils
                     Tracer.Launch.AOLogUserActivityInfo(Config.SupportabilityPrefix + Config.SupportabilityLaunch + $" ICA session connection was successful. CCMSessionId - {CCMSessionID}");
                     sessionStateEventReceived = true;
                     // Cleared on any connected event, whichever session it belongs to.
-                    if (ICALaunchUtils.ReconnectionInProgress == true)
+                    if (Utils.LaunchUtility.ReconnectionInProgress == true)
                     {
-                        ICALaunchUtils.ReconnectionInProgress = false;
+                        Utils.LaunchUtility.ReconnectionInProgress = false;
                     }
                     break;
             }

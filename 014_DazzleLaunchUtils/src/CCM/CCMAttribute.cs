@@ -1,0 +1,10 @@
+namespace Dazzle.LaunchUtils.CCM
+{
+    /// <summary>
+    /// Session attributes that can be asked of the session manager.
+    /// </summary>
+    public enum CCMAttribute
+    {
+        ctxsAttrAADPublicKeyJwkThumbprint = 1,
+    }
+}
