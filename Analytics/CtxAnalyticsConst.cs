@@ -1,0 +1,24 @@
+namespace Analytics
+{
+    /// <summary>
+    /// Categories, actions and labels of the program's analytics events.
+    /// </summary>
+    public static class CtxAnalyticsConst
+    {
+        public const string CATEGORY_SESSION_FAILURE = "SessionFailure";
+        public const string ACTION_ICALAUNCH_FAILURE = "ICALaunchFailure";
+        public const string CATEGORY_HDX_SESSION = "HDXSession";
+        public const string ACTION_QUICK_LAUNCH = "QuickLaunch";
+        public const string LABEL_SILENT_SESSION_CONNECTED = "SilentSessionConnected";
+        public const string CATEGORY_STOREBROWSE = "Storebrowse";
+        public const string ACTION_STOREBROWSE_LAUNCH_CMD = "LaunchCmd";
+        public const string CATEGORY_SESSION_LAUNCH = "SessionLaunch";
+        public const string CATEGORY_WEB_TO_NATIVE_ACCOUNT = "WebToNativeAccount";
+        public const string ACTION_ADD_ACCOUNT_FROM_WEB_TO_NATIVE = "AddAccountFromWebToNative";
+        public const string LABEL_WEB_TO_NATIVE_ACCOUNT_ADDED = "Added";
+        public const string LABEL_WEB_TO_NATIVE_ACCOUNT_SWITCHED = "Switched";
+        public const string LABEL_WEB_TO_NATIVE_ACCOUNT_FAILED = "Failed";
+        public const string LABEL_WEB_TO_NATIVE_ACCOUNT_CANCELLED = "Cancelled";
+        public const string LABEL_WEB_TO_NATIVE_ACCOUNT_BLOCKED = "Blocked";
+    }
+}
