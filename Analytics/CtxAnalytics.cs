@@ -1,55 +1,36 @@
-using System.Collections.Generic;
+using System;
 using System.Linq;
 using Dazzle.Logger;
 
 namespace Analytics
 {
     /// <summary>
-    /// The process's analytics: each event is written to the trace (module Misc, "Analytics"
-    /// lines) and kept in order in Events; no event leaves the machine.
+    /// The program's usage events. There is no analytics service here: each event is written to
+    /// the trace log and raised as EventLogged for the program's own listeners.
     /// </summary>
     public class CtxAnalytics : ICtxAnalytics
     {
-        private static readonly CtxAnalytics instance = new CtxAnalytics();
-        private readonly List<AnalyticsEvent> events = new List<AnalyticsEvent>();
+        private static readonly TraceModule Trace = new TraceModule("Analytics");
+        private static CtxAnalytics instance;
+
+        public static event Action<string, string, string, int> EventLogged;
 
         public static ICtxAnalytics GetAnalytics()
         {
-            return instance;
+            return instance ?? (instance = new CtxAnalytics());
         }
 
-        /// <summary>
-        /// The events logged so far in this process.
-        /// </summary>
-        public static IList<AnalyticsEvent> Events
+        public void LogEvent(string category, string action, string label, int value = 0)
         {
-            get
-            {
-                lock (instance.events)
-                {
-                    return instance.events.ToList();
-                }
-            }
-        }
-
-        public void LogEvent(string category, string action, string label, int value = 1)
-        {
-            Add(new AnalyticsEvent { Category = category, Action = action, Label = label, Value = value, Properties = new AnalyticsProperty[0] });
+            Trace.Trace("event {0}/{1}/{2} = {3}", category, action, label, value);
+            EventLogged?.Invoke(category, action, label, value);
         }
 
         public void LogEventWithProperties(string category, string action, string label, int value, AnalyticsProperty[] properties, int propertyCount, bool sendNow)
         {
-            Add(new AnalyticsEvent { Category = category, Action = action, Label = label, Value = value, Properties = (properties ?? new AnalyticsProperty[0]).Take(propertyCount).ToArray() });
-        }
-
-        private void Add(AnalyticsEvent e)
-        {
-            lock (events)
-            {
-                events.Add(e);
-            }
-            Tracer.Misc.Trace("Analytics {0}/{1}/{2} = {3} {4}", e.Category, e.Action, e.Label, e.Value,
-                string.Join(", ", e.Properties.Select(p => p.Name + "=" + p.Value)));
+            var shown = (properties ?? new AnalyticsProperty[0]).Take(propertyCount);
+            Trace.Trace("event {0}/{1}/{2} = {3} [{4}]", category, action, label, value, string.Join(", ", shown));
+            EventLogged?.Invoke(category, action, label, value);
         }
     }
 }
