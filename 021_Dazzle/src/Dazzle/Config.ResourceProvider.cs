@@ -52,19 +52,10 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// Folder of the session engine (value ObrotroICAPath).
-        /// </summary>
-        public static string ObrotroICAPath => ReadString("ObrotroICAPath", AppDomain.CurrentDomain.BaseDirectory);
-
-        /// <summary>
         /// HKCU path of the primary store's configuration key (value PrimaryStoreConfigRegistryKey); null when none.
         /// </summary>
         public static string PrimaryStoreConfigRegistryKey => ReadString("PrimaryStoreConfigRegistryKey", null);
 
-        /// <summary>
-        /// Whether the program runs as the self-service client (value SelfServiceMode, default on).
-        /// </summary>
-        public static bool SelfServiceMode => ReadBool("SelfServiceMode", true);
 
         /// <summary>
         /// Whether connection leasing is on for this client (value ConnectionLeasingEnabled).

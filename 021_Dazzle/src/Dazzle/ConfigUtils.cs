@@ -7,7 +7,7 @@ namespace Dazzle
     /// Reads a setting from an ordered list of registry keys: the first key that holds the value
     /// wins, and a key that is null or lacks the value is skipped.
     /// </summary>
-    public static class ConfigUtils
+    public static partial class ConfigUtils
     {
         private static object Find(CachedRegistryKey[] keys, string name)
         {
