@@ -295,7 +295,7 @@ namespace Dazzle.Model
 		/// minimumFrequencyInHours limits how often the server is asked, while cachedOnly means no
 		/// network call at all.
 		/// </summary>
-		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly);
+		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours = 0, bool cachedOnly = false);
 
 		/// <summary>
 		/// The interval here is in minutes, unlike the hours used by GetLeasePropertiesResponse.
@@ -356,7 +356,7 @@ namespace Dazzle.Model
 		SessionLaunchEvent sessionLaunchEvent = null,
 		SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties = null);
 		void ShowReconnectionPrompt(int sessionCount, Window mainWindow = null);
-		UserInfo GetUserInfo(bool allowCredUi);
+		UserInfo GetUserInfo(bool allowCredUi = false);
 
 		string GetNgsCookieFromEndPoints(bool allowCredUi, string ngsEndPointUrl, bool isSilentLogin, string storeUrl);
 

@@ -32,9 +32,9 @@ namespace Dazzle.Launcher
                 // "<prefix>/sr1/Finance Desktop". A launch already running for that pair is found
                 // only if its server uses the same name.
                 var pipeName = $"{QuickDesktopLaunchPipeName}/{serviceRecordId}/{resourceName}";
-                // CurrentUserOnly accepts only a pipe server owned by the same user.
                 // Identification lets the server identify this client but not impersonate it.
-                pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.CurrentUserOnly, TokenImpersonationLevel.Identification, HandleInheritability.None);
+                // (net48 has no PipeOptions.CurrentUserOnly.)
+                pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Identification, HandleInheritability.None);
                 // Waits at most 100 ms. If no server is listening, this throws, and the catch
                 // turns that into false.
                 pipeClient.Connect(100);

@@ -1,14 +1,10 @@
 using AADSSO;
 using AuthmanLite.Exceptions;
-using Obrotro.Dazzle.UtilityQueueing;
 using Dazzle.BaseClassLibrary.AADSSO;
 using Dazzle.BaseClassLibrary.ConnectionLease;
 using Dazzle.BaseClassLibrary.CustomException;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.BaseClassLibrary.Utility;
-using Dazzle.CustomDataResolution;
-using Dazzle.Launcher.EngineRpcProviders;
-using Dazzle.Launcher.Exceptions;
 using Dazzle.Launcher.Models;
 using Dazzle.Logger;
 using Dazzle.Model;
@@ -21,33 +17,25 @@ using System.Diagnostics.Tracing;
 using System.IO;
 using System.Threading.Tasks;
 using Windows.Win32;
-using Config = Dazzle.BaseClassLibrary.Config;
-using ConnectionLeaseUtils = LaunchUtils.Utils.ConnectionLease;
 using System.Linq;
-using LaunchUtils.Utils;
 using Analytics;
 using System.Windows;
 using Dazzle.LaunchUtils.Utils;
 using Dazzle.Launcher.Contracts;
 using Dazzle.LaunchUtils.PersistentICA;
+using Dazzle.BaseClassLibrary.PersistentICA;
 using LaunchUtils;
-using LaunchUtils.Session;
 
 namespace Dazzle.Launcher
 {
     using CcmLaunchHandler = Dazzle.BaseClassLibrary.AADSSO.CcmLaunchHandler;
     using CWAHardwareSupportDetector = UtilityDotNet.CWAHelper;
     using ICALauncherType = Dazzle.LaunchUtils.ICALauncherType;
-    using IcaLaunchException = Dazzle.Launcher.Exceptions.IcaLaunchException;
-    using IcaLaunchExceptionReason = Dazzle.Launcher.Exceptions.IcaLaunchExceptionReason;
-    using IcaLaunchResult = Dazzle.Launcher.Models.IcaLaunchResult;
     using LaunchArgs = Dazzle.Launcher.Models.LaunchArgs;
     using LauncherContext = Dazzle.LaunchUtils.LauncherContext;
     using LauncherFactory = Dazzle.LaunchUtils.LauncherFactory;
-    using LaunchErrorHandler = Dazzle.Launcher.LaunchErrorHandler;
     using SessionLaunchAnalyticsProperties = Dazzle.BaseClassLibrary.SessionLaunchEvent.SessionLaunchAnalyticsProperties;
     using TraceKind = Dazzle.Logger.TraceKind;
-    using static Obrotro.Dazzle.UtilityQueueing.ICMQueueUtils;
 
     /// <summary>
     /// Entry point for Launch process.
@@ -734,17 +722,17 @@ namespace Dazzle.Launcher
                         Tracer.Launch.Error(ex, "Exception detail");
                         // An exception from the reconnect action is treated the same as a reported
                         // reconnect failure, so the normal launch can still go ahead.
-                        reconnectStatus = ReconnectStatus.FAILED_TO_RECONNECT;
+                        reconnectStatus = ReconnectStatus.SilentFailure;
                     }
 
                     // depending on result, continue launch or return
-                    if (reconnectStatus == ReconnectStatus.UI_COMPLETELY_HANDLED)
+                    if (reconnectStatus == ReconnectStatus.InteractiveError)
                     {
                         Tracer.Launch.Trace("Reconnect triggered abort");
                         shouldReturn = true;
                         launchResult = LaunchResult.FailedOther;
                     }
-                    else if (reconnectStatus == ReconnectStatus.CLIENT_EXTERNAL_TRIGGERED_CANCEL_LAUNCH)
+                    else if (reconnectStatus == ReconnectStatus.Cancel)
                     {
                         Tracer.Launch.Trace("Reconnect triggered abort");
                         shouldReturn = true;
@@ -753,7 +741,7 @@ namespace Dazzle.Launcher
                         LaunchUtility.ReconnectionInProgress = false;
                         launchResult = LaunchResult.Cancelled;
                     }
-                    else if (reconnectStatus == ReconnectStatus.APP_ALREADY_LAUNCHED)
+                    else if (reconnectStatus == ReconnectStatus.Success_AppFound)
                     {
                         Tracer.Launch.Trace("Reconnect found app. abort launch but treat as success");
                         // The app was found, so a success result is returned, but shouldReturn
@@ -761,7 +749,7 @@ namespace Dazzle.Launcher
                         // is in.
                         launchResult = LaunchResult.LaunchSuccess;
                     }
-                    if (reconnectStatus == ReconnectStatus.FAILED_TO_RECONNECT)
+                    if (reconnectStatus == ReconnectStatus.SilentFailure)
                     {
                         LaunchUtility.ReconnectionInProgress = false;
                     }

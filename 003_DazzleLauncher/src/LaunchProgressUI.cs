@@ -32,7 +32,7 @@ namespace Dazzle.Launcher
             
             // Name and icon are set only when exactly one installed app has this id. With zero or
             // several matches both stay null and the text shows no name.
-            var apps = Env.Installer.InstalledApps.Where(app => app.ObrotroId == obrotroId);
+            var apps = Install.Env.Installer.InstalledApps.Where(app => app.ObrotroId == obrotroId);
             if (apps.Count() == 1)
             {
                 var app = apps.First();

@@ -8,6 +8,7 @@ using LaunchUtils.Launcher;
 using System;
 
 using System.Collections.Generic;
+using SessionLaunchEvent = Dazzle.BaseClassLibrary.SessionLaunchEvent;
 
 #endregion
 

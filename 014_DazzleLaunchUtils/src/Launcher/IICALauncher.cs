@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dazzle.Model;
+using LaunchUtils.Launcher;
 
 namespace Dazzle.LaunchUtils.Launcher
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Dazzle.LaunchUtils
+namespace LaunchUtils.Launcher
 {
     /// <summary>
     /// What an ICA launcher needs to fetch the ICA file of a resource from its store.
