@@ -57,15 +57,15 @@ namespace Dazzle.Logger {
         }
 
         public void InfoWithAOT(string supportability, string message) {
-            this.Write("AO Info", supportability + message);
+            this.Write("AO Info", supportability + " " + message);
         }
 
         public void LogInfoWithAOT(string supportability, string message) {
-            this.Write("AO Info", supportability + message);
+            this.Write("AO Info", supportability + " " + message);
         }
 
         public void LogErrorWithAOT(string supportability, string message, Exception exception = null) {
-            this.Write("AO Error", supportability + message + (exception == null ? string.Empty : ": " + exception));
+            this.Write("AO Error", supportability + " " + message + (exception == null ? string.Empty : ": " + exception));
         }
 
         public void AOLogImportantInfo(string format, params object[] args) {
@@ -94,6 +94,21 @@ namespace Dazzle.Logger {
 
         public void AOLogUserActivityFatal(string format, params object[] args) {
             this.Write("AO Activity Fatal", format, args);
+        }
+
+        public IDisposable Block(TraceKind kind, string format, params object[] args) {
+            return new TraceBlock(this, kind + " " + Format(format, args));
+        }
+
+        public void NetworkError(Exception exception, string format, params object[] args) {
+            this.Write("Network Error", Format(format, args) + ": " + exception?.Message);
+        }
+
+        /// <summary>
+        ///     Writes an XML document, e.g. a state dump, under a title.
+        /// </summary>
+        public void Trace(TraceKind kind, System.Xml.XmlDocument document, string title) {
+            this.Write(kind.ToString(), "{0}: {1}", title, document?.OuterXml);
         }
 
         private static string Format(string format, object[] args) {
