@@ -77,7 +77,8 @@ namespace BrowserLauncher.WorkspaceBrowser
         SetStoreOIDCTokenToCWA = 27,
         IcaLaunch = 28,
         GetSecondaryDSAuthToken = 29,
-        SetSecondaryDSAuthToken = 30
+        SetSecondaryDSAuthToken = 30,
+        NetworkChange = 31
     }
 
     public class ClientHelloRequestMessage : BrowserMessage

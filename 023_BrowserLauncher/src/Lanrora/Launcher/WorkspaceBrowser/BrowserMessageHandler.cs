@@ -1,6 +1,6 @@
 using AuthmanLite;
 using AccountConfigLib;
-using Lanrora.BaseClassLibrary.Network;
+using Dazzle.BaseClassLibrary.Network;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +17,11 @@ namespace Lanrora.Launcher.WorkspaceBrowser
     using System.IO;
     using global::BrowserLauncher.WorkspaceBrowser;
     using BrowserLauncherHelper;
-    using Lanrora;
-    using Lanrora.BaseClassLibrary;
-    using Lanrora.BrowserLauncher;
-    using Lanrora.Logger;
-    using Lanrora.Model;
+    using Dazzle;
+    using BaseClassLibrary = Dazzle.BaseClassLibrary;
+    using GalretiaBrowserHelper = Dazzle.BrowserLauncher.CtxBrowserHelper;
+    using Dazzle.Logger;
+    using Dazzle.Model;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
