@@ -22,7 +22,7 @@ namespace SentryCrashReportingHelper.Tests
     {
         private const string ModulesKey = @"Software\Obrotro\Receiver\Modules\FeatureFlagHelper.dll";
         private const string FeatureKey = @"SOFTWARE\Obrotro\Receiver\Feature";
-        private const string Flag = "SentryCrashReportingEnabled";
+        private const string Flag = "isSentryCrashReportingEnabled";
 
         private readonly HttpListener listener = new HttpListener();
         private readonly List<string> bodies = new List<string>();
@@ -32,7 +32,7 @@ namespace SentryCrashReportingHelper.Tests
         {
             using (RegistryKey modules = Registry.LocalMachine.CreateSubKey(ModulesKey))
             {
-                string module = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FeatureFlagHelper.so");
+                string module = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libFeatureFlagHelper.so");
                 foreach (string architecture in new[] { "X64", "ARM64", "X86" })
                 {
                     modules.SetValue(architecture, module);
