@@ -142,8 +142,7 @@ namespace Dazzle.BrowserLauncher
                     acrValues = provider.GetProperty(Config.propertyAcrValues),
                     promptLoginEnabled = promptLogin,
                     storeType = provider.IsCloudAccount() == true ? "cloud" : "onprem",
-                    storeName = provider.FriendlyName,
-                    defaultGatewayLocation = provider.GatewayURL
+                    storeName = provider.FriendlyName
                 };
             }
 
@@ -336,7 +335,6 @@ namespace Dazzle.BrowserLauncher
                 ServiceRecordId = provider?.ServiceRecordId,
                 CustomerId = provider?.GetProperty(Config.propertyCustomerId),
                 IsCloudAccount = provider?.IsCloudAccount() == true,
-                OnPremGatewayUrl = provider?.GatewayURL,
                 LaunchMode = LaunchModeType.NonSeamless,
                 TransactionId = Guid.NewGuid().ToString(),
                 ReachabilityMode = provider?.ConfigURL == null ? StoreReachability.Unknown : (StoreReachability)GetReachabilityStatusForStore(provider.ConfigURL)
