@@ -74,6 +74,9 @@ namespace Dazzle.Model
         ON_PREM,
         // CLOUD is also known as "web store" or "STF Provider", or "Workspace"
         CLOUD,
+        // The store types as the store flow (the page, the workspace browser) sends them.
+        StoreFlowEnumLib_ONPREM = ON_PREM,
+        StoreFlowEnumLib_CLOUD = CLOUD,
     }
 
     /// <summary>
@@ -232,6 +235,11 @@ namespace Dazzle.Model
 		void SetDisabledByGACS(bool value);
 
 		bool GetDisabledByGACS();
+
+		/// <summary>
+		/// The store's handle on the configuration (GACS) client.
+		/// </summary>
+		MeldeTo.CLI.IGacsClientHandleCLI GacsClientHandle { get; set; }
 
 		void SetTotalLeaseSyncTriggerCount(int count);
 

@@ -20,5 +20,23 @@ namespace UtilityDotNet
         /// The first-time-use address kept for the store's service record.
         /// </summary>
         public string FtuUrl { get; set; }
+
+        // Values the account module (018) reads: sign-in domain, configuration (GACS) endpoints
+        // and flags, and the session recording endpoints.
+        public string authDomain { get; set; }
+
+        public string cloudAccount { get; set; }
+
+        public string customerId { get; set; }
+
+        public string PublicGACSEndpoint { get; set; }
+
+        public string PrivateGACSEndpoint { get; set; }
+
+        public string requiresClientAuthentication { get; set; }
+
+        public string SessionRecordingPolicy { get; set; }
+
+        public string SessionRecordingCloudEndpointsService { get; set; }
     }
 }

@@ -38,6 +38,7 @@ namespace Dazzle
 
         // Sign-in (AuthmanLite).
         public static bool AuthmanLiteSupported => ReadBool("AuthmanLiteSupported", true);
+        public static bool SelfServiceMode => ReadBool("SelfServiceMode", true);
         public static bool ConfigAccountFromSelfService => ReadBool("ConfigAccountFromSelfService", true);
         public static bool StoreAuthenticationTokens => ReadBool("StoreAuthenticationTokens", true);
         public static bool WebLogoffUrlSupport => ReadBool("WebLogoffUrlSupport", true);

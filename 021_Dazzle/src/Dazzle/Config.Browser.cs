@@ -10,7 +10,6 @@ namespace Dazzle
     public static partial class Config
     {
         // Names of the store properties (IProvider.GetProperty) the browser's store data reads.
-        public const string propertyAuthDomain = "AuthDomain"; // TEMP until launch merges
         public const string propertyCustomerId = "CustomerId";
         public const string propertyOidcConfiguration = "OidcConfiguration";
         public const string propertyAcrValues = "AcrValues";
