@@ -35,7 +35,7 @@ namespace Dazzle.Launcher
 
             // Missing software returns at once, before any logging, launch attempt or storebrowse
             // analytics.
-            if (launchHelper.CheckForMissingSoftware() == LaunchResult.LaunchMissingSoftware)
+            if (launchHelper.CheckForMissingSoftware() == LaunchResult.MissingPendingSoftware)
                 return LaunchResult.LaunchMissingSoftware;
 
             var transactionId = launchArgs.LaunchContext.TransactionId;

@@ -41,11 +41,13 @@ namespace Dazzle.Launcher
 
         #region Internal Methods
         /// <summary>
-        /// A null store yields ResourceUnavailable without any launch attempt.
+        /// A null store yields ResourceUnavailable without any launch attempt. Otherwise the launch
+        /// runs through the extended overload with the program's launch mode (the progress UI's
+        /// launch box functions), reconnect action and lease expiry action.
         /// </summary>
         internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, LaunchContext launchContext, IResource? optResource, LaunchProgressUI launchProgressUI, uint launchId, LaunchHelper launchHelper, ICLInfo? clInfo = null, string? iconPath = null, string storeBrowseCmd = "")
         {
-            return (store is null) ? LaunchResult.ResourceUnavailable : DoLaunch(store, state, launchContext, optResource, launchProgressUI, launchId, launchHelper, clInfo, iconPath);
+            return (store is null) ? LaunchResult.ResourceUnavailable : DoLaunch(store, state, new Launcher.LaunchMode(Analytics.CtxAnalytics.GetAnalytics(), launchHelper, LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox, LaunchProgressUI.CloseLaunchBox, LaunchProgressUI.NotifyLaunchError, LaunchProgressUI.SetLaunchErrorCode, LaunchProgressUI.AddBreadCrumb, LaunchProgressUI.Cancel), launchContext, Program.Reconnect, Program.PostCLExpired, optResource!, launchProgressUI, launchId, launchHelper, clInfo, iconPath, storeBrowseCmd);
         }
 
         internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, ILaunchMode mode, LaunchContext launchContext, Program.ReconnectAction icaReconnectAction, System.Action<IProvider>? postCLExpired, IResource optResource, LaunchProgressUI launchProgressUI, uint launchId, LaunchHelper launchHelper, ICLInfo? clInfo = null, string? iconPath = null, string storeBrowseCmd = "", bool LaunchICAOnly = false, System.Action? ResumeICALaunch = null)

@@ -14,7 +14,7 @@ namespace Dazzle
     /// The program's start: creates the global state and one provider per store configured under
     /// Software\Obrotro\Dazzle\Sites, then runs the job its command line names.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         /// <summary>
         /// How the launcher asks a store to reconnect the user's sessions before a launch.
@@ -34,7 +34,8 @@ namespace Dazzle
             "Dazzle [-refresh]                      refresh every store's resources and list them\n" +
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
-            "       -delete <store>                 delete a store";
+            "       -delete <store>                 delete a store\n" +
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
 
         public static int Main(string[] args)
         {
@@ -54,6 +55,8 @@ namespace Dazzle
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
                         return Delete(state, args[1]);
+                    case LaunchSwitch when args.Length >= 3:
+                        return LaunchCommand(state, args);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
