@@ -71,6 +71,11 @@ namespace Dazzle.DeliveryServicesClient
                 throw new CommsError(url, "The store refused the sign-in for " + url, CredentialsFailure.CanAuthenticate);
             }
 
+            if (response.Status == HttpStatusCode.NotFound)
+            {
+                throw new CommsError(url, "The store has no " + url, CredentialsFailure.None, ErrorType.ResourceNotFound);
+            }
+
             if (response.Status != HttpStatusCode.OK)
             {
                 throw new CommsError(url, "The store answered " + (int)response.Status + " for " + url);
