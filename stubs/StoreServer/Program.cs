@@ -5,6 +5,8 @@
 //   GET /stores/<store>/resources/<id>/launch/ica  -> the resource's ICA file
 //   GET /stores/<store>/config.xml                 -> the store's PNAgent config.xml (its logon
 //                                                     methods), read without signing in
+//   GET /stores/<store>/ngs/cookie                 -> sets the NGS session cookie of the signed-in
+//                                                     user (NGSSESSION, derived from the user's token)
 // Requests without an Authorization header (given by the AuthManager stand-in) get 401.
 // Usage: mono StoreServer.exe [--port 18080] [--data <folder>]
 using System;
@@ -63,7 +65,8 @@ namespace StoreServer
             Console.WriteLine("{0} {1}", context.Request.HttpMethod, path);
 
             bool config = parts.Length == 3 && parts[2] == "config.xml";
-            if (parts.Length < 3 || parts[0] != "stores" || (parts[2] != "resources" && !config) || !IsSafeName(parts[1]))
+            bool ngs = parts.Length == 4 && parts[2] == "ngs" && parts[3] == "cookie";
+            if (parts.Length < 3 || parts[0] != "stores" || (parts[2] != "resources" && !config && !ngs) || !IsSafeName(parts[1]))
             {
                 response.StatusCode = 404;
                 return;
@@ -73,6 +76,18 @@ namespace StoreServer
             {
                 response.StatusCode = 401;
                 response.AddHeader("WWW-Authenticate", "Bearer");
+                return;
+            }
+
+            if (ngs)
+            {
+                using (var sha = System.Security.Cryptography.SHA256.Create())
+                {
+                    byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(parts[1] + "|" + context.Request.Headers["Authorization"]));
+                    response.AddHeader("Set-Cookie", "NGSSESSION=" + BitConverter.ToString(hash, 0, 16).Replace("-", "") + "; Path=/; HttpOnly");
+                }
+
+                response.StatusCode = 200;
                 return;
             }
 

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using AuthmanLite;
 using BrowserLauncher.WorkspaceBrowser;
 using BrowserLauncherHelper;
@@ -23,8 +20,12 @@ namespace Dazzle.BrowserLauncher
     /// over the channel, answers the browser's requests that need no store state of the handler
     /// (store data, cookies, certificate checks, files), and runs the version handshake.
     /// </summary>
-    public static class CtxBrowserHelper
+    public class CtxBrowserHelper
     {
+        protected CtxBrowserHelper()
+        {
+        }
+
         /// <summary>
         /// The channel the browser is connected to; set by the program's start.
         /// </summary>
@@ -35,7 +36,10 @@ namespace Dazzle.BrowserLauncher
         /// </summary>
         public static IGlobalState State { get; set; }
 
-        private static void Send(object message)
+        /// <summary>
+        /// Sends a message object as JSON, or a string as it is.
+        /// </summary>
+        public static void Send(object message)
         {
             string json = message as string ?? JsonConvert.SerializeObject(message);
             if (Channel == null)
@@ -186,85 +190,6 @@ namespace Dazzle.BrowserLauncher
         public static bool AllowSetForegroundWindow(int processId)
         {
             return Environment.OSVersion.Platform != PlatformID.Win32NT || NativeAllowSetForegroundWindow(processId);
-        }
-
-        /// <summary>
-        /// ValidatePublicCertChain: whether the certificate chain the browser sends builds.
-        /// </summary>
-        public static void SendValidatePublicCertChainResponse(string message)
-        {
-            var request = JsonConvert.DeserializeObject<BrowserRequestMessage<ValidateCertChainPayload>>(message);
-            string error = ValidateChain(request.payload, out _);
-            SendResponseMessage<JObject>(MessageToBrowser.GenericResponse, error == null, request.requestId, error);
-        }
-
-        /// <summary>
-        /// ValidateConfigSettings: whether the settings document is signed by the leaf of a chain
-        /// that builds.
-        /// </summary>
-        public static void SendValidateConfigSettingsResponse(string message)
-        {
-            SendSignedPayloadResponse(message);
-        }
-
-        /// <summary>
-        /// ValidateCertChainAndPayload: whether the chain builds and its leaf signed the payload.
-        /// </summary>
-        public static void SendValidateCertChainAndPayloadResponse(string message)
-        {
-            SendSignedPayloadResponse(message);
-        }
-
-        private static void SendSignedPayloadResponse(string message)
-        {
-            var request = JsonConvert.DeserializeObject<BrowserRequestMessage<ValidateCertChainPayload>>(message);
-            string error = ValidateChain(request.payload, out X509Certificate2 leaf);
-            if (error == null)
-            {
-                error = VerifySignature(leaf, request.payload.Payload, request.payload.Signature);
-            }
-
-            SendResponseMessage<JObject>(MessageToBrowser.GenericResponse, error == null, request.requestId, error);
-        }
-
-        /// <summary>
-        /// Null when the chain (base64 DER, leaf first) builds; otherwise why not.
-        /// </summary>
-        private static string ValidateChain(ValidateCertChainPayload payload, out X509Certificate2 leaf)
-        {
-            leaf = null;
-            if (payload?.CertChain == null || payload.CertChain.Count == 0)
-            {
-                return "No certificate chain";
-            }
-
-            List<X509Certificate2> certificates = payload.CertChain.Select(c => new X509Certificate2(Convert.FromBase64String(c))).ToList();
-            leaf = certificates[0];
-            using (var chain = new X509Chain())
-            {
-                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                chain.ChainPolicy.ExtraStore.AddRange(certificates.Skip(1).ToArray());
-                if (chain.Build(leaf))
-                {
-                    return null;
-                }
-
-                return string.Join("; ", chain.ChainStatus.Select(s => s.StatusInformation.Trim()));
-            }
-        }
-
-        private static string VerifySignature(X509Certificate2 leaf, string payload, string signature)
-        {
-            if (payload == null || string.IsNullOrEmpty(signature))
-            {
-                return "No signed payload";
-            }
-
-            using (RSA rsa = leaf.GetRSAPublicKey())
-            {
-                bool valid = rsa != null && rsa.VerifyData(Encoding.UTF8.GetBytes(payload), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                return valid ? null : "The payload's signature does not match the certificate";
-            }
         }
 
         /// <summary>

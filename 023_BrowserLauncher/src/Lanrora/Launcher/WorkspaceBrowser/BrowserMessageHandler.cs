@@ -19,7 +19,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser
     using BrowserLauncherHelper;
     using Dazzle;
     using BaseClassLibrary = Dazzle.BaseClassLibrary;
-    using GalretiaBrowserHelper = Dazzle.BrowserLauncher.CtxBrowserHelper;
+    using Dazzle.BrowserLauncher;
     using Dazzle.Logger;
     using Dazzle.Model;
     using Newtonsoft.Json;
