@@ -154,26 +154,31 @@ namespace Dazzle.BrowserLauncher
         }
 
         /// <summary>
-        /// NGS cookie of a cloud store: from the store's NGS endpoint for its customer under its
+        /// NGS cookie of a cloud store: from the NGS endpoint of the store's customer under its
         /// authentication domain.
         /// </summary>
         public static string GetNgsCookieFromEndPoints(IProvider provider, bool allowCredUi, string authDomain, string customerId, bool isSilentLogin)
         {
             string scheme = provider.GetStoreURL()?.Scheme ?? Uri.UriSchemeHttps;
-            string ngsEndPointUrl = scheme + "://" + authDomain + "/" + Uri.EscapeDataString(customerId) + "/ngs/cookie";
+            string ngsEndPointUrl = NgsEndPoint(scheme + "://" + authDomain + "/" + Uri.EscapeDataString(customerId));
             Tracer.CEB.Trace("Fetching NGS cookie of {0} from {1}", provider.ConfigURL, ngsEndPointUrl);
             return provider.GetNgsCookieFromEndPoints(allowCredUi, ngsEndPointUrl, isSilentLogin, provider.ConfigURL);
         }
 
         /// <summary>
-        /// NGS cookie of an on-premises store: from its default logon point (gateway), else from
-        /// the store's cookies URL.
+        /// NGS cookie of an on-premises store: from the NGS endpoint under its default logon point
+        /// (gateway), else under the store's cookies URL.
         /// </summary>
         public static string GetNGSCookieForOnPremStore(string logonPoint, IProvider provider)
         {
-            string ngsEndPointUrl = string.IsNullOrEmpty(logonPoint) ? provider.GetCookiesUrl() : logonPoint;
+            string ngsEndPointUrl = NgsEndPoint(string.IsNullOrEmpty(logonPoint) ? provider.GetCookiesUrl() : logonPoint);
             Tracer.CEB.Trace("Fetching NGS cookie of {0} from {1}", provider.ConfigURL, ngsEndPointUrl);
             return provider.GetNgsCookieFromEndPoints(true, ngsEndPointUrl, false, provider.ConfigURL);
+        }
+
+        private static string NgsEndPoint(string baseUrl)
+        {
+            return baseUrl.TrimEnd('/') + "/ngs/cookie";
         }
 
         public static StoreReachabilityMode GetReachabilityStatusForStore(string storeUrl)
