@@ -12,6 +12,7 @@ namespace AccountConfig
     {
         public string Id;
         public AccountConfigCallbackResponse AccountsString;
+        public Action<string, string> Callback;
     }
 
     public class AddAccountWithoutUIErrorEventArgs : EventArgs
@@ -29,6 +30,10 @@ namespace AccountConfig
         public string Digest;
         public string FTUUrl;
         public Action<string, string> Callback;
+        public GacsSettingsEndPoints GACSSettingsEndpointsJson;
+        public string ConfiguredByAdmin;
+        public string GACSStoreAllowType;
+        public bool AllowCredUi;
     }
 
     public class AddNewCustomPortalProviderEventArgs : EventArgs
@@ -37,6 +42,11 @@ namespace AccountConfig
         public string Url;
         public AccountConfigCallbackResponse CallbackResponse;
         public GacsSettingsEndPoints gacsSettingsEndPoints;
+        public string FTUUrl;
+        public string configuredByAdmin;
+        public bool isSelected;
+        public string GACSStoreAllowType;
+        public string storeID;
     }
 
     public class AddNewOnPremProviderEventArgs : EventArgs
@@ -48,6 +58,9 @@ namespace AccountConfig
         public string StoreType;
         public string FtuUrl;
         public Action<string, string> Callback;
+        public bool AllowCredUi;
+        public GacsSettingsEndPoints GACSSettingsEndpoints;
+        public string GACSStoreAllowType;
     }
 
     public class GetRefreshDiscoveryDocEventArgs : EventArgs
@@ -115,6 +128,8 @@ namespace AccountConfig
         public string storeName;
         public string description;
         public string ctxAccountId;
+        public string storeURL;
+        public string ftuURL;
 
         public Account()
         {

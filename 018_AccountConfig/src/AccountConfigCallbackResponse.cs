@@ -21,7 +21,7 @@ namespace AccountConfig
     public class AccountConfigCallbackResponse
     {
         public ResponseStatusEnum status { get; set; }
-        public object payload { get; set; }
+        public dynamic payload { get; set; }
 
         /// <summary>
         /// Always sets Failure; the inner payload always carries a "commonName" entry, an empty

@@ -5,13 +5,11 @@ using Accounts;
 using Dazzle;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Shims;
-using Dazzle.BaseClassLibrary.Utils;
 using Dazzle.BaseClassLibrary.Win32;
 using Dazzle.Browsers;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Dazzle.Model.WebToNativeMigration;
-using Dazzle.Utities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SentryCrashReportingHelper;
@@ -74,6 +72,9 @@ namespace AccountConfig
         public List<string> PreservedRequestId { get { return _preservedRequestID; } set { _preservedRequestID = value; } }
 
         public static IntPtr WpfWindowHandle { get; private set; }
+
+        /// <summary>The GACS client that the settings fetch uses.</summary>
+        public static LibGacsClientService.Net.IGacsClientService GacsClient => LibGacsClientService.Net.GacsClientService.SharedService();
 
         public static void ConfigureNewAccountWithoutUI(string configUrl, String serviceRecordId = null, bool isDiscoveredByEmail = false, String sourceAddress = "", string configuredByAdmin = "false", bool allowCredUi = true)
         {

@@ -17,7 +17,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Shared;
 using UpdaterServiceUtility.Models;
-using Utility;
 using UtilityDotNet;
 using Tracer = Dazzle.Logger.Tracer;
 using WebClient = System.Net.WebClient;
@@ -117,7 +116,7 @@ namespace AccountConfig
                 string gatewayUrl = ConfigUtils.GetDefaultLogonPointBySrIdFromRegistry(loginInfo.serviceRecordId);
                 if (provider != null && provider.GetWebCookies(false))
                 {
-                    AuthManager.CreateConnection().GetSessionCookie(gatewayUrl, out ngsCookie);
+                    AuthManager.CreateConnection().GetSessionCookie(gatewayUrl, ref ngsCookie);
                 }
 
                 authInfo.NgsCookie = ngsCookie;

@@ -15,6 +15,21 @@ namespace AccountConfig
         /// </summary>
         [JsonProperty("gacsSettingsEndPoints")]
         public GacsSettingsEndPoints gacsSettingsEndPoints;
+        
+        [JsonProperty("userInput")]
+        public string userInput;
+        
+        [JsonProperty("storeID")]
+        public string storeID;
+        
+        [JsonProperty("gacsStoreAllowType")]
+        public string gacsStoreAllowType;
+        
+        [JsonProperty("configuredByAdmin")]
+        public string configuredByAdmin;
+        
+        [JsonProperty("gacsDiscoveryInfo")]
+        public GacsDiscoveryModel GacsDiscoveryInfo;
     }
 
     /// <summary>
@@ -47,6 +62,9 @@ namespace AccountConfig
         [JsonProperty("type")]
         public string type;
 
+        
+        [JsonProperty("gacsStoreAllowType")]
+        public string gacsStoreAllowType;
     }
 
     /// <summary>
@@ -111,5 +129,7 @@ namespace AccountConfig
         public bool isDiscoveredByEmail;
         public string sourceAddress;
         public string configuredByAdmin;
+        public bool allowCredUi;
+        public string storeID;
     }
 }

@@ -98,7 +98,7 @@ namespace AccountConfig
                 {
                     // The enrollment runs on the thread pool so registration returns at once. Its
                     // exceptions are not caught by this method's catch block.
-                    Task.Run(() => AccountConfig.GACS.CommonFlow.GacsCommonFlow.EnrollAllStoresAndRegisterObservers(reconcileCwaShare: false));
+                    Task.Run(() => AccountConfig.GACS.CommonFlow.GacsCommonFlow.EnrollAllStoresAndRegisterObservers());
                 }
 
                 Tracer.GACS.Trace("Gacs handler events bound successfully.");
@@ -127,7 +127,7 @@ namespace AccountConfig
                     Tracer.GACS.Trace("FetchSettingsAndStartTimers: new common GACS library flow — running startup enroll/reconcile + force refresh instead of legacy timers.");
                     // Under the common flow this runs in place of the legacy timers. It reconciles
                     // the shared settings, while the call in Register does not.
-                    AccountConfig.GACS.CommonFlow.GacsCommonFlow.EnrollAllStoresAndRegisterObservers(reconcileCwaShare: true);
+                    AccountConfig.GACS.CommonFlow.GacsCommonFlow.EnrollAllStoresAndRegisterObservers(forceRefresh: true);
                     return;
                 }
 
@@ -534,12 +534,12 @@ namespace AccountConfig
                             }
 
                             switch (AccountConfig.GACS.CommonFlow.GacsCommonDecisions.DecideStoreAddAction(
-                                clientHandleToUse, providerPresent: provider != null, newStoreInfoPresent: !string.IsNullOrWhiteSpace(newStoreInfo?.serviceRecordId)))
+                                clientHandleToUse, addedProviderExists: provider != null, addedStoreHasServiceRecordId: !string.IsNullOrWhiteSpace(newStoreInfo?.serviceRecordId)))
                             {
                                 case AccountConfig.GACS.CommonFlow.StoreAddAction.FetchPublicDocument:
                                     Tracer.GACS.Trace($"Using new GACS AsyncFetchPublicDocument API with clientHandle: {clientHandleToUse} for srId ({eventArgs.serviceRecordId}).");
                                     AccountConfig.GACS.CommonFlow.GacsConfigLifecycle.TryFetchPublicDocumentWithGacsClient(
-                                        clientHandleToUse, newStoreInfo, provider, force: true);
+                                        clientHandleToUse, newStoreInfo, provider);
                                     break;
                                 case AccountConfig.GACS.CommonFlow.StoreAddAction.Enroll:
                                     AccountConfig.GACS.CommonFlow.GacsConfigLifecycle.EnrollStoreAndRegisterObserver(provider);
@@ -984,7 +984,7 @@ namespace AccountConfig
             {
                 // The user SID comes from the store that the helper reports as the GACS store, and
                 // falls back to an empty string.
-                string userSid = providers.FirstOrDefault(p => p.ServiceRecordId == cwaHelper.GetGacsStoreInfo()?.serviceRecordId)?.GetUserInfo()?.UserSID ?? string.Empty;
+                string userSid = providers.FirstOrDefault(p => p.ServiceRecordId == cwaHelper.GetGacsStoreInfo()?.serviceRecordId)?.GetUserInfo(false)?.UserSID ?? string.Empty;
                 LoginInfo loginInfo = new LoginInfo
                 {
                     configUrl = gacsStoreInfo.configUrl,
@@ -1001,7 +1001,7 @@ namespace AccountConfig
                 // blank token means no post-auth request is sent.
                 string secondaryToken = isCloudStore
                     ? AuthHelper.GetSecondaryTokenForCloud(providers, loginInfo, transactionId)
-                    : AuthHelper.GetSecondaryTokenForOnPremUsingGacsEndpoint(providers, loginInfo, transactionId);
+                    : AuthHelper.GetSecondaryTokenForOnPremUsingGacsEndpoint(providers, loginInfo, transactionId, false);
 
                 if (!string.IsNullOrWhiteSpace(secondaryToken))
                 {

@@ -1,12 +1,10 @@
 using Dazzle;
-using Dazzle.Common;
 using Dazzle.Logger;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using MeldeTo.CLI;
-using MeldeTo.CLI.Utils;
 using System.Security.Principal;
 using CtxUtils.CLI;
 using UtilityDotNet;

@@ -4,6 +4,7 @@ using Dazzle.Logger;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 using System.Globalization;
 using System.Runtime.Versioning;
 using UpdaterServiceUtility.Models;

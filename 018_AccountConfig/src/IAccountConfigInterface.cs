@@ -7,8 +7,6 @@ namespace AccountConfig
     using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
     using Dazzle.Model;
     using System;
-    using UWPObrotro.AuthManagerLib;
-    using UWPObrotro.PerformanceLogger;
 
     /// <remarks>
     /// Represents a representation of authentication flow. This includes javascript and C# (native code).

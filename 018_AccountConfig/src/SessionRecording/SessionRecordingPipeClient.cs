@@ -155,7 +155,7 @@ namespace AccountConfig.SessionRecording
                         continue;
                     }
 
-                    var messageLength = BitConverter.ToInt32(messagePrefixLength);
+                    var messageLength = BitConverter.ToInt32(messagePrefixLength, 0);
                     // Non-positive lengths can't frame a message, so the connection is stopped.
                     if (messageLength <= 0)
                     {

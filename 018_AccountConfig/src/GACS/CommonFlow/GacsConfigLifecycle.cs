@@ -5,16 +5,13 @@ using CtxNetworking.CLI;
 using CtxUtils.CLI;
 using Dazzle;
 using Dazzle.BaseClassLibrary.Utility;
-using Dazzle.ConfigUtility;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.Logger;
 using Dazzle.Model;
-using Dazzle.Utils;
 using LibGacsClientService.Net;
 using Newtonsoft.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using Gacs.Enums;
 using UtilityDotNet;
 
 

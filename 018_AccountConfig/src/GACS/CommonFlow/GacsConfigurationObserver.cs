@@ -4,15 +4,11 @@ namespace AccountConfig.GACS.CommonFlow
     using System.Runtime.Versioning;
     using AccountConfig.SessionRecording;
     using MeldeTo.CLI;
-    using MeldeTo.CLI.Backend.Config;
-    using MeldeTo.CLI.Backend.Guts.Callbacks;
-    using MeldeTo.CLI.Models.Guts;
     using CtxUtils.CLI;
     using Dazzle;
     using Dazzle.Logger;
     using Dazzle.Model;
     using LibGacsClientService.Net;
-    using UWPObrotro.PerformanceLogger;
 
     /// <summary>
     /// Gacs backend observer implementation.

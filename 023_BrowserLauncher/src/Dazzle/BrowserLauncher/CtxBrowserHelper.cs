@@ -35,6 +35,17 @@ namespace Dazzle.BrowserLauncher
         /// </summary>
         public static IGlobalState State { get; set; }
 
+        /// <summary>
+        /// Whether an account addition ({"storeUrl": ...}) may go on: not when the program already
+        /// has a store at that address.
+        /// </summary>
+        public static bool CanAccountAdditionProceed(string paramsJson)
+        {
+            string storeUrl = (string)JObject.Parse(paramsJson)["storeUrl"];
+            bool exists = State?.Providers?.Any(p => string.Equals(p.ConfigURL?.TrimEnd('/'), storeUrl?.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)) ?? false;
+            return !exists;
+        }
+
         private static void Send(object message)
         {
             string json = message as string ?? JsonConvert.SerializeObject(message);
