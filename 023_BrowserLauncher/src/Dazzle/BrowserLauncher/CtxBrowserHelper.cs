@@ -37,6 +37,17 @@ namespace Dazzle.BrowserLauncher
         public static IGlobalState State { get; set; }
 
         /// <summary>
+        /// Whether an account addition ({"storeUrl": ...}) may go on: not when the program already
+        /// has a store at that address.
+        /// </summary>
+        public static bool CanAccountAdditionProceed(string paramsJson)
+        {
+            string storeUrl = (string)JObject.Parse(paramsJson)["storeUrl"];
+            bool exists = State?.Providers?.Any(p => string.Equals(p.ConfigURL?.TrimEnd('/'), storeUrl?.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)) ?? false;
+            return !exists;
+        }
+
+        /// <summary>
         /// Sends a message object as JSON, or a string as it is.
         /// </summary>
         public static void Send(object message)
