@@ -35,7 +35,8 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
-            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
+            "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends";
 
         public static int Main(string[] args)
         {
@@ -57,6 +58,8 @@ namespace Dazzle
                         return Delete(state, args[1]);
                     case LaunchSwitch when args.Length >= 3:
                         return LaunchCommand(state, args);
+                    case "-browserchannel":
+                        return BrowserChannel.Serve(state, args.Length > 1 ? int.Parse(args[1]) : Config.EnterpriseBrowserPort);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

@@ -1,5 +1,6 @@
 using AuthmanLite;
 using AccountConfigLib;
+using GetAccountsEventArgs = AccountConfig.GetAccountsEventArgs;
 using Dazzle.BaseClassLibrary.Network;
 using System;
 using System.Collections.Generic;
