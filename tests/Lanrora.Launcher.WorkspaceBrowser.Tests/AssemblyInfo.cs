@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests share the registry (stores, settings) and the browser helper's channel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
