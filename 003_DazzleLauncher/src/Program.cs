@@ -34,7 +34,8 @@ namespace Dazzle
             "Dazzle [-refresh]                      refresh every store's resources and list them\n" +
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
-            "       -delete <store>                 delete a store";
+            "       -delete <store>                 delete a store\n" +
+            "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
         {
@@ -54,6 +55,8 @@ namespace Dazzle
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
                         return Delete(state, args[1]);
+                    case "-page":
+                        return AccountHost.RunPage(state, Console.In);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

@@ -17,7 +17,7 @@ namespace Dazzle.ResourceProvider
     /// the store's server (signed in through AuthManager) and are kept in the disk cache, and its
     /// ICA files are fetched from the server for launches.
     /// </summary>
-    public class StoreProvider : ProviderBase, IICAProvider
+    public partial class StoreProvider : ProviderBase, IICAProvider
     {
         /// <summary>
         /// Version written into the disk cache; a cache of another version is not read.

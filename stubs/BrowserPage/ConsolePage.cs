@@ -2,7 +2,7 @@
 // Each input line is one script call "object.method(json args)"; it invokes the object the
 // program registered under that name (SetJavaScriptObjectRepository) and prints its result.
 // Each call that native code makes into the page is printed as "<view>> function(json args)".
-// Navigations to http(s) URLs are fetched (redirects followed one by one), so a server can
+// A line "wait <ms>" makes the page idle that long. Navigations to http(s) URLs are fetched (redirects followed one by one), so a server can
 // redirect the page; any other URL is only printed.
 using System;
 using System.Collections.Concurrent;
@@ -152,6 +152,13 @@ namespace Stubs.BrowserPage
             {
                 if (string.IsNullOrWhiteSpace(line) || line.TrimStart().StartsWith("#"))
                 {
+                    continue;
+                }
+                // "wait <ms>": the page idles, so that native work started by earlier calls can
+                // answer before the next line (or before the input ends).
+                if (line.StartsWith("wait ") && int.TryParse(line.Substring(5).Trim(), out int ms))
+                {
+                    System.Threading.Thread.Sleep(ms);
                     continue;
                 }
                 try

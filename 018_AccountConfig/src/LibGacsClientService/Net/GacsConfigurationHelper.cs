@@ -14,14 +14,13 @@ namespace LibGacsClientService.Net
     public static class GacsConfigurationHelper
     {
         public const string KeyPath = @"Software\Obrotro\GACS";
-        public const string DefaultServiceUrl = "http://127.0.0.1:18090/";
-
+        /// <summary>The configuration service's address (value ServiceUrl); null when none is set.</summary>
         public static string ServiceUrl
         {
             get
             {
                 var url = ReadSetting("ServiceUrl");
-                return string.IsNullOrWhiteSpace(url) ? DefaultServiceUrl : url.TrimEnd('/') + "/";
+                return string.IsNullOrWhiteSpace(url) ? null : url.TrimEnd('/') + "/";
             }
         }
 
