@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using BrowserLauncher.WorkspaceBrowser;
 using BrowserLauncherHelper;
@@ -7,6 +8,7 @@ using Dazzle.Logger;
 using Dazzle.Model;
 using Lanrora.Launcher.WorkspaceBrowser;
 using Newtonsoft.Json.Linq;
+using Stubs.BrowserPage;
 
 namespace Dazzle
 {
@@ -68,16 +70,16 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// Serves the browser until standard input ends.
+        /// The -browserchannel job: the program's account side (as the -page job starts it, its
+        /// page reading script calls from input) with the browser channel open, until input ends.
         /// </summary>
         public static int Serve(GlobalState state, int port)
         {
+            using (var host = new AccountHost(state, Path.Combine(Path.GetTempPath(), "Dazzle.WebView")))
             using (BrowserChannel channel = Open(state, port))
             {
                 Console.WriteLine("Enterprise Browser channel on 127.0.0.1:{0}", channel.Server.Port);
-                while (Console.In.ReadLine() != null)
-                {
-                }
+                ConsolePage.Instance.Run(Console.In);
             }
 
             return 0;

@@ -21,14 +21,6 @@ namespace Dazzle.ResourceProvider
             return Get(name) ?? string.Empty;
         }
 
-        /// <summary>
-        /// Value isCloudAccount; null when the store does not say.
-        /// </summary>
-        public override bool? IsCloudAccount()
-        {
-            return GetBool("isCloudAccount");
-        }
-
         public override Uri GetSecureBrowserPolicyUrl()
         {
             string url = Get("secureBrowserPolicyUrl");

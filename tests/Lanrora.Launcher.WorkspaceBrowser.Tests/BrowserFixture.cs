@@ -30,6 +30,14 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         private readonly List<Action> cleanups = new List<Action>();
 
         public BrowserFixture(params (string Name, string Value)[] storeValues)
+            : this(false, storeValues)
+        {
+        }
+
+        /// <summary>
+        /// withAccountHost: the program's account side runs too, as the -browserchannel job starts it.
+        /// </summary>
+        public BrowserFixture(bool withAccountHost, params (string Name, string Value)[] storeValues)
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "dazzle-ceb-" + Guid.NewGuid().ToString("N"));
             string store = Path.Combine(DataFolder, "teststore");
@@ -37,7 +45,8 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
             File.WriteAllText(Path.Combine(store, "resources.json"),
                 "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\", \"category\": \"Tools\" }," +
                 " { \"id\": \"Desk\", \"name\": \"Full Desktop\", \"type\": \"Desktop\" } ] }");
-            File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n[Editor]\r\nInitialProgram=#Editor\r\n");
+            File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n\r\n[ApplicationServers]\r\nEditor=\r\n\r\n[Editor]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#Editor\r\nTitle=Editor\r\n");
+            Environment.SetEnvironmentVariable("CCM_STATE_DIR", Path.Combine(DataFolder, "ccm"));
             StorePort = FreePort();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe") + "\" --port " + StorePort + " --data \"" + DataFolder + "\"")
             {
@@ -51,6 +60,11 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
             foreach (IProvider other in State.Providers.Where(p => !storeIds.Contains(p.ID)).ToList())
             {
                 State.Providers.Remove(other);
+            }
+
+            if (withAccountHost)
+            {
+                Host = new AccountHost(State, Path.Combine(DataFolder, "webview"));
             }
 
             Channel = BrowserChannel.Open(State, 0);
@@ -67,6 +81,8 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         public GlobalState State { get; }
 
         public BrowserChannel Channel { get; }
+
+        public AccountHost Host { get; }
 
         public string BaseUrl => "http://127.0.0.1:" + StorePort + "/stores/";
 
@@ -234,6 +250,12 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
             }
 
             Channel.Dispose();
+            Host?.Dispose();
+            foreach (IProvider added in State.Providers.Where(p => !storeIds.Contains(p.ID)).ToList())
+            {
+                added.Delete();
+            }
+
             State.Dispose();
             if (!server.HasExited)
             {
@@ -261,7 +283,19 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 }
             }
 
-            Directory.Delete(DataFolder, true);
+            // The session manager stand-in may still be writing its state under the folder.
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(DataFolder, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 10)
+                {
+                    Thread.Sleep(200);
+                }
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,9 @@ using Dazzle.ResourceProvider;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Shared;
+using AccountConfig;
+using AuthmanLite;
+using Stubs.BrowserPage;
 using Xunit;
 
 namespace Lanrora.Launcher.WorkspaceBrowser.Tests
@@ -79,7 +83,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         [Fact]
         public void SecondaryTokenComesFromTheOnPremStoresSignIn()
         {
-            using (var fixture = new BrowserFixture(("isCloudAccount", "False"), ("secureBrowserPolicyUrl", "http://127.0.0.1:1/policy")))
+            using (var fixture = new BrowserFixture(("cloudAccount", "False"), ("secureBrowserPolicyUrl", "http://127.0.0.1:1/policy")))
             {
                 fixture.Send(Request(14, "tok", payload: "{\"storeUrl\":\"" + fixture.StoreUrl + "\"}"));
 
@@ -92,7 +96,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         [Fact]
         public void NgsCookieComesFromTheStoresNgsEndpointForCloudAndOnPremStores()
         {
-            using (var onPrem = new BrowserFixture(("isCloudAccount", "False")))
+            using (var onPrem = new BrowserFixture(("cloudAccount", "False")))
             {
                 onPrem.Send(Request(6, "onprem", payload: "{\"storeUrl\":\"" + onPrem.StoreUrl + "\"}"));
 
@@ -101,7 +105,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 Assert.StartsWith("NGSSESSION=", (string)reply["NGSCookie"]);
             }
 
-            using (var cloud = new BrowserFixture(("isCloudAccount", "True"), ("CustomerId", "teststore"), ("AuthDomain", "127.0.0.1:{port}/stores")))
+            using (var cloud = new BrowserFixture(("cloudAccount", "True"), ("CustomerId", "teststore"), ("AuthDomain", "127.0.0.1:{port}/stores")))
             {
                 cloud.Send(Request(6, "cloud", payload: "{\"storeUrl\":\"" + cloud.StoreUrl + "\"}"));
 
@@ -112,29 +116,98 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         }
 
         [Fact]
-        public void AddStoreAndCheckForUpdatesReachTheProgramsEvents()
+        public void AccountSideJobsRunThroughTheProgramsAccountHost()
         {
-            using (var fixture = new BrowserFixture())
+            using (var fixture = new BrowserFixture(true))
             {
-                AddStoreArgs addStore = null;
                 CheckForUpdatesArgs update = null;
-                EventHandler onAddStore = (s, e) => { addStore = (AddStoreArgs)e; addStore.callback(addStore.requestId, "{\"status\":0}"); };
                 EventHandler onUpdate = (s, e) => update = (CheckForUpdatesArgs)e;
-                EventManager.Register("AddStore", onAddStore);
                 EventManager.Register("CheckForUpdates", onUpdate);
-                fixture.OnDispose(() => { EventManager.Unregister("AddStore", onAddStore); EventManager.Unregister("CheckForUpdates", onUpdate); });
+                fixture.OnDispose(() => EventManager.Unregister("CheckForUpdates", onUpdate));
+                var page = (AuthmanliteMainBridge)ConsolePage.Instance.GetHostObject("ctxsNative");
+                var kept = new Dictionary<string, JObject>();
+                Action<string, string, object[]> asPage = (view, function, args) =>
+                {
+                    if (function == "performGACSDiscovery")
+                    {
+                        // No configuration service for the added store.
+                        var accountPage = (AccountConfigBridge)ConsolePage.Instance.GetHostObject("accountConfigNative");
+                        string id = (string)args[0];
+                        System.Threading.Tasks.Task.Run(() => accountPage.onPerformGACSDiscoveryComplete(id, "{\"status\":1,\"payload\":{\"ErrorCode\":1,\"ErrorDescription\":\"no configuration service\"}}"));
+                    }
+                    else if (function == "storePrimaryTokenEntry" || function == "storeOIDCTokensEntry")
+                    {
+                        JObject request = JObject.Parse((string)args[1]);
+                        JObject entry = (JObject)(request["primaryTokensEntry"] ?? request["oidcTokensEntry"]);
+                        foreach (string secret in new[] { "token", "accessToken", "refreshToken" }.Where(k => entry[k] != null))
+                        {
+                            entry[secret] = page.Encrypt((string)entry["referenceUri"], (string)entry[secret]);
+                        }
 
-                fixture.Send(Request(19, "add", payload: "{\"storeType\":1,\"storeInfo\":{\"url\":\"https://new.example.test/\"}}"));
-                JObject added = fixture.Reply("add");
-                Assert.Equal(GenericResponse, (int)added["id"]);
-                Assert.Equal(0, (int)added["payload"]["status"]);
-                Assert.Equal(1, addStore.storeType);
-                Assert.Equal("CEB", addStore.source);
-                Assert.Equal("https://new.example.test/", (string)JObject.Parse(addStore.storeInfo)["url"]);
+                        kept[function] = entry;
+                    }
+                    else if (function == "getCachedPrimaryTokenEntry" || function == "getCachedOIDCTokensEntry")
+                    {
+                        string id = (string)args[0];
+                        string stored = kept.TryGetValue(function == "getCachedPrimaryTokenEntry" ? "storePrimaryTokenEntry" : "storeOIDCTokensEntry", out JObject entry) ? entry.ToString() : "null";
+                        System.Threading.Tasks.Task.Run(() =>
+                        {
+                            if (function == "getCachedPrimaryTokenEntry")
+                            {
+                                page.getCachedPrimaryTokenEntryComplete(id, stored);
+                            }
+                            else
+                            {
+                                page.getCachedOIDCTokensEntryComplete(id, stored);
+                            }
+                        });
+                    }
+                };
+                ConsolePage.Instance.ScriptCalled += asPage;
+                fixture.OnDispose(() => ConsolePage.Instance.ScriptCalled -= asPage);
+                page.AuthmanLiteReady("{}");
 
+                // Add store: the account flow adds it and the browser gets the store.
+                string added = fixture.BaseUrl + "added/";
+                fixture.Send(Request(19, "add", payload: "{\"storeType\":0,\"storeInfo\":{\"userInputUrl\":\"" + added + "\",\"endpointsInfo\":{\"storeUrl\":\"" + added + "\"},\"parsedAccountsXML\":{\"name\":\"Added\"}}}"));
+                JObject addReply = fixture.Reply("add");
+                Assert.Equal(added, (string)addReply["payload"]["payload"]["storeUrl"]);
+                Assert.Contains(fixture.State.Providers, p => p.ConfigURL == added);
+
+                // Get accounts: both stores.
+                fixture.Send(Request(18, "acc"));
+                JObject accounts = fixture.Reply("acc");
+                Assert.Equal(new[] { fixture.StoreUrl, added }.OrderBy(u => u), accounts["payload"]["payload"]["accounts"].Select(a => (string)a["storeURL"]).OrderBy(u => u));
+
+                // Check for updates: the updater is told.
                 fixture.Send(Request(28, "upd"));
                 Assert.True(Succeeded(fixture.Reply("upd")));
                 Assert.Equal("CEB", update.source);
+
+                // Cached tokens: kept in AuthmanLite encrypted, handed back decrypted.
+                fixture.Send(Request(16, "p", payload: "{\"primaryTokenEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"token\":\"PRIMARY-1\"}}"));
+                fixture.Send(Request(17, "o", payload: "{\"oidcTokensEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"accessToken\":\"ACCESS-1\",\"refreshToken\":\"REFRESH-1\"}}"));
+                fixture.Send(Request(12, "gp", payload: "{\"primaryTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));
+                JObject primary = fixture.Expect(m => (int)m["id"] == 23);
+                Assert.Equal("PRIMARY-1", (string)primary["payload"]["token"]);
+                Assert.NotEqual("PRIMARY-1", (string)kept["storePrimaryTokenEntry"]["token"]);
+                fixture.Send(Request(13, "go", payload: "{\"oidcTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));
+                JObject oidc = fixture.Expect(m => (int)m["id"] == 26);
+                Assert.Equal("ACCESS-1", (string)oidc["payload"]["accessToken"]);
+                Assert.Equal("REFRESH-1", (string)oidc["payload"]["refreshToken"]);
+            }
+        }
+
+        [Fact]
+        public void LaunchResourceLaunchesTheStoresResourceThroughTheLauncher()
+        {
+            using (var fixture = new BrowserFixture())
+            {
+                fixture.Send(Request(1202, "run", fixture.StoreUrl, "{\"callbackId\":\"cb7\",\"wsuiJsonParams\":\"{\\\"resourceId\\\":\\\"Editor\\\"}\"}"));
+
+                JObject reply = fixture.Reply("run", 30000);
+                Assert.Equal("cb7", (string)reply["payload"]["callbackId"]);
+                Assert.Equal("LaunchSuccess", (string)reply["payload"]["result"]);
             }
         }
 
