@@ -1,3 +1,5 @@
+using Microsoft.Win32;
+
 namespace Dazzle.ResourceProvider
 {
     /// <summary>
@@ -18,5 +20,17 @@ namespace Dazzle.ResourceProvider
         public override bool? IsCloudAccount() => GetBool("cloudAccount");
 
         public void SetCloudAccount(bool isCloudAccount) => Set("cloudAccount", isCloudAccount.ToString());
+
+        /// <summary>
+        /// A property of the store, kept by the receiver under its service record
+        /// (Software\Obrotro\Receiver\SR\Store\&lt;id&gt;\Properties); empty when it has none.
+        /// </summary>
+        public override string GetProperty(string name)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId + @"\Properties"))
+            {
+                return key?.GetValue(name)?.ToString() ?? string.Empty;
+            }
+        }
     }
 }

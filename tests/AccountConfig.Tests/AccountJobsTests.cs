@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Dazzle;
+using Dazzle.ResourceProvider;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AccountConfig.Tests
+{
+    /// <summary>The account jobs the page starts, through the program's AccountHost and the stand-ins.</summary>
+    public class AccountJobsTests : IClassFixture<StandIns>, IDisposable
+    {
+        private readonly StandIns standIns;
+        private readonly Page page = new Page();
+
+        public AccountJobsTests(StandIns standIns)
+        {
+            this.standIns = standIns;
+            DeleteDazzleValues("GACSConfiguredStoreSRID");
+        }
+
+        public void Dispose()
+        {
+            ConfigUtils.DeleteSharedConfigFiles(true);
+            page.Dispose();
+            DeleteDazzleValues("GACSConfiguredStoreSRID");
+        }
+
+        private static void DeleteDazzleValues(params string[] names)
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey(Config.DazzleRegistryKey, true))
+            {
+                foreach (var name in names)
+                {
+                    key?.DeleteValue(name, false);
+                }
+            }
+        }
+
+        private string AddOnPremStore(object extra = null)
+        {
+            var args = JObject.FromObject(new { userInputUrl = standIns.StoreUrl, storeType = "onprem" });
+            if (extra != null)
+            {
+                args.Merge(JObject.FromObject(extra));
+            }
+            page.Call("accountConfigNative.startOnPremStoreFlow(\"add1\", " + args.ToString(Formatting.None) + ")");
+            var reply = page.Expect("onOnPremStoreComplete");
+            Assert.Equal("add1", reply[0]);
+            return (string)reply[1];
+        }
+
+        [Fact]
+        public void AddStoreByUrl_StoreLandsInRegistryAndIsRefreshed()
+        {
+            var reply = Page.Json(AddOnPremStore());
+
+            Assert.Equal(0, (int)reply["status"]);
+            string storeId = (string)reply["payload"]["storeId"];
+            using (var key = Registry.CurrentUser.OpenSubKey(StoreProviderFactory.SitesKey + "\\" + storeId))
+            {
+                Assert.Equal(standIns.StoreUrl, key.GetValue("configUrl"));
+            }
+            var provider = page.State.Providers.Single();
+            Assert.Equal(3, page.State.Resources.Count(r => r.Provider == provider));
+        }
+
+        [Fact]
+        public void AddStore_WithBadUrl_FailsWithoutStore()
+        {
+            page.Call("accountConfigNative.startOnPremStoreFlow(\"bad\", {\"userInputUrl\": \"not a url\"})");
+            var reply = Page.Json(page.Expect("onOnPremStoreComplete")[1]);
+
+            Assert.Equal(1, (int)reply["status"]);
+            Assert.Equal(FailureCodes.ONPREM_FLOW_ERROR, (int)reply["payload"]["errorCode"]);
+            Assert.Empty(page.State.Providers);
+        }
+
+        [Fact]
+        public void GetAccounts_ListsTheProgramsStores()
+        {
+            AddOnPremStore();
+
+            page.Call("accountConfigNative.getAccounts(\"req\")");
+            var reply = page.Expect("onGetAccountsComplete");
+
+            var accounts = (JArray)Page.Json(reply[1])["payload"]["accounts"];
+            Assert.Equal(standIns.StoreUrl, (string)accounts.Single()["storeURL"]);
+        }
+
+        [Fact]
+        public void AddedStoreWithSettingsEndpoint_SettingsAreFetchedAndApplied_ResetRemovesThem()
+        {
+            string raw = JsonConvert.SerializeObject(new { workspace = new { gacsSettingsEndpoints = new[] { new { name = "public", url = standIns.ConfigUrl + "settings" } } } });
+            string signature;
+            using (var sha = SHA256.Create())
+            {
+                signature = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(raw)));
+            }
+
+            AddOnPremStore(new
+            {
+                gacsSettingsEndpoints = new { @public = new { url = standIns.ConfigUrl + "settings" } },
+                gacsDiscoveryInfo = new { address = standIns.StoreUrl, signature, rawDiscoveryResponse = raw }
+            });
+
+            Assert.Equal("Demo Workspace", WaitForDazzleValue("BrandName"));
+            Assert.False(Config.AllowAddStore);
+
+            // The reset (027) removes the applied settings.
+            ConfigUtils.DeleteSharedConfigFiles(true);
+            Assert.Null(Config.ReadValue("BrandName"));
+            Assert.True(Config.AllowAddStore);
+        }
+
+        private static string WaitForDazzleValue(string name)
+        {
+            for (int i = 0; i < 100 && Config.ReadValue(name) == null; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return Config.ReadValue(name) as string;
+        }
+    }
+}
