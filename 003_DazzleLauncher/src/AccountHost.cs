@@ -95,22 +95,25 @@ namespace Dazzle
             var args = (AddNewCloudProviderEventArgs)e;
             string url = Value(args.DiscoveryEndpointsJson, "storeUrl") ?? args.FTUUrl;
             string name = Value(args.RoamingAccountsEndpointsJson, "Name");
-            args.Callback(args.Id, AddStore(name, url, true, args.ConfiguredByAdmin, args.GACSSettingsEndpointsJson, FailureCodes.CLOUD_FLOW_ERROR, out _));
+            args.Callback(args.Id, AddStore(name, url, true, args.ConfiguredByAdmin, args.GACSSettingsEndpointsJson, FailureCodes.CLOUD_FLOW_ERROR, out IProvider added));
+            AccountAdded(added);
         }
 
         private void OnAddOnPremStore(object sender, EventArgs e)
         {
             var args = (AddNewOnPremProviderEventArgs)e;
             string url = Value(args.DiscoveryEndpointsJson, "storeUrl") ?? args.FtuUrl;
-            args.Callback(args.Id, AddStore(args.RoamingAccountsEndpointsJson?.name, url, false, null, args.GACSSettingsEndpoints, FailureCodes.ONPREM_FLOW_ERROR, out _));
+            args.Callback(args.Id, AddStore(args.RoamingAccountsEndpointsJson?.name, url, false, null, args.GACSSettingsEndpoints, FailureCodes.ONPREM_FLOW_ERROR, out IProvider added));
+            AccountAdded(added);
         }
 
         private void OnAddCustomPortal(object sender, EventArgs e)
         {
             var args = (AddNewCustomPortalProviderEventArgs)e;
-            string response = AddStore(null, args.Url, false, args.configuredByAdmin, args.gacsSettingsEndPoints, FailureCodes.CUSTOM_PORTAL_FLOW_ERROR, out _);
+            string response = AddStore(null, args.Url, false, args.configuredByAdmin, args.gacsSettingsEndPoints, FailureCodes.CUSTOM_PORTAL_FLOW_ERROR, out IProvider added);
             args.CallbackResponse = JsonConvert.DeserializeObject<AccountConfigCallbackResponse>(response);
             AccountConfig.StartCustomPortalFlowCallback(this, args);
+            AccountAdded(added);
         }
 
         private void OnCreateDummyStore(object sender, EventArgs e)
@@ -121,13 +124,13 @@ namespace Dazzle
                 publicEndPoint = new GACSPublicEndPoint { url = args.publicGACSEndpoint },
                 privateEndPoint = new GACSPrivateEndPoint { url = args.privateGACSEndpoint }
             };
-            AddStore(null, args.storeUrl, false, args.configuredByAdmin, endpoints, FailureCodes.ONPREM_FLOW_ERROR, out _);
+            AddStore(null, args.storeUrl, false, args.configuredByAdmin, endpoints, FailureCodes.ONPREM_FLOW_ERROR, out IProvider added);
+            AccountAdded(added);
         }
 
         /// <summary>
-        /// Adds the store (its key under Sites), refreshes its resources, and tells the program
-        /// that a store was added (AddAccountFlowFinished, which fetches its configuration
-        /// settings). Returns the page's reply: the store, or the failure.
+        /// Adds the store (its key under Sites) and refreshes its resources. Returns the page's
+        /// reply: the store, or the failure.
         /// </summary>
         public string AddStore(string name, string url, bool isCloudAccount, string configuredByAdmin, GacsSettingsEndPoints endpoints, int failureCode, out IProvider added)
         {
@@ -161,13 +164,24 @@ namespace Dazzle
                 Window.Display("[account] store " + provider.ID + " not reached: " + ex.Message);
             }
 
-            EventManager.SendEvent("AddAccountFlowFinished", this, new AddAccountFlowFinishedEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = url });
             return JsonConvert.SerializeObject(AccountConfigCallbackResponse.GenerateSuccessCallbackPayload(new Dictionary<string, string>
             {
                 { "storeId", provider.ID },
                 { "storeUrl", url },
                 { "serviceRecordId", provider.ServiceRecordId }
             }));
+        }
+
+        /// <summary>
+        /// Once the page has its reply, the program is told that the account was added
+        /// (AddAccountFlowFinished: the store's configuration settings are fetched).
+        /// </summary>
+        public void AccountAdded(IProvider provider)
+        {
+            if (provider != null)
+            {
+                EventManager.SendEvent("AddAccountFlowFinished", this, new AddAccountFlowFinishedEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = provider.ConfigURL });
+            }
         }
 
         private void OnAddEndpoints(object sender, EventArgs e)

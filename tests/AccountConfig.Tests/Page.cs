@@ -21,10 +21,16 @@ namespace AccountConfig.Tests
         {
             ConsolePage.Instance.Output = TextWriter.Null;
             ConsolePage.Instance.ScriptCalled += OnScriptCalled;
-            State = new GlobalState(new PassthroughClientHelper());
+            State = SharedState;
             Host = new AccountHost(State, Path.Combine(Path.GetTempPath(), "Dazzle.Tests.WebView"));
             Host.Window.Display = _ => { };
         }
+
+        /// <summary>
+        /// One global state for the test run, as the program has one: modules such as the
+        /// settings handler keep the store list of the first start.
+        /// </summary>
+        private static readonly GlobalState SharedState = new GlobalState(new PassthroughClientHelper());
 
         public GlobalState State { get; }
         public AccountHost Host { get; }
@@ -58,9 +64,13 @@ namespace AccountConfig.Tests
             foreach (var provider in State.Providers.ToList())
             {
                 provider.Delete();
+                State.Providers.Remove(provider);
+            }
+            foreach (var resource in State.Resources.ToList())
+            {
+                State.Resources.Remove(resource);
             }
             Host.Dispose();
-            State.Dispose();
         }
     }
 }

@@ -179,14 +179,7 @@ namespace Dazzle
                 return false;
             }
 
-            using (var key = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
-            {
-                foreach (var setting in settings.Properties())
-                {
-                    key.SetValue(setting.Name, setting.Value.Type == JTokenType.Boolean ? setting.Value.ToString().ToLowerInvariant() : setting.Value.ToString());
-                }
-            }
-
+            // The names are recorded before the values are written, so that a removal never misses one.
             Directory.CreateDirectory(SharedConfigFolder);
             var shared = ReadSharedConfig();
             shared["storeId"] = storeId;
@@ -195,6 +188,14 @@ namespace Dazzle
             applied.UnionWith(settings.Properties().Select(p => p.Name));
             shared["applied"] = new JArray(applied);
             File.WriteAllText(Path.Combine(SharedConfigFolder, SharedConfigFileName), shared.ToString());
+
+            using (var key = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
+            {
+                foreach (var setting in settings.Properties())
+                {
+                    key.SetValue(setting.Name, setting.Value.Type == JTokenType.Boolean ? setting.Value.ToString().ToLowerInvariant() : setting.Value.ToString());
+                }
+            }
             Config.ReInitAppConfigFlags();
             Tracer.GACS.Trace("Applied {0} configuration settings for store {1}", settings.Count, storeId);
             return true;
