@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using Dazzle.Model;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dazzle.Tests
+{
+    /// <summary>
+    /// The program's jobs as its start joins them: stores loaded from the registry, refreshed
+    /// from the store stand-in or the disk cache, their settings, their deletion.
+    /// </summary>
+    public class ProgramJobTests
+    {
+        /// <summary>
+        /// The program's state as it starts, keeping only the test's store.
+        /// </summary>
+        internal static GlobalState StartWithOnly(string storeId)
+        {
+            GlobalState state = Program.CreateState();
+            foreach (IProvider other in state.Providers.Where(p => p.ID != storeId).ToList())
+            {
+                state.Providers.Remove(other);
+            }
+
+            return state;
+        }
+
+        [Fact]
+        public void RefreshListsTheStoreResourcesAndCachesThem()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                fixture.StartServer();
+                using (var state = new GlobalState(new PassthroughClientHelper()))
+                {
+                    IProvider store = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl);
+
+                    Program.Refresh(state);
+
+                    Assert.Equal(new[] { "Editor", "Full Desktop" }, state.Resources.Select(r => r.FriendlyName).ToArray());
+                    Assert.Equal(LastRefreshStatus.LastKnown, store.LastRefreshStatus);
+                    Assert.True(File.Exists(Path.Combine(Config.CacheDirectory, store.ID + "_Cache.xml")));
+                }
+            }
+        }
+
+        [Fact]
+        public void RefreshWithTheServerStoppedListsTheDiskCache()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                fixture.StartServer();
+                string id;
+                using (var state = new GlobalState(new PassthroughClientHelper()))
+                {
+                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
+                    Program.Refresh(state);
+                }
+
+                fixture.StopServer();
+                using (GlobalState state = StartWithOnly(id))
+                {
+                    Program.Refresh(state);
+
+                    Assert.Equal(new[] { "Editor", "Full Desktop" }, state.Resources.Select(r => r.FriendlyName).ToArray());
+                    Assert.Equal(LastRefreshStatus.Error, state.GetProviderById(id).LastRefreshStatus);
+                }
+            }
+        }
+
+        [Fact]
+        public void DeletedStoreIsGoneFromTheRegistry()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                string id;
+                using (var state = new GlobalState(new PassthroughClientHelper()))
+                {
+                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
+
+                    Assert.Equal(0, Program.Delete(state, id));
+                    Assert.Empty(state.Providers);
+                }
+
+                Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
+                using (GlobalState state = Program.CreateState())
+                {
+                    Assert.Null(state.GetProviderById(id));
+                }
+            }
+        }
+
+        [Fact]
+        public void StoreSettingsWrittenAreReadAtTheNextStart()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                string id;
+                using (var state = new GlobalState(new PassthroughClientHelper()))
+                {
+                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
+
+                    Assert.Equal(0, Program.Settings(state, id, new[] { "HideStore=true", "AutoInstallSubscribedApps=false", "FriendlyName=Renamed" }));
+                    Assert.Equal(2, Program.Settings(state, id, new[] { "NoSuchSetting=1" }));
+                }
+
+                using (GlobalState state = StartWithOnly(id))
+                {
+                    IProvider store = state.GetProviderById(id);
+                    Assert.True(store.Settings.HideStore);
+                    Assert.False(store.Settings.AutoInstallSubscribedApps);
+                    Assert.Equal("Renamed", store.FriendlyName);
+                    Assert.Equal(StoreType.InvisibleNonservice, store.StoreType);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace Dazzle.Tests
+{
+    /// <summary>
+    /// A store stand-in (StoreServer.exe) serving a fresh data folder, and the registry and cache
+    /// of the stores a test adds, removed when the test ends.
+    /// </summary>
+    public sealed class StoreFixture : IDisposable
+    {
+        private Process server;
+
+        public StoreFixture()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "dazzle-tests-" + Guid.NewGuid().ToString("N"));
+            string store = Path.Combine(DataFolder, "teststore");
+            Directory.CreateDirectory(Path.Combine(store, "ica"));
+            File.WriteAllText(Path.Combine(store, "resources.json"),
+                "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\", \"category\": \"Tools\\\\Text\" }," +
+                " { \"id\": \"Desk\", \"name\": \"Full Desktop\", \"type\": \"Desktop\" } ] }");
+            File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n[Editor]\r\nInitialProgram=#Editor\r\n");
+            Port = FreePort();
+            StoreName = "Test" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        public string DataFolder { get; }
+
+        public int Port { get; }
+
+        public string StoreName { get; }
+
+        public string StoreUrl => "http://127.0.0.1:" + Port + "/stores/teststore/";
+
+        public string ResourcesFile => Path.Combine(DataFolder, "teststore", "resources.json");
+
+        public void StartServer()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + Port + " --data \"" + DataFolder + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (var client = new TcpClient())
+                    {
+                        client.Connect(IPAddress.Loopback, Port);
+                        return;
+                    }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            throw new InvalidOperationException("Store server did not start");
+        }
+
+        public void StopServer()
+        {
+            if (server != null && !server.HasExited)
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+
+            server = null;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            StopServer();
+            using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey, true))
+            {
+                foreach (string name in sites?.GetSubKeyNames() ?? new string[0])
+                {
+                    if (name.StartsWith(StoreName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        string srid = (string)sites.OpenSubKey(name)?.GetValue("serviceRecordId");
+                        if (srid != null)
+                        {
+                            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);
+                        }
+
+                        sites.DeleteSubKeyTree(name, false);
+                        File.Delete(Path.Combine(Config.CacheDirectory, name + "_Cache.xml"));
+                    }
+                }
+            }
+
+            Directory.Delete(DataFolder, true);
+        }
+    }
+}
