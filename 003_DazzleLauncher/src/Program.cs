@@ -108,7 +108,7 @@ namespace Dazzle
 
         /// <summary>
         /// Refreshes every store from its server; a store whose server cannot be reached keeps
-        /// the list of its disk cache. Then lists the resources.
+        /// the list of its disk cache. Then lists the resources with their icons (image cache).
         /// </summary>
         public static void Refresh(GlobalState state)
         {
@@ -131,7 +131,8 @@ namespace Dazzle
                 Console.WriteLine("Store {0} ({1}) {2}: {3}", provider.ID, provider.FriendlyName, provider.ConfigURL, outcome);
                 foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).OrderBy(r => r.DisplayOrder))
                 {
-                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories));
+                    (resource as ResourceImageCacheBase)?.LazyGetIcons();
+                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3,-15} {4}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories), resource.ImageFile32);
                 }
             }
         }

@@ -172,6 +172,14 @@ namespace Dazzle.ResourceProvider
             return resources;
         }
 
+        /// <summary>
+        /// A resource icon's PNG bytes from the store, or null when it has none.
+        /// </summary>
+        public byte[] GetIcon(Uri iconUrl)
+        {
+            return CreateStoreService(false).GetIcon(iconUrl);
+        }
+
         protected override string CachingFileVersion()
         {
             return CacheVersion;
@@ -186,12 +194,14 @@ namespace Dazzle.ResourceProvider
             e.SetAttribute("type", r.ResourceType.ToString());
             e.SetAttribute("category", r.PublishedCategories.FirstOrDefault() ?? string.Empty);
             e.SetAttribute("icaUrl", r.IcaLaunchUrl?.ToString() ?? string.Empty);
+            e.SetAttribute("iconUrl", (r as StoreResource)?.IconUrl?.ToString() ?? string.Empty);
             e.SetAttribute("order", r.ServerSideDisplayOrder?.ToString() ?? string.Empty);
         }
 
         protected override IResource RestoreResourceFromXml(XmlElement el)
         {
             string icaUrl = el.GetAttribute("icaUrl");
+            string iconUrl = el.GetAttribute("iconUrl");
             var data = new StoreResourceData
             {
                 Id = el.GetAttribute("id"),
@@ -200,6 +210,7 @@ namespace Dazzle.ResourceProvider
                 Type = el.GetAttribute("type"),
                 Category = el.GetAttribute("category"),
                 IcaLaunchUrl = string.IsNullOrEmpty(icaUrl) ? null : new Uri(icaUrl),
+                IconUrl = string.IsNullOrEmpty(iconUrl) ? null : new Uri(iconUrl),
             };
             if (string.IsNullOrEmpty(data.Id))
             {

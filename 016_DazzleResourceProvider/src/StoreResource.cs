@@ -8,14 +8,16 @@ namespace Dazzle.ResourceProvider
 {
     /// <summary>
     /// A resource listed by a store, fetched from its server or restored from the disk cache.
+    /// Its icon is fetched from the store once and kept in the image cache.
     /// </summary>
-    public sealed class StoreResource : ResourceBase
+    public sealed class StoreResource : ResourceImageCacheBase
     {
         private readonly IProvider provider;
         private readonly string rid;
 
-        public StoreResource(IProvider provider, string storeResourceId, string name, string description, ResourceType type, string category, Uri icaLaunchUrl)
+        public StoreResource(IProvider provider, string storeResourceId, string name, string description, ResourceType type, string category, Uri icaLaunchUrl, Uri iconUrl)
         {
+            IconUrl = iconUrl;
             this.provider = provider;
             this.rid = ResourceUtils.MakeRID(provider.ID, storeResourceId);
             IdWithinFarm = storeResourceId;
@@ -42,7 +44,46 @@ namespace Dazzle.ResourceProvider
                 type = ResourceType.Application;
             }
 
-            return new StoreResource(provider, data.Id, data.Name, data.Description, type, data.Category, data.IcaLaunchUrl);
+            return new StoreResource(provider, data.Id, data.Name, data.Description, type, data.Category, data.IcaLaunchUrl, data.IconUrl);
+        }
+
+        public Uri IconUrl { get; }
+
+        /// <summary>
+        /// Takes the icon from the image cache, or from the store when the cache lacks it; a
+        /// resource without an icon, or whose store cannot be reached, keeps none.
+        /// </summary>
+        public override void LazyGetIcons()
+        {
+            if (ImageFile32 != null || IconUrl == null || !(provider is StoreProvider store))
+            {
+                return;
+            }
+
+            string key = ImageFileCache.GetKey(RID);
+            if (!ImageFileCache.Get(key, out string path))
+            {
+                byte[] png;
+                try
+                {
+                    png = store.GetIcon(IconUrl);
+                }
+                catch (CommsError e)
+                {
+                    // No icon while the store cannot be reached; the next call tries again.
+                    store.TraceModule.UninterestingError(e, "No icon for {0}", RID);
+                    return;
+                }
+
+                if (png == null)
+                {
+                    return;
+                }
+
+                path = ImageFileCache.Put(key, png);
+            }
+
+            ImageFile16 = ImageFile32 = ImageFile48 = ImageFile256 = path;
         }
 
         public override string RID => rid;

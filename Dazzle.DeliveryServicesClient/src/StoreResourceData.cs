@@ -34,5 +34,11 @@ namespace Dazzle.DeliveryServicesClient
         /// </summary>
         [JsonIgnore]
         public Uri IcaLaunchUrl { get; set; }
+
+        /// <summary>
+        /// Where the resource's icon (PNG) is fetched from; set by StoreService.
+        /// </summary>
+        [JsonIgnore]
+        public Uri IconUrl { get; set; }
     }
 }

@@ -35,6 +35,7 @@ namespace Dazzle.DeliveryServicesClient
             foreach (StoreResourceData resource in resources)
             {
                 resource.IcaLaunchUrl = IcaLaunchUrlFor(resource.Id);
+                resource.IconUrl = new Uri(storeUrl, "resources/" + Uri.EscapeDataString(resource.Id) + "/icon");
             }
 
             Tracer.DServices.Trace("{0} lists {1} resource(s)", storeUrl, resources.Count);
@@ -52,6 +53,26 @@ namespace Dazzle.DeliveryServicesClient
         public string GetIcaFile(Uri icaLaunchUrl, string launchParamJson = null)
         {
             return Send(icaLaunchUrl, "application/x-ica", launchParamJson).ContentAsString();
+        }
+
+        /// <summary>
+        /// The icon's PNG bytes, or null when the store has no icon for the resource.
+        /// </summary>
+        public byte[] GetIcon(Uri iconUrl)
+        {
+            var request = new DSWebRequest(iconUrl) { Method = HttpMethod.GET, ReferenceUri = storeUrl };
+            DSWebResponse response = web.SendAndReceive(request);
+            if (response.Status == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
+
+            if (response.Status != HttpStatusCode.OK)
+            {
+                throw new CommsError(iconUrl, "The store answered " + (int)response.Status + " for " + iconUrl);
+            }
+
+            return response.Content;
         }
 
         private DSWebResponse Send(Uri url, string accept, string jsonBody = null)

@@ -3,6 +3,7 @@
 // Dazzle.DeliveryServicesClient asks for them:
 //   GET /stores/<store>/resources                  -> the store's resources.json (read per request)
 //   GET /stores/<store>/resources/<id>/launch/ica  -> the resource's ICA file
+//   GET /stores/<store>/resources/<id>/icon        -> data/<store>/icons/<id>.png
 // Requests without an Authorization header (given by the AuthManager stand-in) get 401.
 // Usage: mono StoreServer.exe [--port 18080] [--data <folder>]
 using System;
@@ -86,6 +87,11 @@ namespace StoreServer
                 file = Path.Combine(storeFolder, "ica", parts[3] + ".ica");
                 contentType = "application/x-ica";
             }
+            else if (parts.Length == 5 && parts[4] == "icon" && IsSafeName(parts[3]))
+            {
+                file = Path.Combine(storeFolder, "icons", parts[3] + ".png");
+                contentType = "image/png";
+            }
             else
             {
                 response.StatusCode = 404;
@@ -100,7 +106,7 @@ namespace StoreServer
 
             byte[] body = File.ReadAllBytes(file);
             response.StatusCode = 200;
-            response.ContentType = contentType + "; charset=utf-8";
+            response.ContentType = contentType.StartsWith("image/") ? contentType : contentType + "; charset=utf-8";
             response.ContentLength64 = body.Length;
             response.OutputStream.Write(body, 0, body.Length);
         }

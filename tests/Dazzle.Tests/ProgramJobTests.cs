@@ -41,6 +41,8 @@ namespace Dazzle.Tests
                     Assert.Equal(new[] { "Editor", "Full Desktop" }, state.Resources.Select(r => r.FriendlyName).ToArray());
                     Assert.Equal(LastRefreshStatus.LastKnown, store.LastRefreshStatus);
                     Assert.True(File.Exists(Path.Combine(Config.CacheDirectory, store.ID + "_Cache.xml")));
+                    Assert.Equal(StoreFixture.EditorIcon, File.ReadAllBytes(state.Resources[0].ImageFile32));
+                    Assert.Null(state.Resources[1].ImageFile32);
                 }
             }
         }

@@ -25,9 +25,16 @@ namespace Dazzle.Tests
                 "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\", \"category\": \"Tools\\\\Text\" }," +
                 " { \"id\": \"Desk\", \"name\": \"Full Desktop\", \"type\": \"Desktop\" } ] }");
             File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n[Editor]\r\nInitialProgram=#Editor\r\n");
+            Directory.CreateDirectory(Path.Combine(store, "icons"));
+            File.WriteAllBytes(Path.Combine(store, "icons", "Editor.png"), EditorIcon);
             Port = FreePort();
             StoreName = "Test" + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
+
+        /// <summary>
+        /// The bytes the store serves as the Editor's icon (not decoded by anyone).
+        /// </summary>
+        public static readonly byte[] EditorIcon = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3 };
 
         public string DataFolder { get; }
 
@@ -103,6 +110,10 @@ namespace Dazzle.Tests
 
                         sites.DeleteSubKeyTree(name, false);
                         File.Delete(Path.Combine(Config.CacheDirectory, name + "_Cache.xml"));
+                        foreach (string rid in new[] { "Editor", "Desk" })
+                        {
+                            File.Delete(Path.Combine(Config.ImageCacheDir, ResourceProvider.ImageFileCache.GetKey(name + "|" + rid) + ".png"));
+                        }
                     }
                 }
             }
