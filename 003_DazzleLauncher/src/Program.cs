@@ -112,6 +112,7 @@ namespace Dazzle
         /// </summary>
         public static void Refresh(GlobalState state)
         {
+            state.IsRefreshInProgress = RefreshInProgress.Network;
             foreach (IProvider provider in state.Providers.ToList())
             {
                 List<IResource> local = state.Resources.Where(r => r.Provider == provider).ToList();
@@ -135,6 +136,8 @@ namespace Dazzle
                     Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3,-15} {4}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories), resource.ImageFile32);
                 }
             }
+
+            state.IsRefreshInProgress = RefreshInProgress.None;
         }
 
         /// <summary>

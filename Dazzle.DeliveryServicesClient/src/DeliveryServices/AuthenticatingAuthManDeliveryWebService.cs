@@ -14,7 +14,8 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
     /// <summary>
     /// Signs each request in through AuthManager: a request context for the URL is prepared, its
     /// headers go on the request, and the response is reported back to it. When the server still
-    /// answers 401, the context is prepared once more and the request sent again.
+    /// answers 401, the context is prepared once more and the request sent again. When AuthManager
+    /// itself fails, the request fails as a CommsError with AuthenticationServerUnreachable.
     /// </summary>
     public class AuthenticatingAuthManDeliveryWebService : IAuthenticatingDeliveryWebService
     {
@@ -35,6 +36,18 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices
         }
 
         public DSWebResponse SendAndReceiveWithToken(DSWebRequest request, bool allowCredUi, out string token)
+        {
+            try
+            {
+                return SignAndSend(request, allowCredUi, out token);
+            }
+            catch (ConnectionException e)
+            {
+                throw new CommsError(request.Uri, "AuthManager failed for " + request.Uri + ": " + e.Message, CredentialsFailure.AuthenticationServerUnreachable, e);
+            }
+        }
+
+        private DSWebResponse SignAndSend(DSWebRequest request, bool allowCredUi, out string token)
         {
             AuthenticationFlags flags = allowCredUi ? AuthenticationFlags.AllowCredentialUI : AuthenticationFlags.Silent;
             using (IAuthRequestContext context = connection.CreateRequestContext(request.Uri.ToString(), "Dazzle", flags))

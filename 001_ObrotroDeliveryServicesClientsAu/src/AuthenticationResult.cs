@@ -1,0 +1,10 @@
+namespace Obrotro.DeliveryServices.Clients.AuthManager
+{
+    public enum AuthenticationResult : uint
+    {
+        Succeeded = 0,
+        Failed = 1,
+        Cancelled = 2,
+        CredentialsRequired = 3,
+    }
+}
