@@ -43,10 +43,26 @@ namespace Dazzle.ResourceProvider
             // settings written through ProviderSettings to persist.
             if (!string.IsNullOrEmpty(ServiceRecordId) && RegistryKeyUnderCU != null)
             {
-                Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId + @"\Properties")?.Dispose();
+                Registry.CurrentUser.CreateSubKey(SettingsKey + @"\Properties")?.Dispose();
             }
 
             ReInitSettings();
+        }
+
+        private string SettingsKey => @"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId;
+
+        /// <summary>
+        /// Also removes the store's settings key that this provider made.
+        /// </summary>
+        public override void Delete()
+        {
+            string srid = ServiceRecordId;
+            bool ownKey = RegistryKeyUnderCU != null;
+            base.Delete();
+            if (ownKey && !string.IsNullOrEmpty(srid))
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);
+            }
         }
 
         private string Get(string name)

@@ -77,15 +77,19 @@ namespace Dazzle.Tests
             using (var fixture = new StoreFixture())
             {
                 string id;
+                string srid;
                 using (var state = new GlobalState(new PassthroughClientHelper()))
                 {
-                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
+                    IProvider store = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl);
+                    id = store.ID;
+                    srid = store.ServiceRecordId;
 
                     Assert.Equal(0, Program.Delete(state, id));
                     Assert.Empty(state.Providers);
                 }
 
                 Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + srid));
                 using (GlobalState state = Program.CreateState())
                 {
                     Assert.Null(state.GetProviderById(id));
