@@ -52,13 +52,14 @@ namespace Dazzle.ResourceProvider
         private string SettingsKey => @"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId;
 
         /// <summary>
-        /// Also removes the store's settings key that this provider made.
+        /// Also removes the store's cached list and the settings key that this provider made.
         /// </summary>
         public override void Delete()
         {
             string srid = ServiceRecordId;
             bool ownKey = RegistryKeyUnderCU != null;
             base.Delete();
+            InvalidateCacheFile();
             if (ownKey && !string.IsNullOrEmpty(srid))
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);

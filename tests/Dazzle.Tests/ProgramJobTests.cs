@@ -80,9 +80,11 @@ namespace Dazzle.Tests
                 string srid;
                 using (var state = new GlobalState(new PassthroughClientHelper()))
                 {
+                    fixture.StartServer();
                     IProvider store = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl);
                     id = store.ID;
                     srid = store.ServiceRecordId;
+                    Program.Refresh(state);
 
                     Assert.Equal(0, Program.Delete(state, id));
                     Assert.Empty(state.Providers);
@@ -90,6 +92,7 @@ namespace Dazzle.Tests
 
                 Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + srid));
+                Assert.False(File.Exists(Path.Combine(Config.CacheDirectory, id + "_Cache.xml")));
                 using (GlobalState state = Program.CreateState())
                 {
                     Assert.Null(state.GetProviderById(id));
