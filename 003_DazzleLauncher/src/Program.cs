@@ -14,7 +14,7 @@ namespace Dazzle
     /// The program's start: creates the global state and one provider per store configured under
     /// Software\Obrotro\Dazzle\Sites, then runs the job its command line names.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         /// <summary>
         /// How the launcher asks a store to reconnect the user's sessions before a launch.
@@ -35,6 +35,7 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
             "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
@@ -55,6 +56,8 @@ namespace Dazzle
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
                         return Delete(state, args[1]);
+                    case LaunchSwitch when args.Length >= 3:
+                        return LaunchCommand(state, args);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
                     default:
@@ -111,10 +114,11 @@ namespace Dazzle
 
         /// <summary>
         /// Refreshes every store from its server; a store whose server cannot be reached keeps
-        /// the list of its disk cache. Then lists the resources.
+        /// the list of its disk cache. Then lists the resources with their icons (image cache).
         /// </summary>
         public static void Refresh(GlobalState state)
         {
+            state.IsRefreshInProgress = RefreshInProgress.Network;
             foreach (IProvider provider in state.Providers.ToList())
             {
                 List<IResource> local = state.Resources.Where(r => r.Provider == provider).ToList();
@@ -134,9 +138,12 @@ namespace Dazzle
                 Console.WriteLine("Store {0} ({1}) {2}: {3}", provider.ID, provider.FriendlyName, provider.ConfigURL, outcome);
                 foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).OrderBy(r => r.DisplayOrder))
                 {
-                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories));
+                    (resource as ResourceImageCacheBase)?.LazyGetIcons();
+                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3,-15} {4}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories), resource.ImageFile32);
                 }
             }
+
+            state.IsRefreshInProgress = RefreshInProgress.None;
         }
 
         /// <summary>
