@@ -1,0 +1,149 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Dazzle.Model;
+using Microsoft.Win32;
+
+namespace Dazzle.Launcher.Tests
+{
+    /// <summary>
+    /// A store stand-in (StoreServer.exe) with two ICA files (Editor, Desk) and one resource it
+    /// lists without an ICA file (Gone), the program's state with that store added, and a fresh
+    /// session-manager state folder (CCM_STATE_DIR) shared with the session engine stand-in.
+    /// Registry keys and folders are removed when the test ends.
+    /// </summary>
+    public sealed class LaunchFixture : IDisposable
+    {
+        private const string DazzleKey = @"Software\Obrotro\Dazzle";
+        private readonly Process server;
+
+        public LaunchFixture()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "dazzle-launch-" + Guid.NewGuid().ToString("N"));
+            string store = Path.Combine(Root, "data", "launchstore");
+            Directory.CreateDirectory(Path.Combine(store, "ica"));
+            File.WriteAllText(Path.Combine(store, "resources.json"),
+                "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\" }," +
+                " { \"id\": \"Desk\", \"name\": \"Desk\", \"type\": \"Desktop\" }," +
+                " { \"id\": \"Gone\", \"name\": \"Gone\", \"type\": \"Application\" } ] }");
+            EditorIca = "[WFClient]\r\nVersion=2\r\n\r\n[ApplicationServers]\r\nEditor=\r\n\r\n[Editor]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#Editor\r\nTitle=Editor\r\n";
+            File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), EditorIca);
+            File.WriteAllText(Path.Combine(store, "ica", "Desk.ica"), "[ApplicationServers]\r\nDesk=\r\n\r\n[Desk]\r\nInitialProgram=#Desk\r\n");
+
+            CcmStateDir = Path.Combine(Root, "ccm");
+            Environment.SetEnvironmentVariable("CCM_STATE_DIR", CcmStateDir);
+            IcaFolder = Path.Combine(Root, "ica-out");
+
+            int port = FreePort();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(Root, "data") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            WaitForPort(port);
+
+            State = new GlobalState(new PassthroughClientHelper());
+            StoreName = "Launch" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Store = Program.AddStore(State, StoreName, "http://127.0.0.1:" + port + "/stores/launchstore/");
+        }
+
+        public string Root { get; }
+        public string CcmStateDir { get; }
+        public string IcaFolder { get; }
+        public string EditorIca { get; }
+        public string StoreName { get; }
+        public GlobalState State { get; }
+        public IProvider Store { get; }
+
+        /// <summary>
+        /// The ICA files the session engine stand-in was handed, by session id.
+        /// </summary>
+        public string[] ReceivedIcaFiles()
+        {
+            string received = Path.Combine(CcmStateDir, "received");
+            return Directory.Exists(received) ? Directory.GetFiles(received, "*.ica").Select(File.ReadAllText).ToArray() : new string[0];
+        }
+
+        /// <summary>
+        /// Sets a value of HKCU\Software\Obrotro\Dazzle for this test.
+        /// </summary>
+        public void SetConfig(string name, object value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(DazzleKey))
+            {
+                key.SetValue(name, value);
+            }
+            configNames.Add(name);
+        }
+
+        private readonly System.Collections.Generic.List<string> configNames = new System.Collections.Generic.List<string>();
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void WaitForPort(int port)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (var client = new TcpClient())
+                    {
+                        client.Connect(IPAddress.Loopback, port);
+                        return;
+                    }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new InvalidOperationException("Store server did not start");
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited)
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+            State.Dispose();
+            using (RegistryKey dazzle = Registry.CurrentUser.OpenSubKey(DazzleKey, true))
+            {
+                foreach (string name in configNames)
+                {
+                    dazzle?.DeleteValue(name, false);
+                }
+            }
+            using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey, true))
+            {
+                foreach (string name in sites?.GetSubKeyNames() ?? new string[0])
+                {
+                    if (name.StartsWith(StoreName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        string srid = (string)sites.OpenSubKey(name)?.GetValue("serviceRecordId");
+                        if (srid != null)
+                        {
+                            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);
+                        }
+                        sites.DeleteSubKeyTree(name, false);
+                        File.Delete(Path.Combine(Config.CacheDirectory, name + "_Cache.xml"));
+                    }
+                }
+            }
+            Directory.Delete(Root, true);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System.IO;
+using System.Linq;
+using Dazzle.BaseClassLibrary.SessionLaunchEvent;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using Xunit;
+
+namespace Dazzle.Launcher.Tests
+{
+    /// <summary>
+    /// The launch job as the program's start runs it (-launch store resource folder): the store
+    /// stand-in hands out the ICA file, the session engine stand-in receives it and opens a
+    /// session with the session-manager stand-in.
+    /// </summary>
+    public class LaunchJobTests
+    {
+        [Fact]
+        public void IcaLaunchHandsTheStoresIcaFileToTheEngine()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.LaunchSuccess, result);
+                Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
+                Assert.Single(Directory.GetFiles(Path.Combine(fixture.CcmStateDir, "sessions"), "*.session"));
+            }
+        }
+
+        [Fact]
+        public void ResourceTheStoreNoLongerHasIsReportedUnavailable()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Gone", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.ResourceUnavailable, result);
+                Assert.Empty(fixture.ReceivedIcaFiles());
+            }
+        }
+
+        [Fact]
+        public void LeasePreferredLaunchWithoutLeaseFallsBackToTheIcaFile()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                // The store's lease folder exists, but holds no lease for the resource: the
+                // session manager fails the lease launch and the launch goes on by ICA file.
+                string leases = Path.Combine(fixture.Root, "leases");
+                fixture.SetConfig("ConnectionLeaseRootFolder", leases);
+                fixture.Store.StoreGuid = "store-guid";
+                fixture.Store.UserGuid = "user-guid";
+                Directory.CreateDirectory(Path.Combine(leases, "store-guid", "user-guid"));
+                var resource = new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
+                    "EditorKey", "LeaseFallbackToIca", true, "Lease", 1.0);
+                fixture.State.Resources.Add(resource);
+
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.LaunchSuccess, result);
+                Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
+                // The store browse command wrote the lease launch arguments next to the ICA file.
+                Assert.Contains("\"CL_RESOURCEKEY\":\"EditorKey\"", File.ReadAllText(Path.Combine(fixture.IcaFolder, "launch.json")));
+            }
+        }
+    }
+}
