@@ -26,11 +26,34 @@ namespace Dazzle.LaunchUtils.CCM
             {
                 if (!connections.TryGetValue(connectionName, out CCMviaCCMSDK connection))
                 {
+                    if (connections.Count == 0)
+                    {
+                        // The session manager calls back on its own thread: it is let go before
+                        // the program (or its app domain) ends.
+                        AppDomain.CurrentDomain.DomainUnload += (sender, e) => Disconnect();
+                        AppDomain.CurrentDomain.ProcessExit += (sender, e) => Disconnect();
+                    }
                     connection = new CCMviaCCMSDK(connectionName);
                     connection.SubscribeCCMEvents(true);
                     connections[connectionName] = connection;
                 }
                 return connection;
+            }
+        }
+
+        private static void Disconnect()
+        {
+            lock (connections)
+            {
+                foreach (CCMviaCCMSDK connection in connections.Values)
+                {
+                    if (connection.ccmInitializeResult == UnsafeNativeMethods.S_OK || connection.ccmInitializeResult == 65522)
+                    {
+                        connection.Uninitialize();
+                        GC.SuppressFinalize(connection);
+                    }
+                }
+                connections.Clear();
             }
         }
 

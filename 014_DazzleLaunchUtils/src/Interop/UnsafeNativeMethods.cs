@@ -12,29 +12,94 @@ namespace Dazzle.LaunchUtils
 
         public const int S_OK = 0;
 
+        /// <summary>
+        /// The callbacks handed to the session manager, kept alive as long as it may call them.
+        /// </summary>
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Delegate> subscribed = new System.Collections.Concurrent.ConcurrentDictionary<string, Delegate>();
+
+        /// <summary>
+        /// The session manager calls back on threads of its own; marked as background threads,
+        /// they do not keep the program from ending (Mono waits for foreground threads at exit).
+        /// </summary>
+        private static void Background()
+        {
+            if (!System.Threading.Thread.CurrentThread.IsBackground)
+            {
+                System.Threading.Thread.CurrentThread.IsBackground = true;
+            }
+        }
+
         [DllImport(CCMSDK)]
         public static extern int CCMInitialize(string connectionName);
 
         [DllImport(CCMSDK)]
         public static extern int CCMUninitialize();
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeSessionStateEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        public static int CCMSubscribeSessionStateEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMSessionEventCallbackFP)callback;
+            CCMSessionEventCallbackFP wrapper = (c, a, b) => { Background(); target(c, a, b); };
+            subscribed[nameof(CCMSubscribeSessionStateEvents)] = wrapper;
+            return CCMSubscribeSessionStateEventsNative(wrapper, context);
+        }
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeApplicationEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeSessionStateEvents))]
+        private static extern int CCMSubscribeSessionStateEventsNative(CCMSessionEventCallbackFP callback, IntPtr context);
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeConnectionEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        public static int CCMSubscribeApplicationEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMApplicationEventCallbackFP)callback;
+            CCMApplicationEventCallbackFP wrapper = (c, a, b, d) => { Background(); target(c, a, b, d); };
+            subscribed[nameof(CCMSubscribeApplicationEvents)] = wrapper;
+            return CCMSubscribeApplicationEventsNative(wrapper, context);
+        }
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeSessionSharingEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeApplicationEvents))]
+        private static extern int CCMSubscribeApplicationEventsNative(CCMApplicationEventCallbackFP callback, IntPtr context);
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeConnectionLeaseEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        public static int CCMSubscribeConnectionEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMConnectionEventCallbackFP)callback;
+            CCMConnectionEventCallbackFP wrapper = (c, a, b) => { Background(); target(c, a, b); };
+            subscribed[nameof(CCMSubscribeConnectionEvents)] = wrapper;
+            return CCMSubscribeConnectionEventsNative(wrapper, context);
+        }
 
-        [DllImport(CCMSDK)]
-        public static extern int CCMSubscribeAzureADSSOnEvents([MarshalAs(UnmanagedType.FunctionPtr)] Delegate callback, IntPtr context);
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeConnectionEvents))]
+        private static extern int CCMSubscribeConnectionEventsNative(CCMConnectionEventCallbackFP callback, IntPtr context);
+
+        public static int CCMSubscribeSessionSharingEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMSessionSharingEventCallbackFP)callback;
+            CCMSessionSharingEventCallbackFP wrapper = (c, a, b, d, e) => { Background(); target(c, a, b, d, e); };
+            subscribed[nameof(CCMSubscribeSessionSharingEvents)] = wrapper;
+            return CCMSubscribeSessionSharingEventsNative(wrapper, context);
+        }
+
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeSessionSharingEvents))]
+        private static extern int CCMSubscribeSessionSharingEventsNative(CCMSessionSharingEventCallbackFP callback, IntPtr context);
+
+        public static int CCMSubscribeConnectionLeaseEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMConnectionLeaseEventCallbackFP)callback;
+            CCMConnectionLeaseEventCallbackFP wrapper = (c, a, b, d, e, f, g, h) => { Background(); target(c, a, b, d, e, f, g, h); };
+            subscribed[nameof(CCMSubscribeConnectionLeaseEvents)] = wrapper;
+            return CCMSubscribeConnectionLeaseEventsNative(wrapper, context);
+        }
+
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeConnectionLeaseEvents))]
+        private static extern int CCMSubscribeConnectionLeaseEventsNative(CCMConnectionLeaseEventCallbackFP callback, IntPtr context);
+
+        public static int CCMSubscribeAzureADSSOnEvents(Delegate callback, IntPtr context)
+        {
+            var target = (CCMAzureADSSOnEventCallbackFP)callback;
+            CCMAzureADSSOnEventCallbackFP wrapper = (c, a, b, d, e, f) => { Background(); target(c, a, b, d, e, f); };
+            subscribed[nameof(CCMSubscribeAzureADSSOnEvents)] = wrapper;
+            return CCMSubscribeAzureADSSOnEventsNative(wrapper, context);
+        }
+
+        [DllImport(CCMSDK, EntryPoint = nameof(CCMSubscribeAzureADSSOnEvents))]
+        private static extern int CCMSubscribeAzureADSSOnEventsNative(CCMAzureADSSOnEventCallbackFP callback, IntPtr context);
 
         [DllImport(CCMSDK)]
         public static extern int CCMGetApplicationInfo(int applicationId, out IntPtr applicationInfo);
