@@ -57,6 +57,8 @@ namespace Dazzle
             AccountConfig = new AccountConfigController(Window, MainView, comms);
             AuthmanLite = new AuthmanLiteController(Window, MainView, comms, environment, new EventBusAML());
             AadSso = new AADSSOController(MainView, comms);
+            // The page answers AAD SSO token requests through SetAADResponse / SetAADError.
+            MainView.SetJavaScriptObjectRepository(AadSso, "aadssoNative", true);
             GacsHandler.Register(state.Providers);
             SessionRecordingIpc.Providers = state.Providers;
             MainView.LoadURL(Config.AboutBlankURI);
