@@ -207,6 +207,22 @@ namespace Dazzle
             provider?.SetDisabledByGACS(disabled);
         }
 
+        /// <summary>
+        /// Removes an account: the program is told first (StoreDeletion: the store is signed out
+        /// and its configuration settings state dropped), then the store is deleted.
+        /// </summary>
+        public void RemoveStore(IProvider provider)
+        {
+            EventManager.SendEvent("StoreDeletion", this, new StoreDeletionEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = provider.ConfigURL });
+            provider.Delete();
+            state.Providers.Remove(provider);
+            foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).ToList())
+            {
+                state.Resources.Remove(resource);
+            }
+            Window.Display("[account] store removed: " + provider.ID);
+        }
+
         /// <summary>A store being deleted is signed out (AuthmanLite and its identity provider).</summary>
         private void OnStoreDeletion(object sender, EventArgs e)
         {

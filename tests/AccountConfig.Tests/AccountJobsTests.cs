@@ -117,6 +117,23 @@ namespace AccountConfig.Tests
             Assert.True(Config.AllowAddStore);
         }
 
+        [Fact]
+        public void RemoveAccount_SignsTheStoreOutThenDeletesIt()
+        {
+            string storeId = (string)Page.Json(AddOnPremStore())["payload"]["storeId"];
+            var store = page.State.Providers.Single();
+            page.Call("ctxsNative.AuthmanLiteReady(\"{}\")");
+
+            var removal = System.Threading.Tasks.Task.Run(() => page.Host.RemoveStore(store));
+            var logOff = page.Expect("handleLogOffForStore");
+            Assert.True(standIns.StoreUrl == (string)logOff[1], string.Join(" , ", logOff));
+            page.Call("ctxsNative.SetLoggedOffComplete(\"" + logOff[0] + "\", \"{}\")");
+
+            Assert.True(removal.Wait(10000));
+            Assert.Empty(page.State.Providers);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(StoreProviderFactory.SitesKey + "\\" + storeId));
+        }
+
         private static string WaitForDazzleValue(string name)
         {
             for (int i = 0; i < 100 && Config.ReadValue(name) == null; i++)
