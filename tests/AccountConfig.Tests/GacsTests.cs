@@ -67,7 +67,9 @@ namespace AccountConfig.Tests
                 key.SetValue("ServiceUrl", serviceUrl);
             }
             ConfigUtils.RefreshCommonGacsFlowFlag(true);
-            page.Host.AddStore("gacs", standIns.StoreUrl, false, null, null, 0, out var store);
+            // A store address of its own: the GACS client keeps its handles by address for the run.
+            string storeUrl = "http://127.0.0.1:" + standIns.StorePort + "/stores/" + Guid.NewGuid().ToString("N") + "/";
+            page.Host.AddStore("gacs", storeUrl, false, null, null, 0, out var store);
             GacsConfigLifecycle.EnrollStoreAndRegisterObserver(store);
             return store;
         }
@@ -83,6 +85,20 @@ namespace AccountConfig.Tests
             }
             Assert.Equal(store.ServiceRecordId, GacsRegistryUtility.GetGACSConfiguredStoreSRID());
             Assert.True(GacsConfigLifecycle.IsStoreGacsConfigured(store.ServiceRecordId));
+        }
+
+        [Fact]
+        public void Reset_RemovesTheStoresConfigurations()
+        {
+            var store = EnrollWithServiceAt(standIns.ConfigUrl);
+            for (int i = 0; i < 100 && !GacsConfigLifecycle.IsStoreGacsConfigured(store.ServiceRecordId); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(GacsConfigLifecycle.IsStoreGacsConfigured(store.ServiceRecordId));
+
+            Assert.True(GacsConfigLifecycle.RemoveAllStoresGacsConfigurationForReset() >= 1);
+            Assert.False(GacsConfigLifecycle.IsStoreGacsConfigured(store.ServiceRecordId));
         }
 
         [Fact]
