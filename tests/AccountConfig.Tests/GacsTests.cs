@@ -112,6 +112,22 @@ namespace AccountConfig.Tests
         }
 
         [Fact]
+        public void AppConfigDiscovery_GivesThePageTheStoresOfTheAddressDocument()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(GacsConfigurationHelper.KeyPath))
+            {
+                key.SetValue("ServiceUrl", standIns.ConfigUrl);
+            }
+
+            page.Call("accountConfigNative.getAppConfigDiscoveryDocument(\"r-1\", {\"address\": \"user@example.com\"})");
+            var reply = Page.Json(page.Expect("onGetAppConfigDiscoveryDocumentComplete")[1]);
+
+            Assert.Equal(0, (int)reply["status"]);
+            Assert.Equal("http://127.0.0.1:18080/stores/demo", (string)reply["payload"]["storeUrls"][0]["url"]);
+            Assert.False(string.IsNullOrEmpty((string)reply["payload"]["gacsClientHandle"]["id"]));
+        }
+
+        [Fact]
         public void Discovery_ThePagesErrorReplyGivesNoResult()
         {
             var discovery = System.Threading.Tasks.Task.Run(() => page.Host.AccountConfig.PerformGACSDiscovery("d-1", "user@example.com"));
