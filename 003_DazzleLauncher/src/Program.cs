@@ -36,6 +36,7 @@ namespace Dazzle
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
             "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
+            "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends\n" +
             "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
@@ -58,6 +59,8 @@ namespace Dazzle
                         return Delete(state, args[1]);
                     case LaunchSwitch when args.Length >= 3:
                         return LaunchCommand(state, args);
+                    case "-browserchannel":
+                        return BrowserChannel.Serve(state, args.Length > 1 ? int.Parse(args[1]) : Config.EnterpriseBrowserPort);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
                     default:
