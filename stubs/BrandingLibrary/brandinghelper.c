@@ -37,6 +37,11 @@ static int find_value(const char *xml, const char *name, char *out, size_t size)
     p = strchr(p, '>');
     if (p == NULL)
         return 0;
+    if (p[-1] == '/') {
+        /* <value name="NAME" type="string"/>: empty */
+        out[0] = 0;
+        return 1;
+    }
     p++;
     const char *end = strstr(p, "</value>");
     if (end == NULL)

@@ -123,8 +123,8 @@ namespace Cleanup
                     //-run app -norun config   # run only app
                     if (posRun > -1 && posnoRun > -1)
                     {
-                        //'id' is not before '-norun'
-                        if (pos > posnoRun && (posRun < posnoRun || pos < posRun))
+                        //'id' is not listed, or not before '-norun'
+                        if (pos == -1 || (pos > posnoRun && (posRun < posnoRun || pos < posRun)))
                         {
                             Tracer.CleanUp.Trace("{0} Suppressed by CLI option -run", id);
                             return false;
