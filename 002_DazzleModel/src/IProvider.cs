@@ -74,6 +74,9 @@ namespace Dazzle.Model
         ON_PREM,
         // CLOUD is also known as "web store" or "STF Provider", or "Workspace"
         CLOUD,
+        // The store types as the store flow (the page, the workspace browser) sends them.
+        StoreFlowEnumLib_ONPREM = ON_PREM,
+        StoreFlowEnumLib_CLOUD = CLOUD,
     }
 
     /// <summary>
@@ -233,6 +236,11 @@ namespace Dazzle.Model
 
 		bool GetDisabledByGACS();
 
+		/// <summary>
+		/// The store's handle on the configuration (GACS) client.
+		/// </summary>
+		MeldeTo.CLI.IGacsClientHandleCLI GacsClientHandle { get; set; }
+
 		void SetTotalLeaseSyncTriggerCount(int count);
 
 		string GetTotalLeaseSyncTriggerCount();
@@ -295,7 +303,7 @@ namespace Dazzle.Model
 		/// minimumFrequencyInHours limits how often the server is asked, while cachedOnly means no
 		/// network call at all.
 		/// </summary>
-		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly);
+		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours = 0, bool cachedOnly = false);
 
 		/// <summary>
 		/// The interval here is in minutes, unlike the hours used by GetLeasePropertiesResponse.
@@ -356,7 +364,7 @@ namespace Dazzle.Model
 		SessionLaunchEvent sessionLaunchEvent = null,
 		SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties = null);
 		void ShowReconnectionPrompt(int sessionCount, Window mainWindow = null);
-		UserInfo GetUserInfo(bool allowCredUi);
+		UserInfo GetUserInfo(bool allowCredUi = false);
 
 		string GetNgsCookieFromEndPoints(bool allowCredUi, string ngsEndPointUrl, bool isSilentLogin, string storeUrl);
 
