@@ -57,6 +57,8 @@ namespace Dazzle
                         return Delete(state, args[1]);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
+                    case CleanupCommand.Switch:
+                        return CleanupCommand.Run(args);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

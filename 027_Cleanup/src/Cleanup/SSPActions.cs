@@ -569,7 +569,7 @@ namespace Cleanup
                     return;
                 }
 
-                LibGacsClientService.Net.GacsClientService gacsService =
+                LibGacsClientService.Net.IGacsClientService gacsService =
                     LibGacsClientService.Net.GacsClientService.SharedService();
 
                 if (gacsService == null)
@@ -589,9 +589,9 @@ namespace Cleanup
                 AccountConfig.GacsRegistryUtility.DeleteGACSConfiguredStoreSRID();
 
                 CtxUtils.CLI.ICtxErrorCLI gacsError = null;
-                // Failure comes back only through the return value and the error out parameter,
+                // Failure comes back only through the return value and the error ref parameter,
                 // and is only traced.
-                bool removed = gacsService.RemoveAndDeleteGacsConfiguration(defaultHandle, out gacsError);
+                bool removed = gacsService.RemoveAndDeleteGacsConfiguration(defaultHandle, ref gacsError);
 
                 Tracer.CleanUp.Trace(
                     $"RemoveDefaultGacsConfiguration: removed={removed}" +
