@@ -72,14 +72,15 @@ namespace Dazzle
             return defaultValue;
         }
 
+        /// <summary>The brand of the installed branding library (BrandingHelper), as the program's messages show it.</summary>
         public static string GetBrandName()
         {
-            return Config.ReadString("BrandName", "Obrotro Workspace");
+            return BrandingHelper.BrandingHelper.BrandName;
         }
 
         public static BrandingType GetBrandingType()
         {
-            return Config.ReadValue("BrandName") == null ? BrandingType.Default : BrandingType.Custom;
+            return GetBrandName() == BrandingHelper.BrandingHelper.STR_DEFAULT_BRAND_NAME ? BrandingType.Default : BrandingType.Custom;
         }
 
         public static ICtxAccountMigrationSetting GetAccountMigrationSettingStub()
