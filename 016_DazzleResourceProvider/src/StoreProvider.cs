@@ -43,10 +43,27 @@ namespace Dazzle.ResourceProvider
             // settings written through ProviderSettings to persist.
             if (!string.IsNullOrEmpty(ServiceRecordId) && RegistryKeyUnderCU != null)
             {
-                Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId + @"\Properties")?.Dispose();
+                Registry.CurrentUser.CreateSubKey(SettingsKey + @"\Properties")?.Dispose();
             }
 
             ReInitSettings();
+        }
+
+        private string SettingsKey => @"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId;
+
+        /// <summary>
+        /// Also removes the store's cached list and the settings key that this provider made.
+        /// </summary>
+        public override void Delete()
+        {
+            string srid = ServiceRecordId;
+            bool ownKey = RegistryKeyUnderCU != null;
+            base.Delete();
+            InvalidateCacheFile();
+            if (ownKey && !string.IsNullOrEmpty(srid))
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);
+            }
         }
 
         private string Get(string name)
@@ -172,6 +189,14 @@ namespace Dazzle.ResourceProvider
             return resources;
         }
 
+        /// <summary>
+        /// A resource icon's PNG bytes from the store, or null when it has none.
+        /// </summary>
+        public byte[] GetIcon(Uri iconUrl)
+        {
+            return CreateStoreService(false).GetIcon(iconUrl);
+        }
+
         protected override string CachingFileVersion()
         {
             return CacheVersion;
@@ -186,12 +211,14 @@ namespace Dazzle.ResourceProvider
             e.SetAttribute("type", r.ResourceType.ToString());
             e.SetAttribute("category", r.PublishedCategories.FirstOrDefault() ?? string.Empty);
             e.SetAttribute("icaUrl", r.IcaLaunchUrl?.ToString() ?? string.Empty);
+            e.SetAttribute("iconUrl", (r as StoreResource)?.IconUrl?.ToString() ?? string.Empty);
             e.SetAttribute("order", r.ServerSideDisplayOrder?.ToString() ?? string.Empty);
         }
 
         protected override IResource RestoreResourceFromXml(XmlElement el)
         {
             string icaUrl = el.GetAttribute("icaUrl");
+            string iconUrl = el.GetAttribute("iconUrl");
             var data = new StoreResourceData
             {
                 Id = el.GetAttribute("id"),
@@ -200,6 +227,7 @@ namespace Dazzle.ResourceProvider
                 Type = el.GetAttribute("type"),
                 Category = el.GetAttribute("category"),
                 IcaLaunchUrl = string.IsNullOrEmpty(icaUrl) ? null : new Uri(icaUrl),
+                IconUrl = string.IsNullOrEmpty(iconUrl) ? null : new Uri(iconUrl),
             };
             if (string.IsNullOrEmpty(data.Id))
             {
