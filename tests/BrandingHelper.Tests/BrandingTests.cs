@@ -5,18 +5,25 @@ using Xunit;
 namespace BrandingHelper.Tests
 {
     /// <summary>
-    /// The brand as BrandingHelper and BrandingHelperUI get it in a program (BrandedMessage, run
-    /// under Xvfb): from the branding library of the install folder that the registry names, which
+    /// The brand as BrandingHelper and BrandingHelperUI get it in a program (BrandedMessage, on
+    /// an Xvfb display): from the branding library of the install folder that the registry names, which
     /// gives the brand values of the install key.
     /// </summary>
-    public class BrandingTests
+    public class BrandingTests : IClassFixture<XvfbServer>
     {
         private const string InstallKey = @"Software\Obrotro\Install\ICA Client";
         private static readonly string Exe = Sandbox.BuiltFile("tests/BrandedMessage", "BrandedMessage.exe");
 
-        private static string Show(Sandbox box)
+        private readonly XvfbServer xvfb;
+
+        public BrandingTests(XvfbServer xvfb)
         {
-            var (exit, output) = box.Run(Exe, "", xvfb: true);
+            this.xvfb = xvfb;
+        }
+
+        private string Show(Sandbox box)
+        {
+            var (exit, output) = box.Run(Exe, "", display: xvfb.Display);
             Assert.True(exit == 0, output);
             return output;
         }
