@@ -1,4 +1,7 @@
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using TestSupport;
 using Xunit;
 
@@ -93,6 +96,45 @@ namespace Cleanup.Tests
                 foreach (string kept in new[] { s.SelfServiceProgram, s.ReceiverData, s.AuthManProgram, s.OtherShortcut })
                 {
                     Assert.True(File.Exists(kept), kept);
+                }
+            }
+        }
+
+        [Fact]
+        public void ResetRemovesTheStoresTheProgramAddedAndTheirCache()
+        {
+            using (var box = new Sandbox())
+            {
+                string data = Path.Combine(box.Root, "data");
+                box.WriteFile(Path.Combine(data, "demo", "resources.json"), "{ \"resources\": [ { \"id\": \"Notepad\", \"name\": \"Notepad\", \"type\": \"Application\" } ] }");
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                using (Process server = Process.Start(new ProcessStartInfo("mono", "\"" + Sandbox.BuiltFile("stubs/StoreServer", "StoreServer.exe") + "\" --port " + port + " --data \"" + data + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                {
+                    try
+                    {
+                        server.StandardOutput.ReadLine();
+                        Assert.Equal(0, box.Run(DazzleExe, "-addstore Demo http://127.0.0.1:" + port + "/stores/demo/").ExitCode);
+                        var (exit, output) = box.Run(DazzleExe, "-refresh");
+                        Assert.True(exit == 0 && output.Contains("refreshed from the store"), output);
+                        string cache = Path.Combine(box.LocalAppData, "Obrotro", "Dazzle", "Cache", "demo_Cache.xml");
+                        Assert.True(File.Exists(cache));
+                        Assert.True(box.HasKey(false, Dazzle + @"\Sites\demo"));
+
+                        (exit, output) = box.Run(DazzleExe, "-cleanup");
+
+                        Assert.True(exit == 0, output);
+                        Assert.False(box.HasKey(false, Dazzle + @"\Sites\demo"));
+                        Assert.False(File.Exists(cache));
+                        Assert.DoesNotContain("Store demo", box.Run(DazzleExe, "-refresh").Output);
+                    }
+                    finally
+                    {
+                        server.Kill();
+                        server.WaitForExit();
+                    }
                 }
             }
         }
