@@ -35,6 +35,7 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
+            "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
             "       -page                           the account and sign-in page: script calls from input\n" +
             "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
 
