@@ -33,11 +33,20 @@ namespace SSOnChecker.Tests
 
         private void StartStore(params string[] logonMethods)
         {
-            string data = Path.Combine(box.Root, "data");
-            box.WriteFile(Path.Combine(data, "store", "config.xml"),
-                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><PNAgent_Configuration><Logon>" +
+            StartStoreWith("<?xml version=\"1.0\" encoding=\"UTF-8\"?><PNAgent_Configuration><Logon>" +
                 string.Concat(Array.ConvertAll(logonMethods, m => "<LogonMethod>" + m + "</LogonMethod>")) +
                 "</Logon></PNAgent_Configuration>");
+        }
+
+        /// <summary>Serves the store with this config.xml; none when null.</summary>
+        private void StartStoreWith(string configXml)
+        {
+            string data = Path.Combine(box.Root, "data");
+            Directory.CreateDirectory(Path.Combine(data, "store"));
+            if (configXml != null)
+            {
+                box.WriteFile(Path.Combine(data, "store", "config.xml"), configXml);
+            }
             server = Process.Start(new ProcessStartInfo("mono", "\"" + Sandbox.BuiltFile("stubs/StoreServer", "StoreServer.exe") + "\" --port " + port + " --data \"" + data + "\"")
             {
                 UseShellExecute = false,
@@ -94,6 +103,19 @@ namespace SSOnChecker.Tests
 
             Assert.True(exit == 2, output);
             Assert.Contains("Could not reach", output);
+        }
+
+        [Theory]
+        [InlineData(null, "Returned unexpected Http code: NotFound")]
+        [InlineData("<PNAgent_Configuration><Logon>", "Could not parse config.xml")]
+        public void ReportsAnErrorWhenTheStoreHasNoReadableConfig(string configXml, string error)
+        {
+            StartStoreWith(configXml);
+
+            var (exit, output) = Check();
+
+            Assert.True(exit == 2, output);
+            Assert.Contains(error, output);
         }
 
         public void Dispose()
