@@ -37,6 +37,7 @@ namespace Dazzle
             "       -delete <store>                 delete a store\n" +
             "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
             "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends\n" +
+            "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
             "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
@@ -61,6 +62,8 @@ namespace Dazzle
                         return LaunchCommand(state, args);
                     case "-browserchannel":
                         return BrowserChannel.Serve(state, args.Length > 1 ? int.Parse(args[1]) : Config.EnterpriseBrowserPort);
+                    case CleanupCommand.Switch:
+                        return CleanupCommand.Run(args);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
                     default:
