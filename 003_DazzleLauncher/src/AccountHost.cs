@@ -57,6 +57,8 @@ namespace Dazzle
             AccountConfig = new AccountConfigController(Window, MainView, comms);
             AuthmanLite = new AuthmanLiteController(Window, MainView, comms, environment, new EventBusAML());
             AadSso = new AADSSOController(MainView, comms);
+            // The page answers AAD SSO token requests through SetAADResponse / SetAADError.
+            MainView.SetJavaScriptObjectRepository(AadSso, "aadssoNative", true);
             GacsHandler.Register(state.Providers);
             SessionRecordingIpc.Providers = state.Providers;
             MainView.LoadURL(Config.AboutBlankURI);
@@ -95,22 +97,25 @@ namespace Dazzle
             var args = (AddNewCloudProviderEventArgs)e;
             string url = Value(args.DiscoveryEndpointsJson, "storeUrl") ?? args.FTUUrl;
             string name = Value(args.RoamingAccountsEndpointsJson, "Name");
-            args.Callback(args.Id, AddStore(name, url, true, args.ConfiguredByAdmin, args.GACSSettingsEndpointsJson, FailureCodes.CLOUD_FLOW_ERROR, out _));
+            args.Callback(args.Id, AddStore(name, url, true, args.ConfiguredByAdmin, args.GACSSettingsEndpointsJson, FailureCodes.CLOUD_FLOW_ERROR, out IProvider added));
+            AccountAdded(added);
         }
 
         private void OnAddOnPremStore(object sender, EventArgs e)
         {
             var args = (AddNewOnPremProviderEventArgs)e;
             string url = Value(args.DiscoveryEndpointsJson, "storeUrl") ?? args.FtuUrl;
-            args.Callback(args.Id, AddStore(args.RoamingAccountsEndpointsJson?.name, url, false, null, args.GACSSettingsEndpoints, FailureCodes.ONPREM_FLOW_ERROR, out _));
+            args.Callback(args.Id, AddStore(args.RoamingAccountsEndpointsJson?.name, url, false, null, args.GACSSettingsEndpoints, FailureCodes.ONPREM_FLOW_ERROR, out IProvider added));
+            AccountAdded(added);
         }
 
         private void OnAddCustomPortal(object sender, EventArgs e)
         {
             var args = (AddNewCustomPortalProviderEventArgs)e;
-            string response = AddStore(null, args.Url, false, args.configuredByAdmin, args.gacsSettingsEndPoints, FailureCodes.CUSTOM_PORTAL_FLOW_ERROR, out _);
+            string response = AddStore(null, args.Url, false, args.configuredByAdmin, args.gacsSettingsEndPoints, FailureCodes.CUSTOM_PORTAL_FLOW_ERROR, out IProvider added);
             args.CallbackResponse = JsonConvert.DeserializeObject<AccountConfigCallbackResponse>(response);
             AccountConfig.StartCustomPortalFlowCallback(this, args);
+            AccountAdded(added);
         }
 
         private void OnCreateDummyStore(object sender, EventArgs e)
@@ -121,13 +126,13 @@ namespace Dazzle
                 publicEndPoint = new GACSPublicEndPoint { url = args.publicGACSEndpoint },
                 privateEndPoint = new GACSPrivateEndPoint { url = args.privateGACSEndpoint }
             };
-            AddStore(null, args.storeUrl, false, args.configuredByAdmin, endpoints, FailureCodes.ONPREM_FLOW_ERROR, out _);
+            AddStore(null, args.storeUrl, false, args.configuredByAdmin, endpoints, FailureCodes.ONPREM_FLOW_ERROR, out IProvider added);
+            AccountAdded(added);
         }
 
         /// <summary>
-        /// Adds the store (its key under Sites), refreshes its resources, and tells the program
-        /// that a store was added (AddAccountFlowFinished, which fetches its configuration
-        /// settings). Returns the page's reply: the store, or the failure.
+        /// Adds the store (its key under Sites) and refreshes its resources. Returns the page's
+        /// reply: the store, or the failure.
         /// </summary>
         public string AddStore(string name, string url, bool isCloudAccount, string configuredByAdmin, GacsSettingsEndPoints endpoints, int failureCode, out IProvider added)
         {
@@ -161,13 +166,24 @@ namespace Dazzle
                 Window.Display("[account] store " + provider.ID + " not reached: " + ex.Message);
             }
 
-            EventManager.SendEvent("AddAccountFlowFinished", this, new AddAccountFlowFinishedEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = url });
             return JsonConvert.SerializeObject(AccountConfigCallbackResponse.GenerateSuccessCallbackPayload(new Dictionary<string, string>
             {
                 { "storeId", provider.ID },
                 { "storeUrl", url },
                 { "serviceRecordId", provider.ServiceRecordId }
             }));
+        }
+
+        /// <summary>
+        /// Once the page has its reply, the program is told that the account was added
+        /// (AddAccountFlowFinished: the store's configuration settings are fetched).
+        /// </summary>
+        public void AccountAdded(IProvider provider)
+        {
+            if (provider != null)
+            {
+                EventManager.SendEvent("AddAccountFlowFinished", this, new AddAccountFlowFinishedEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = provider.ConfigURL });
+            }
         }
 
         private void OnAddEndpoints(object sender, EventArgs e)
@@ -189,6 +205,22 @@ namespace Dazzle
         {
             var provider = state.Providers.FirstOrDefault(p => p.ServiceRecordId == args.ServiceRecordID);
             provider?.SetDisabledByGACS(disabled);
+        }
+
+        /// <summary>
+        /// Removes an account: the program is told first (StoreDeletion: the store is signed out
+        /// and its configuration settings state dropped), then the store is deleted.
+        /// </summary>
+        public void RemoveStore(IProvider provider)
+        {
+            EventManager.SendEvent("StoreDeletion", this, new StoreDeletionEventArgs { serviceRecordId = provider.ServiceRecordId, storeUrl = provider.ConfigURL });
+            provider.Delete();
+            state.Providers.Remove(provider);
+            foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).ToList())
+            {
+                state.Resources.Remove(resource);
+            }
+            Window.Display("[account] store removed: " + provider.ID);
         }
 
         /// <summary>A store being deleted is signed out (AuthmanLite and its identity provider).</summary>

@@ -37,6 +37,7 @@ namespace Dazzle
             "       -delete <store>                 delete a store\n" +
             "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
             "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends\n" +
+            "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
             "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
@@ -61,6 +62,8 @@ namespace Dazzle
                         return LaunchCommand(state, args);
                     case "-browserchannel":
                         return BrowserChannel.Serve(state, args.Length > 1 ? int.Parse(args[1]) : Config.EnterpriseBrowserPort);
+                    case CleanupCommand.Switch:
+                        return CleanupCommand.Run(args);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
                     default:
@@ -117,10 +120,11 @@ namespace Dazzle
 
         /// <summary>
         /// Refreshes every store from its server; a store whose server cannot be reached keeps
-        /// the list of its disk cache. Then lists the resources.
+        /// the list of its disk cache. Then lists the resources with their icons (image cache).
         /// </summary>
         public static void Refresh(GlobalState state)
         {
+            state.IsRefreshInProgress = RefreshInProgress.Network;
             foreach (IProvider provider in state.Providers.ToList())
             {
                 List<IResource> local = state.Resources.Where(r => r.Provider == provider).ToList();
@@ -140,9 +144,12 @@ namespace Dazzle
                 Console.WriteLine("Store {0} ({1}) {2}: {3}", provider.ID, provider.FriendlyName, provider.ConfigURL, outcome);
                 foreach (IResource resource in state.Resources.Where(r => r.Provider == provider).OrderBy(r => r.DisplayOrder))
                 {
-                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories));
+                    (resource as ResourceImageCacheBase)?.LazyGetIcons();
+                    Console.WriteLine("  {0,-30} {1,-25} {2,-12} {3,-15} {4}", resource.RID, resource.FriendlyName, resource.ResourceType, string.Join(", ", resource.PublishedCategories), resource.ImageFile32);
                 }
             }
+
+            state.IsRefreshInProgress = RefreshInProgress.None;
         }
 
         /// <summary>

@@ -15,8 +15,14 @@ namespace Dazzle.ResourceProvider
 
         public override void SetPrivateGACSSettingsEndpoint(string url) => Set("PrivateGACSEndpoint", url);
 
-        public override bool? IsCloudAccount() => GetBool("cloudAccount");
-
-        public void SetCloudAccount(bool isCloudAccount) => Set("cloudAccount", isCloudAccount.ToString());
+        /// <summary>
+        /// The provider reads value isCloudAccount (IsCloudAccount); the store information that the
+        /// settings flow reads names it cloudAccount.
+        /// </summary>
+        public void SetCloudAccount(bool isCloudAccount)
+        {
+            Set("isCloudAccount", isCloudAccount.ToString());
+            Set("cloudAccount", isCloudAccount.ToString());
+        }
     }
 }

@@ -72,14 +72,15 @@ namespace Dazzle
             return defaultValue;
         }
 
+        /// <summary>The brand of the installed branding library (BrandingHelper), as the program's messages show it.</summary>
         public static string GetBrandName()
         {
-            return Config.ReadString("BrandName", "Obrotro Workspace");
+            return BrandingHelper.BrandingHelper.BrandName;
         }
 
         public static BrandingType GetBrandingType()
         {
-            return Config.ReadValue("BrandName") == null ? BrandingType.Default : BrandingType.Custom;
+            return GetBrandName() == BrandingHelper.BrandingHelper.STR_DEFAULT_BRAND_NAME ? BrandingType.Default : BrandingType.Custom;
         }
 
         public static ICtxAccountMigrationSetting GetAccountMigrationSettingStub()
@@ -179,14 +180,7 @@ namespace Dazzle
                 return false;
             }
 
-            using (var key = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
-            {
-                foreach (var setting in settings.Properties())
-                {
-                    key.SetValue(setting.Name, setting.Value.Type == JTokenType.Boolean ? setting.Value.ToString().ToLowerInvariant() : setting.Value.ToString());
-                }
-            }
-
+            // The names are recorded before the values are written, so that a removal never misses one.
             Directory.CreateDirectory(SharedConfigFolder);
             var shared = ReadSharedConfig();
             shared["storeId"] = storeId;
@@ -195,6 +189,14 @@ namespace Dazzle
             applied.UnionWith(settings.Properties().Select(p => p.Name));
             shared["applied"] = new JArray(applied);
             File.WriteAllText(Path.Combine(SharedConfigFolder, SharedConfigFileName), shared.ToString());
+
+            using (var key = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
+            {
+                foreach (var setting in settings.Properties())
+                {
+                    key.SetValue(setting.Name, setting.Value.Type == JTokenType.Boolean ? setting.Value.ToString().ToLowerInvariant() : setting.Value.ToString());
+                }
+            }
             Config.ReInitAppConfigFlags();
             Tracer.GACS.Trace("Applied {0} configuration settings for store {1}", settings.Count, storeId);
             return true;
