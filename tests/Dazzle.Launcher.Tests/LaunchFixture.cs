@@ -21,7 +21,7 @@ namespace Dazzle.Launcher.Tests
         private const string DazzleKey = @"Software\Obrotro\Dazzle";
         private readonly Process server;
 
-        public LaunchFixture()
+        public LaunchFixture(bool startServer = true)
         {
             Root = Path.Combine(Path.GetTempPath(), "dazzle-launch-" + Guid.NewGuid().ToString("N"));
             string store = Path.Combine(Root, "data", "launchstore");
@@ -39,13 +39,16 @@ namespace Dazzle.Launcher.Tests
             IcaFolder = Path.Combine(Root, "ica-out");
 
             int port = FreePort();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(Root, "data") + "\"")
+            if (startServer)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            WaitForPort(port);
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
+                server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(Root, "data") + "\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                });
+                WaitForPort(port);
+            }
 
             State = new GlobalState(new PassthroughClientHelper());
             StoreName = "Launch" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -114,7 +117,7 @@ namespace Dazzle.Launcher.Tests
 
         public void Dispose()
         {
-            if (!server.HasExited)
+            if (server != null && !server.HasExited)
             {
                 server.Kill();
                 server.WaitForExit();
