@@ -55,6 +55,7 @@ static aad_cb on_aad; static void *on_aad_ctx;
 
 #define MAX_SESSIONS 256
 static int known[MAX_SESSIONS]; static int nknown;
+static int aad_ready[MAX_SESSIONS]; static int naad; /* new Azure AD sessions, announced on the next round */
 typedef struct { int clSession, session, launchBox, error, ev; char resourceId[256], correlationId[256]; } lease_event;
 static lease_event pending[64]; static int npending;
 static int next_cl_session = 1;
@@ -102,19 +103,25 @@ static void *watch(void *arg)
         for (int i = 0; i < n; i++) { int k = 0; for (; k < nknown && known[k] != ids[i]; k++); if (k == nknown) added[nadded++] = ids[i]; }
         for (int k = 0; k < nknown; k++) { int i = 0; for (; i < n && ids[i] != known[k]; i++); if (i == n) removed[nremoved++] = known[k]; }
         memcpy(known, ids, sizeof(int) * n); nknown = n;
+        int ready[MAX_SESSIONS]; int nready = naad; memcpy(ready, aad_ready, sizeof(int) * naad); naad = 0;
         lease_event evs[64]; int nevs = npending; memcpy(evs, pending, sizeof(lease_event) * npending); npending = 0;
         session_cb s = on_session; void *sc = on_session_ctx; app_cb a = on_app; void *ac = on_app_ctx;
         conn_cb c = on_conn; void *cc = on_conn_ctx; lease_cb l = on_lease; void *lc = on_lease_ctx; aad_cb z = on_aad; void *zc = on_aad_ctx;
         pthread_mutex_unlock(&lock);
 
         for (int i = 0; i < nadded; i++) {
-            int id = added[i]; char aad[8] = "0", device[64];
+            int id = added[i]; char aad[8] = "0";
             if (c) c(cc, id, CE_Connect);
             if (s) { s(sc, id, SE_Created); s(sc, id, SE_Connecting); s(sc, id, SE_Connected); s(sc, id, SE_LogOn); }
             if (a) a(ac, id, id, AE_Launch);
             session_value(id, "AzureAD", aad, sizeof aad);
+            if (!strcmp(aad, "1") && naad < MAX_SESSIONS) aad_ready[naad++] = id;
+        }
+        /* a session asks for its Azure AD sign-on once it is set up: on the watcher's next round */
+        for (int i = 0; i < nready; i++) {
+            char device[64];
             snprintf(device, sizeof device, "device-%ld", (long)gethostid());
-            if (z && !strcmp(aad, "1")) z(zc, 0, id, AAD_Ready, 0, device);
+            if (z) z(zc, 0, ready[i], AAD_Ready, 0, device);
         }
         for (int i = 0; i < nremoved; i++) {
             if (a) a(ac, removed[i], removed[i], AE_Terminate);
