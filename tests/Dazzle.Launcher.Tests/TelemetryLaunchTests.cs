@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Dazzle.BaseClassLibrary.SessionLaunchEvent;
+using Dazzle.Launcher.Contracts;
+using Dazzle.Launcher.Models;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using LaunchUtils.Launcher;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dazzle.Launcher.Tests
+{
+    /// <summary>
+    /// TelemetryLaunch's schedule: a headless lease launch is set for the store's shadow delay
+    /// when the store enables it, no telemetry or lease launch happened within its interval and
+    /// the last lease sync completed.
+    /// </summary>
+    public class TelemetryLaunchTests
+    {
+        /// <summary>
+        /// The store as its server would describe its lease properties.
+        /// </summary>
+        private sealed class LeaseStore : StoreProvider
+        {
+            private readonly LeasePropertiesResponseModel model;
+
+            public LeaseStore(IGlobalState state, RegistryKey key, LeasePropertiesResponseModel model)
+                : base(state, key, new StoreProviderFactory())
+            {
+                this.model = model;
+            }
+
+            public override LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly = false)
+            {
+                return model;
+            }
+        }
+
+        private sealed class LeaseMode : ILaunchMode
+        {
+            public readonly ManualResetEventSlim Launched = new ManualResetEventSlim();
+            public Dictionary<string, string> LeaseArgs;
+
+            public LaunchResult LaunchViaConnectionLease(CLLauncher clLauncher, BaseLaunchArgs launchArgs, Dictionary<string, string> clLaunchArgs)
+            {
+                LeaseArgs = clLaunchArgs;
+                Launched.Set();
+                return LaunchResult.LaunchSuccess;
+            }
+
+            public LaunchResult LaunchViaICAFile(LaunchArgs launchArgs, Dictionary<string, string> clArguments = null) => LaunchResult.LaunchSuccess;
+
+            public LaunchResult ReconnectToWorkspaceOnCLExpired(IProvider store, Action<IProvider> postCLExpired) => LaunchResult.FailedOther;
+        }
+
+        public enum Blocker { None, Disabled, RecentLeaseLaunch, RecentTelemetryLaunch, SyncFailed }
+
+        private static IProvider Store(LaunchFixture fixture, Blocker blocker)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(StoreProviderFactory.SitesKey + "\\" + fixture.Store.ID))
+            {
+                key.SetValue("LastClSyncCycleCompletedStatus", blocker == Blocker.SyncFailed ? "Failed" : "Completed");
+                key.SetValue("LastLeaseLaunchTriggeredTime", DateTime.Now.AddMinutes(blocker == Blocker.RecentLeaseLaunch ? -30 : -90).ToString());
+                key.SetValue("LastTelemetryLaunchTriggeredTime", DateTime.Now.AddMinutes(blocker == Blocker.RecentTelemetryLaunch ? -30 : -90).ToString());
+                var model = new LeasePropertiesResponseModel
+                {
+                    properties = new LeasePropertiesModel
+                    {
+                        telemetryHeadlessLaunchEnabled = blocker != Blocker.Disabled,
+                        telemetryLaunchShadowDelayMins = 5,
+                        telemetryLaunchMinTimeIntervalMins = 60
+                    }
+                };
+                return new LeaseStore(fixture.State, key, model);
+            }
+        }
+
+        private static Dictionary<string, string> LeaseArgs() => new Dictionary<string, string> { { "CL_RESOURCEKEY", "EditorKey" }, { "CL_CORRELATIONID", "t-1" } };
+
+        [Fact]
+        public void LaunchIsScheduledForTheShadowDelayAndRunsOnceAsTelemetry()
+        {
+            using (var fixture = new LaunchFixture(false))
+            {
+                IProvider store = Store(fixture, Blocker.None);
+                var mode = new LeaseMode();
+                var telemetry = new TelemetryLaunch();
+                Dictionary<string, string> args = LeaseArgs();
+
+                Assert.True(telemetry.DoTelemetryLaunch(store, mode, "Editor", args, null));
+                Assert.False(telemetry.DoTelemetryLaunch(store, mode, "Editor", LeaseArgs(), null));
+
+                var timer = (System.Timers.Timer)typeof(TelemetryLaunch).GetField("telemetryLaunchTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal(5 * 60 * 1000, timer.Interval);
+                timer.Interval = 50;
+                Assert.True(mode.Launched.Wait(5000));
+                Assert.Contains("\"telemetryLaunchShadowDelayMins\":5", mode.LeaseArgs["CL_TELEMETRY_LAUNCH"]);
+                Assert.False(timer.Enabled);
+            }
+        }
+
+        [Theory]
+        [InlineData(Blocker.Disabled)]
+        [InlineData(Blocker.RecentLeaseLaunch)]
+        [InlineData(Blocker.RecentTelemetryLaunch)]
+        [InlineData(Blocker.SyncFailed)]
+        public void NoLaunchIsScheduledWhenAConditionFails(Blocker blocker)
+        {
+            using (var fixture = new LaunchFixture(false))
+            {
+                var telemetry = new TelemetryLaunch();
+
+                Assert.False(telemetry.DoTelemetryLaunch(Store(fixture, blocker), new LeaseMode(), "Editor", LeaseArgs(), null));
+            }
+        }
+    }
+}
