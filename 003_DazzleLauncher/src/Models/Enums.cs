@@ -13,7 +13,11 @@ namespace Dazzle.Launcher.Models
         Succeeded,
         FailedRemoveResource,
         AuthProtocolError,
-        UnavailableDesktop
+        UnavailableDesktop,
+        // Outcomes of opening web content (CtxBrowserHelper.LaunchWithBrowser).
+        Success,
+        CEBFallback,
+        BrowserNotAvailable
     }
 
     /// <summary>
