@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using AADSSO;
 using Analytics;
+using Dazzle.Browsers;
 using Dazzle.BaseClassLibrary.ConnectionLease;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Launcher;
@@ -34,7 +37,14 @@ namespace Dazzle
                 return 2;
             }
 
+            StartAadSso();
             LaunchResult result = Launch(state, store, args[2], args.Length > 3 ? args[3] : string.Empty, LaunchSwitch);
+            // A session launched with Azure AD sign-on gets its token when it asks for it (the
+            // session manager's ready event): the program stays for that.
+            for (int i = 0; i < 100 && Dazzle.BaseClassLibrary.AADSSO.CcmLaunchHandler.AnyWaiting; i++)
+            {
+                Thread.Sleep(100);
+            }
             Console.WriteLine("Launch of {0} from store {1}: {2}", args[2], store.ID, result);
             return result == LaunchResult.LaunchSuccess || result == LaunchResult.Success ? 0 : 1;
         }
@@ -127,6 +137,24 @@ namespace Dazzle
                 ErrorHandler.Instance.DisplayLaunchError(new System.Collections.Generic.List<LaunchResult> { result }, context.TransactionId, resource, store, false);
             }
             return result;
+        }
+
+        /// <summary>
+        /// With Azure AD sign-on on (AADSSOEnabled), a launch asks the page for the access token:
+        /// the program's web view and its AAD SSO controller (script object "aadsso", whose
+        /// SetAADResponse / SetAADError the page calls) are set up, and the page (the console page
+        /// stand-in) reads its calls from the standard input.
+        /// </summary>
+        private static void StartAadSso()
+        {
+            if (!Config.AADSSOEnabled || AADSSOController.GetInstance() != null)
+            {
+                return;
+            }
+            ICtxWebBrowser browser = new CTXBrowserFactory().GetBrowser(new BrowserEnvironment(Path.Combine(Path.GetTempPath(), "Dazzle.WebView")), "main", new BrowserOptions());
+            var controller = new AADSSOController(browser, new CallsToJavascript(browser));
+            browser.SetJavaScriptObjectRepository(controller, "aadsso", true);
+            new Thread(() => Stubs.BrowserPage.ConsolePage.Instance.Run(Console.In)) { IsBackground = true }.Start();
         }
 
         /// <summary>

@@ -19,6 +19,11 @@ namespace Dazzle.BaseClassLibrary.AADSSO
             handlers[ccmSessionId] = handler;
         }
 
+        /// <summary>
+        /// Whether a session launched with Azure AD sign-on still waits for its ready event.
+        /// </summary>
+        public static bool AnyWaiting => !handlers.IsEmpty;
+
         public static CcmLaunchHandler PopCcmLaunchHandler(int ccmSessionId)
         {
             handlers.TryRemove(ccmSessionId, out CcmLaunchHandler handler);
