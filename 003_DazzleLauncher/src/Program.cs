@@ -35,7 +35,8 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
-            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
+            "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
         {
@@ -57,6 +58,8 @@ namespace Dazzle
                         return Delete(state, args[1]);
                     case LaunchSwitch when args.Length >= 3:
                         return LaunchCommand(state, args);
+                    case "-page":
+                        return AccountHost.RunPage(state, Console.In);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

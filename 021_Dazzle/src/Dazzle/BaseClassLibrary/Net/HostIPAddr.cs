@@ -7,18 +7,15 @@ namespace Dazzle.BaseClassLibrary.Net
 {
     public static class HostIPAddr
     {
-        /// <summary>
-        /// The machine's first IPv4 address of an interface that is up and not loopback, else
-        /// the loopback address.
-        /// </summary>
+        /// <summary>The machine's first IPv4 address on an interface that is up (not loopback); empty if none.</summary>
         public static string GetClientIPAddress()
         {
-            IPAddress address = NetworkInterface.GetAllNetworkInterfaces()
+            return NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .SelectMany(n => n.GetIPProperties().UnicastAddresses)
-                .Select(a => a.Address)
-                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
-            return (address ?? IPAddress.Loopback).ToString();
+                .Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork)
+                .Select(a => a.Address.ToString())
+                .FirstOrDefault() ?? string.Empty;
         }
     }
 }
