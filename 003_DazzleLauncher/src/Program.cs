@@ -35,8 +35,9 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
-            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
-            "       -page                           the account and sign-in page: script calls from input";
+            "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
+            "       -page                           the account and sign-in page: script calls from input\n" +
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
 
         public static int Main(string[] args)
         {
@@ -56,10 +57,12 @@ namespace Dazzle
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
                         return Delete(state, args[1]);
-                    case LaunchSwitch when args.Length >= 3:
-                        return LaunchCommand(state, args);
                     case "-page":
                         return AccountHost.RunPage(state, Console.In);
+                    case CleanupCommand.Switch:
+                        return CleanupCommand.Run(args);
+                    case LaunchSwitch when args.Length >= 3:
+                        return LaunchCommand(state, args);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
