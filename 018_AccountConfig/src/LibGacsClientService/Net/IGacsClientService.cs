@@ -8,7 +8,7 @@ namespace LibGacsClientService.Net
     /// The GACS client: discovery, public settings, and configurations (one per store, named by a
     /// handle) whose setting documents it keeps in sync with the configuration service.
     /// </summary>
-    public interface IGacsClientService
+    public partial interface IGacsClientService
     {
         IGacsClientHandleCLI GetOrCreateDefaultHandle();
         void AsyncFetchDiscoveryDocument(string address, GacsEnvironmentCLI environment, Dictionary<string, string> httpHeaders, GacsFetchDiscoveryDocumentCallbackCLI callback);
