@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using Microsoft.Win32;
 using Obrotro.Settings.Library;
@@ -62,6 +63,37 @@ namespace Obrotro.Settings.Library.Tests
             Assert.Equal(InternalWindowStates.MinimizedFromMaximized, reread.InternalWindowState);
             Assert.Equal(FullscreenMode.CustomLayout, reread.MultiMonitorFullscreenMode);
             Assert.Equal(144, reread.DPI);
+        }
+
+        [Fact]
+        public void PerDesktopSettings_GoToTheConfigFileTheAdministratorNames()
+        {
+            string configFile = Path.Combine(Path.GetTempPath(), "viewer-" + Guid.NewGuid().ToString("N") + ".xml");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ViewerKey))
+            {
+                key.SetValue("ConfigFilePath", configFile);
+            }
+
+            try
+            {
+                var settings = new PerDesktopSettings(desktopId);
+                settings.SessionSize = new Size(1600, 900);
+                settings.InternalWindowState = InternalWindowStates.Windowed;
+                settings.Commit();
+
+                Assert.Equal(new Size(1600, 900), new PerDesktopSettings(desktopId).SessionSize);
+                Assert.Contains("1600,900", File.ReadAllText(configFile));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(ViewerKey + @"\" + desktopId)?.GetValue("SessionSize"));
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ViewerKey, true))
+                {
+                    key.DeleteValue("ConfigFilePath", false);
+                }
+
+                File.Delete(configFile);
+            }
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace Obrotro.Settings.Library.Tests
@@ -19,9 +17,8 @@ namespace Obrotro.Settings.Library.Tests
 
         public XvfbDisplays()
         {
-            int first = 90 + (Process.GetCurrentProcess().Id % 400) * 2;
-            Single = Start(first, "-screen 0 1920x1080x24");
-            Mirrored = Start(first + 1, "+xinerama -screen 0 1920x1080x24 -screen 1 1280x1024x24");
+            Single = Start("-screen 0 1920x1080x24");
+            Mirrored = Start("+xinerama -screen 0 1920x1080x24 -screen 1 1280x1024x24");
         }
 
         public string Single { get; }
@@ -46,23 +43,24 @@ namespace Obrotro.Settings.Library.Tests
             }
         }
 
-        private string Start(int number, string screens)
+        private string Start(string screens)
         {
-            var server = Process.Start(new ProcessStartInfo("Xvfb", $":{number} -nolisten tcp {screens}")
+            // -displayfd 1: the server picks a free display and writes its number once it accepts clients.
+            var server = Process.Start(new ProcessStartInfo("Xvfb", $"-nolisten tcp -displayfd 1 {screens}")
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
                 RedirectStandardOutput = true,
             });
-            server.BeginErrorReadLine();
-            server.BeginOutputReadLine();
             servers.Add(server);
-            for (int i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{number}"); i++)
+            server.BeginErrorReadLine();
+            var number = server.StandardOutput.ReadLineAsync();
+            if (!number.Wait(TimeSpan.FromSeconds(20)) || string.IsNullOrWhiteSpace(number.Result))
             {
-                Thread.Sleep(100);
+                throw new InvalidOperationException("Xvfb did not start: " + screens);
             }
 
-            return $":{number}";
+            return ":" + number.Result.Trim();
         }
     }
 

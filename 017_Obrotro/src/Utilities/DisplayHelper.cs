@@ -27,14 +27,14 @@ namespace Obrotro.Utilities
         return displays;
       }
 
-      IntPtr display = NativeMethods.XOpenDisplay(IntPtr.Zero);
-      if (display == IntPtr.Zero)
+      lock (Connections)
       {
-        return displays;
-      }
+        IntPtr display = Connect();
+        if (display == IntPtr.Zero)
+        {
+          return displays;
+        }
 
-      try
-      {
         IntPtr screens = IntPtr.Zero;
         int count = 0;
         try
@@ -68,10 +68,24 @@ namespace Obrotro.Utilities
         NativeMethods.XFree(screens);
         return displays;
       }
-      finally
+    }
+
+    /// <summary>
+    /// One connection per X display, kept open as X clients do (the server answers each query
+    /// with the current layout).
+    /// </summary>
+    private static readonly Dictionary<string, IntPtr> Connections = new Dictionary<string, IntPtr>();
+
+    private static IntPtr Connect()
+    {
+      string name = Environment.GetEnvironmentVariable("DISPLAY") ?? string.Empty;
+      if (!Connections.TryGetValue(name, out IntPtr display) || display == IntPtr.Zero)
       {
-        NativeMethods.XCloseDisplay(display);
+        display = NativeMethods.XOpenDisplay(name);
+        Connections[name] = display;
       }
+
+      return display;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -90,10 +104,7 @@ namespace Obrotro.Utilities
       private const string Xinerama = "libXinerama.so.1";
 
       [DllImport(X11)]
-      public static extern IntPtr XOpenDisplay(IntPtr displayName);
-
-      [DllImport(X11)]
-      public static extern int XCloseDisplay(IntPtr display);
+      public static extern IntPtr XOpenDisplay(string displayName);
 
       [DllImport(X11)]
       public static extern int XDefaultScreen(IntPtr display);
