@@ -9,7 +9,8 @@ namespace Obrotro.Settings.Library
     /// notifications). Each option is read by name from the group's policy key
     /// SOFTWARE\Policies\Obrotro\ICA Client\&lt;groupName&gt;, machine policy before user policy; an
     /// option without a policy value takes the group's default (<c>enableoption</c>).
-    /// <c>regConfigFileOptionName</c> is the section that holds the group in the client's config files.
+    /// <c>regConfigFileOptionName</c> names the group in the client's configuration files; it is
+    /// logged with the values, which come from policy only.
     /// </summary>
     public class CustomerConfigurableSettings
     {
