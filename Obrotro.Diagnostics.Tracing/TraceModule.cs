@@ -59,6 +59,8 @@ namespace Obrotro.Diagnostics.Tracing
 
         public static IDisposable TraceEntryExit(TC context) => new EntryExit(context?.Member);
 
+        public static IDisposable TraceEntryExit() => new EntryExit(new StackFrame(1).GetMethod()?.Name);
+
         public static void TraceVerbose(string format, params object[] args) => Write("Verbose", null, format, args);
 
         public static void TraceVerbose(TC context, string format, params object[] args) => Write("Verbose", context, format, args);
@@ -74,6 +76,10 @@ namespace Obrotro.Diagnostics.Tracing
         public static void TraceError(string format, params object[] args) => Write("Error", null, format, args);
 
         public static void TraceError(TC context, string format, params object[] args) => Write("Error", context, format, args);
+
+        public static void Trace(string format, params object[] args) => Write("Verbose", null, format, args);
+
+        public static void Error(string format, params object[] args) => Write("Error", null, format, args);
 
         public static void Information(string message) => Write("Information", null, message);
 
@@ -95,7 +101,7 @@ namespace Obrotro.Diagnostics.Tracing
         {
             string text = args == null || args.Length == 0 ? format : string.Format(format, args);
             string where = context == null ? string.Empty : context.Member + ": ";
-            Trace.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [{ModuleName}] {level}: {where}{text}");
+            System.Diagnostics.Trace.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [{ModuleName}] {level}: {where}{text}");
         }
 
         private sealed class EntryExit : IDisposable

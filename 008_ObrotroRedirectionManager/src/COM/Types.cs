@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Obrotro.XaxdCdfInteropCommon.Callback;
 
 namespace Obrotro.RedirectionManager.COM
 {

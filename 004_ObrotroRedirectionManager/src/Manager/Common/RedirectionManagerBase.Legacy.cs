@@ -64,7 +64,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
 
                             if (this.LegacyKeepAlive)
                             {
-                                IntPtr hSessionMainWindow = this.Callbacks.GetSessionMainWindow(this.sessionId);
+                                IntPtr hSessionMainWindow = (IntPtr)this.Callbacks.GetSessionMainWindow(this.sessionId);
                                 if (hSessionMainWindow != IntPtr.Zero && (IntPtr)hSessionMainWindow != this.handleSessionMainWindow)
                                 {
                                     this.evtName = "Global\\ObrotroRedirectionManager-";

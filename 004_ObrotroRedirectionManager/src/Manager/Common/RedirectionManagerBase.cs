@@ -140,7 +140,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                     // Therefore, we put the create event handle here for inspecting whether this RM is the singleton.
                     if (this.Callbacks != null && this.Callbacks.GetSessionMainWindow != null)
                     {
-                        this.handleSessionMainWindow = this.Callbacks.GetSessionMainWindow(this.sessionId);
+                        this.handleSessionMainWindow = (IntPtr)this.Callbacks.GetSessionMainWindow(this.sessionId);
                     }
                     if (this.handleSessionMainWindow != IntPtr.Zero)
                     {
@@ -347,7 +347,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                         await Task.WhenAny(this.WaitForChannelReadyAsync(this._cancelTokenSource.Token), this._WaitForCancelAsync).ConfigureAwait(true);
                         if (!KeepAlive) break;
 
-                        IntPtr hSessionMainWindow = this.Callbacks.GetSessionMainWindow(this.sessionId);
+                        IntPtr hSessionMainWindow = (IntPtr)this.Callbacks.GetSessionMainWindow(this.sessionId);
                         if (hSessionMainWindow != IntPtr.Zero && (IntPtr)hSessionMainWindow != this.handleSessionMainWindow)
                         {
                             this.evtName = "Global\\ObrotroRedirectionManager-";

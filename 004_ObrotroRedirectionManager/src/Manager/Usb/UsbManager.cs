@@ -430,6 +430,7 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                     }
                     else
                     {
+                        Monitor.Exit(SettingsData);
                         TraceModule<MyTraceModuleInstaller>.TraceInformation(new TC(), "UsbManager::RetrieveSettings : USB manager is not active");
                     }
                 }
@@ -487,6 +488,7 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                     }
                     else
                     {
+                        Monitor.Exit(DeviceListLock);
                         TraceModule<MyTraceModuleInstaller>.TraceInformation(new TC(), "UsbManager::ListDevices : USB manager became inactive");
                     }
                 }
