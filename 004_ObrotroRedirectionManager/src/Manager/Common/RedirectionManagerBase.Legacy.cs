@@ -94,7 +94,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                                 if (this.LegacyKeepAlive && Callbacks.CreateChannelComms(SessionId, ChannelName, pipeName))
                                 {
                                     Log.Trace("RedirectionManagerBase::Go : Create file stream over pipe");
-                                    pipeFStream = new FileStream(pipeHandle, FileAccess.ReadWrite, 1024, isAsync: true);
+                                    pipeFStream = UnsafeNamedPipe.OpenStream(pipeHandle);
                                     this.PipeStateChange(true);
                                     LegacyReceiveLoop();
                                     this.PipeStateChange(false);
@@ -276,7 +276,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                     var dataTransmitted = Encoding.UTF8.GetBytes(data);
                     Log.Trace("Data Length: {0}", dataTransmitted.Length);
                     build.Append("<Size>0x");
-                    build.Append(data.Length.ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
+                    build.Append(dataTransmitted.Length.ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
                     build.Append("</Size>");
                     build.Append(data);
 

@@ -26,7 +26,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
         // The fields private to the class
         private readonly int sessionId;
 
-        private FileStream pipeFStream;
+        private Stream pipeFStream;
         private SafeFileHandle pipeHandle;
         private Win32WindowHandle parentHandle;
         private InteropCallback interopCallbacks;
@@ -378,7 +378,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                         }
 
                         Log.Trace($"Creating file stream over pipe");
-                        pipeFStream = new FileStream(pipeHandle, FileAccess.ReadWrite, 1024, isAsync: true);
+                        pipeFStream = UnsafeNamedPipe.OpenStream(pipeHandle);
                         PipeStateChange(true);
 
                         await Task.WhenAny(ReceiveLoopAsync(_cancelTokenSource.Token), _WaitForCancelAsync).ConfigureAwait(true);
@@ -614,9 +614,9 @@ namespace Obrotro.RedirectionManager.Manager.Common
                 try
                 {
                     StringBuilder str = new StringBuilder();
-                    // Digits of unsigned 32-bit int + delimiters
+                    // Digits of unsigned 32-bit int + delimiters; the size counts the UTF-8 bytes the reader reads
                     str.Append("<Size>0x");
-                    str.Append(data.Length.ToString("X8", NumberFormatInfo.InvariantInfo));
+                    str.Append(Encoding.UTF8.GetByteCount(data).ToString("X8", NumberFormatInfo.InvariantInfo));
                     str.Append("</Size>");
                     str.Append(data);
                     

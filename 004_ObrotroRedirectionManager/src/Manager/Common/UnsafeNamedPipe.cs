@@ -3,6 +3,8 @@ using Obrotro.Diagnostics.Tracing;
 using Microsoft.Win32.SafeHandles;
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -24,6 +26,11 @@ namespace Obrotro.RedirectionManager.Manager.Common
         {
             using (TraceModule<MyTraceModuleInstaller>.TraceEntryExit(new TC()))
             {
+                if (!IsWindows)
+                {
+                    return CreateMonoPipe(pipename);
+                }
+
                 WindowsIdentity identity = WindowsIdentity.GetCurrent();
                 // SDDL: owner is the current user, group is the token's primary group, and a
                 // protected DACL (P) grants only that user generic read and write, with no
@@ -79,6 +86,12 @@ namespace Obrotro.RedirectionManager.Manager.Common
             {
                 // A handle that is already invalid or closed is left alone, so calling this twice
                 // does nothing.
+                if (!IsWindows)
+                {
+                    CloseMonoPipe(fHandle);
+                    return;
+                }
+
                 if (!fHandle.IsInvalid && !fHandle.IsClosed)
                 {
                     // Flushing first lets the client read pending data before disconnect discards
@@ -87,6 +100,49 @@ namespace Obrotro.RedirectionManager.Manager.Common
                     UnsafeNativeMethods.DisconnectNamedPipe(fHandle);
                     fHandle.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The stream over the pipe that CreateVCPipe made, once the virtual channel has opened its end.
+        /// </summary>
+        static internal Stream OpenStream(SafeFileHandle fHandle)
+        {
+            if (IsWindows)
+            {
+                return new FileStream(fHandle, FileAccess.ReadWrite, 1024, isAsync: true);
+            }
+
+            // Mono's FileStream takes no pipe handle: the pipe is System.IO.Pipes' server stream.
+            NamedPipeServerStream server = (NamedPipeServerStream)GCHandle.FromIntPtr(fHandle.DangerousGetHandle()).Target;
+            server.WaitForConnection();
+            return server;
+        }
+
+        static bool IsWindows
+        {
+            get { return Environment.OSVersion.Platform == PlatformID.Win32NT; }
+        }
+
+        /// <summary>
+        /// Under Mono the pipe is a NamedPipeServerStream (a Unix socket named after the pipe); the
+        /// returned handle refers to that stream and is not owned by the SafeFileHandle.
+        /// </summary>
+        static SafeFileHandle CreateMonoPipe(string pipename)
+        {
+            string name = pipename.StartsWith(@"\\.\pipe\") ? pipename.Substring(@"\\.\pipe\".Length) : pipename;
+            var server = new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 4096, 4096);
+            return new SafeFileHandle(GCHandle.ToIntPtr(GCHandle.Alloc(server)), false);
+        }
+
+        static void CloseMonoPipe(SafeFileHandle fHandle)
+        {
+            if (!fHandle.IsInvalid && !fHandle.IsClosed)
+            {
+                GCHandle gch = GCHandle.FromIntPtr(fHandle.DangerousGetHandle());
+                ((NamedPipeServerStream)gch.Target).Dispose();
+                gch.Free();
+                fHandle.Close();
             }
         }
 
