@@ -135,6 +135,11 @@ namespace RedirectionManagerHost
             catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
             }
+            catch (Exception e)
+            {
+                Log($"{Name.Trim()}: bad message, channel dropped: {e.Message}");
+                stream.Dispose();
+            }
             Log($"{Name.Trim()}: channel closed");
         }
 
