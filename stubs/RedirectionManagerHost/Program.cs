@@ -35,7 +35,7 @@ namespace RedirectionManagerHost
 
         public static int Main(string[] args)
         {
-            int sessionId = args.Length > 0 ? int.Parse(args[0]) : 1;
+            int sessionId = args.Where(a => a != "-trace").Select(int.Parse).DefaultIfEmpty(1).First();
             if (args.Contains("-trace"))
             {
                 Trace.Listeners.Add(new TextWriterTraceListener(Console.Error));

@@ -135,7 +135,7 @@ namespace RedirectionManagerHost
             catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ThreadAbortException))
             {
                 Log($"{Name.Trim()}: bad message, channel dropped: {e.Message}");
                 stream.Dispose();
