@@ -81,7 +81,7 @@ namespace RedirectionManagerHost
                 return null;
             }
 
-            var statusChanged = new RedirectionManagerBase.Delegate_for_OnStatusChanged(id => Event($"{category} {(Controller.GetManager(id, category)?.IsActive() == true ? "active" : "inactive")}"));
+            var statusChanged = new RedirectionManagerBase.Delegate_for_OnStatusChanged(id => Event($"{category} {(manager.IsActive() ? "active" : "inactive")}"));
             var stopped = new RedirectionManagerBase.Delegate_for_OnStopped(id => Event($"{category} stopped"));
             keepAlive.Add(statusChanged);
             keepAlive.Add(stopped);

@@ -133,6 +133,22 @@ namespace Obrotro.RedirectionManager.Tests
         }
 
         [Fact]
+        public void Usb_ReconnectsAfterTheChannelDrops()
+        {
+            using (SessionEngine engine = Start())
+            {
+                IUsbManager usb = StartUsb(engine);
+                engine.Usb.Plug(new HostUsbDevice { Id = "4-1", Name = "Pen" });
+
+                engine.Usb.Close();
+
+                Assert.True(Eventually(() => engine.Events.Contains("USB inactive")));
+                Assert.True(engine.WaitActive(ManagerCategory.USB));
+                Assert.Equal("Pen", Listed(usb, "4-1").DisplayName);
+            }
+        }
+
+        [Fact]
         public void Input_RelativeMouseSettings_AreStoredAndRead()
         {
             using (SessionEngine engine = Start(ManagerCategory.Input))
