@@ -26,7 +26,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
         // The fields private to the class
         private readonly int sessionId;
 
-        private FileStream pipeFStream;
+        private Stream pipeFStream;
         private SafeFileHandle pipeHandle;
         private Win32WindowHandle parentHandle;
         private InteropCallback interopCallbacks;
@@ -140,7 +140,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                     // Therefore, we put the create event handle here for inspecting whether this RM is the singleton.
                     if (this.Callbacks != null && this.Callbacks.GetSessionMainWindow != null)
                     {
-                        this.handleSessionMainWindow = this.Callbacks.GetSessionMainWindow(this.sessionId);
+                        this.handleSessionMainWindow = (IntPtr)this.Callbacks.GetSessionMainWindow(this.sessionId);
                     }
                     if (this.handleSessionMainWindow != IntPtr.Zero)
                     {
@@ -347,7 +347,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                         await Task.WhenAny(this.WaitForChannelReadyAsync(this._cancelTokenSource.Token), this._WaitForCancelAsync).ConfigureAwait(true);
                         if (!KeepAlive) break;
 
-                        IntPtr hSessionMainWindow = this.Callbacks.GetSessionMainWindow(this.sessionId);
+                        IntPtr hSessionMainWindow = (IntPtr)this.Callbacks.GetSessionMainWindow(this.sessionId);
                         if (hSessionMainWindow != IntPtr.Zero && (IntPtr)hSessionMainWindow != this.handleSessionMainWindow)
                         {
                             this.evtName = "Global\\ObrotroRedirectionManager-";
@@ -378,7 +378,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                         }
 
                         Log.Trace($"Creating file stream over pipe");
-                        pipeFStream = new FileStream(pipeHandle, FileAccess.ReadWrite, 1024, isAsync: true);
+                        pipeFStream = UnsafeNamedPipe.OpenStream(pipeHandle);
                         PipeStateChange(true);
 
                         await Task.WhenAny(ReceiveLoopAsync(_cancelTokenSource.Token), _WaitForCancelAsync).ConfigureAwait(true);
@@ -614,9 +614,9 @@ namespace Obrotro.RedirectionManager.Manager.Common
                 try
                 {
                     StringBuilder str = new StringBuilder();
-                    // Digits of unsigned 32-bit int + delimiters
+                    // Digits of unsigned 32-bit int + delimiters; the size counts the UTF-8 bytes the reader reads
                     str.Append("<Size>0x");
-                    str.Append(data.Length.ToString("X8", NumberFormatInfo.InvariantInfo));
+                    str.Append(Encoding.UTF8.GetByteCount(data).ToString("X8", NumberFormatInfo.InvariantInfo));
                     str.Append("</Size>");
                     str.Append(data);
                     
