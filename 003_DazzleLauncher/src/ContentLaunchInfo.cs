@@ -8,6 +8,7 @@ using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.BaseClassLibrary.Utility;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
+using Dazzle.DeliveryServicesClient.DeliveryServices.Authentication;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Requests;
 using Dazzle.DeliveryServicesClient.DeliveryServices.Responses;
 using Dazzle.Launcher.Contracts;
@@ -230,7 +231,7 @@ namespace Dazzle.Launcher
                         return launchResult;
                     }
 
-                    var propServer = store as Provider;
+                    var propServer = store as ProviderBase;
                     propServer?.SendRecordLaunchUrlToServer(optResource, launchContext.TransactionId);
 
                     if (Config.IsLaunchCEBFromWSUIEnabled)

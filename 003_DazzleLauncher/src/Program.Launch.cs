@@ -79,6 +79,19 @@ namespace Dazzle
             }
 
             var helper = new LaunchHelper();
+            if (!string.IsNullOrEmpty(resource.ContentAddress))
+            {
+                // Web, SaaS and document resources are opened (ContentLaunchInfo), not launched by ICA file.
+                var contentContext = new LaunchContext { ObrotroId = resource.RID, TransactionId = Guid.NewGuid().ToString() };
+                var content = new ContentLaunchInfo { Url = resource.ContentAddress, SSOUrl = resource.ContentSSOAddress };
+                LaunchResult opened = content.DoLaunch(store, state, contentContext, resource, new LaunchProgressUI(resource.RID), 0, helper);
+                if (opened != LaunchResult.Success)
+                {
+                    ErrorHandler.Instance.DisplayLaunchError(new System.Collections.Generic.List<LaunchResult> { opened }, contentContext.TransactionId, resource, store, false);
+                }
+                return opened;
+            }
+
             var mode = new LaunchMode(CtxAnalytics.GetAnalytics(), helper, LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox,
                 LaunchProgressUI.CloseLaunchBox, LaunchProgressUI.NotifyLaunchError, LaunchProgressUI.SetLaunchErrorCode, LaunchProgressUI.AddBreadCrumb, LaunchProgressUI.Cancel);
             var context = new LaunchContext

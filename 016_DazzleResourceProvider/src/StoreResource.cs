@@ -44,7 +44,13 @@ namespace Dazzle.ResourceProvider
                 type = ResourceType.Application;
             }
 
-            return new StoreResource(provider, data.Id, data.Name, data.Description, type, data.Category, data.IcaLaunchUrl, data.IconUrl);
+            return new StoreResource(provider, data.Id, data.Name, data.Description, type, data.Category, data.IcaLaunchUrl, data.IconUrl)
+            {
+                ContentAddress = data.Url,
+                ResourceKey = data.ResourceKey,
+                LaunchPreference = data.LaunchPreference,
+                LeaseSupported = data.LeaseSupported
+            };
         }
 
         public Uri IconUrl { get; }

@@ -30,6 +30,25 @@ namespace Dazzle.DeliveryServicesClient
         public string Category { get; set; }
 
         /// <summary>
+        /// The address of a web, SaaS or document resource (opened, not launched by ICA file).
+        /// </summary>
+        [JsonProperty("url")]
+        public string Url { get; set; }
+
+        /// <summary>
+        /// Connection lease data: the resource's lease key, its launch preference (IcaOnly,
+        /// IcaFallbackToLease, LeaseFallbackToIca, LeaseOnly) and whether it can be leased.
+        /// </summary>
+        [JsonProperty("resourceKey")]
+        public string ResourceKey { get; set; }
+
+        [JsonProperty("launchPreference")]
+        public string LaunchPreference { get; set; }
+
+        [JsonProperty("leaseSupported")]
+        public bool LeaseSupported { get; set; }
+
+        /// <summary>
         /// Where the resource's ICA file is fetched from; set by StoreService.
         /// </summary>
         [JsonIgnore]

@@ -45,11 +45,27 @@ namespace Dazzle.DeliveryServicesClient.DeliveryServices.Responses
             return Encoding.UTF8.GetString(Content);
         }
 
-        public IEnumerable<KeyValuePair<string, string>> GetAllHeaders()
+        /// <summary>
+        /// Whether the request was cancelled (by the user) rather than answered.
+        /// </summary>
+        public bool WasCancelled { get; set; }
+
+        /// <summary>
+        /// Whether the store's authentication domain changed since the sign-in.
+        /// </summary>
+        public bool AuthDomainChangedError { get; set; }
+
+        /// <summary>
+        /// Each header as "Name: value" (a header set more than once gives one line per value).
+        /// </summary>
+        public IEnumerable<string> GetAllHeaders()
         {
             foreach (string key in Headers.AllKeys)
             {
-                yield return new KeyValuePair<string, string>(key, Headers[key]);
+                foreach (string value in Headers.GetValues(key) ?? new string[0])
+                {
+                    yield return key + ": " + value;
+                }
             }
         }
     }
