@@ -29,7 +29,8 @@ namespace Dazzle.Launcher.Tests
             File.WriteAllText(Path.Combine(store, "resources.json"),
                 "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\" }," +
                 " { \"id\": \"Desk\", \"name\": \"Desk\", \"type\": \"Desktop\" }," +
-                " { \"id\": \"Gone\", \"name\": \"Gone\", \"type\": \"Application\" } ] }");
+                " { \"id\": \"Gone\", \"name\": \"Gone\", \"type\": \"Application\" }," +
+                " { \"id\": \"Docs\", \"name\": \"Docs\", \"type\": \"Url\", \"url\": \"http://127.0.0.1/docs/start.html\" } ] }");
             EditorIca = "[WFClient]\r\nVersion=2\r\n\r\n[ApplicationServers]\r\nEditor=\r\n\r\n[Editor]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#Editor\r\nTitle=Editor\r\n";
             File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), EditorIca);
             File.WriteAllText(Path.Combine(store, "ica", "Desk.ica"), "[ApplicationServers]\r\nDesk=\r\n\r\n[Desk]\r\nInitialProgram=#Desk\r\n");

@@ -40,6 +40,30 @@ namespace Dazzle.Launcher.Tests
         }
 
         [Fact]
+        public void WebResourceIsOpenedWithTheBrowser()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                // The browser: a script that records the URL it is given.
+                string opened = Path.Combine(fixture.Root, "opened.txt");
+                string browser = Path.Combine(fixture.Root, "browser.sh");
+                File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
+                System.Diagnostics.Process.Start("chmod", "+x \"" + browser + "\"").WaitForExit();
+                fixture.SetConfig("ContentBrowserPath", browser);
+
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Docs", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.Success, result);
+                for (int i = 0; i < 50 && !File.Exists(opened); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Equal("http://127.0.0.1/docs/start.html", File.ReadAllText(opened).Trim());
+                Assert.Empty(fixture.ReceivedIcaFiles());
+            }
+        }
+
+        [Fact]
         public void LeasePreferredLaunchWithoutLeaseFallsBackToTheIcaFile()
         {
             using (var fixture = new LaunchFixture())
