@@ -35,9 +35,10 @@ namespace Dazzle
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
             "       -delete <store>                 delete a store\n" +
+            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
+            "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends\n" +
             "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
-            "       -page                           the account and sign-in page: script calls from input\n" +
-            "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)";
+            "       -page                           the account and sign-in page: script calls from input";
 
         public static int Main(string[] args)
         {
@@ -57,12 +58,14 @@ namespace Dazzle
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
                         return Delete(state, args[1]);
-                    case "-page":
-                        return AccountHost.RunPage(state, Console.In);
-                    case CleanupCommand.Switch:
-                        return CleanupCommand.Run(args);
                     case LaunchSwitch when args.Length >= 3:
                         return LaunchCommand(state, args);
+                    case "-browserchannel":
+                        return BrowserChannel.Serve(state, args.Length > 1 ? int.Parse(args[1]) : Config.EnterpriseBrowserPort);
+                    case CleanupCommand.Switch:
+                        return CleanupCommand.Run(args);
+                    case "-page":
+                        return AccountHost.RunPage(state, Console.In);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

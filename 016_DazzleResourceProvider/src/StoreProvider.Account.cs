@@ -1,5 +1,3 @@
-using Microsoft.Win32;
-
 namespace Dazzle.ResourceProvider
 {
     /// <summary>
@@ -17,20 +15,14 @@ namespace Dazzle.ResourceProvider
 
         public override void SetPrivateGACSSettingsEndpoint(string url) => Set("PrivateGACSEndpoint", url);
 
-        public override bool? IsCloudAccount() => GetBool("cloudAccount");
-
-        public void SetCloudAccount(bool isCloudAccount) => Set("cloudAccount", isCloudAccount.ToString());
-
         /// <summary>
-        /// A property of the store, kept by the receiver under its service record
-        /// (Software\Obrotro\Receiver\SR\Store\&lt;id&gt;\Properties); empty when it has none.
+        /// The provider reads value isCloudAccount (IsCloudAccount); the store information that the
+        /// settings flow reads names it cloudAccount.
         /// </summary>
-        public override string GetProperty(string name)
+        public void SetCloudAccount(bool isCloudAccount)
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId + @"\Properties"))
-            {
-                return key?.GetValue(name)?.ToString() ?? string.Empty;
-            }
+            Set("isCloudAccount", isCloudAccount.ToString());
+            Set("cloudAccount", isCloudAccount.ToString());
         }
     }
 }

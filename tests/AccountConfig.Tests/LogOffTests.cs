@@ -27,10 +27,6 @@ namespace AccountConfig.Tests
 
         public void Dispose()
         {
-            if (store != null)
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + store.ServiceRecordId, false);
-            }
             page.Dispose();
         }
 
@@ -38,10 +34,14 @@ namespace AccountConfig.Tests
         private IProvider AddChainedLogOffStore()
         {
             page.Host.AddStore("idp", standIns.StoreUrl, false, null, null, 0, out store);
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Receiver\SR\Store\" + store.ServiceRecordId + @"\Properties"))
+            using (var key = Registry.CurrentUser.OpenSubKey(Dazzle.ResourceProvider.StoreProviderFactory.SitesKey + "\\" + store.ID, true))
             {
                 key.SetValue(Dazzle.Config.propertyIdpChainedLogOff, "true");
             }
+            // The store reads its values when it is loaded.
+            page.State.Providers.Remove(store);
+            store = new Dazzle.ResourceProvider.StoreProviderFactory().Load(page.State, Registry.CurrentUser.OpenSubKey(Dazzle.ResourceProvider.StoreProviderFactory.SitesKey + "\\" + store.ID));
+            page.State.Providers.Add(store);
             return store;
         }
 

@@ -1,5 +1,6 @@
 using AuthmanLite;
 using AccountConfigLib;
+using GetAccountsEventArgs = AccountConfig.GetAccountsEventArgs;
 using Dazzle.BaseClassLibrary.Network;
 using System;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser
     using BrowserLauncherHelper;
     using Dazzle;
     using BaseClassLibrary = Dazzle.BaseClassLibrary;
-    using GalretiaBrowserHelper = Dazzle.BrowserLauncher.CtxBrowserHelper;
+    using Dazzle.BrowserLauncher;
     using Dazzle.Logger;
     using Dazzle.Model;
     using Newtonsoft.Json;
