@@ -21,7 +21,7 @@ namespace Dazzle.Launcher.Tests
         private const string DazzleKey = @"Software\Obrotro\Dazzle";
         private readonly Process server;
 
-        public LaunchFixture()
+        public LaunchFixture(bool startServer = true)
         {
             Root = Path.Combine(Path.GetTempPath(), "dazzle-launch-" + Guid.NewGuid().ToString("N"));
             string store = Path.Combine(Root, "data", "launchstore");
@@ -29,7 +29,8 @@ namespace Dazzle.Launcher.Tests
             File.WriteAllText(Path.Combine(store, "resources.json"),
                 "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\" }," +
                 " { \"id\": \"Desk\", \"name\": \"Desk\", \"type\": \"Desktop\" }," +
-                " { \"id\": \"Gone\", \"name\": \"Gone\", \"type\": \"Application\" } ] }");
+                " { \"id\": \"Gone\", \"name\": \"Gone\", \"type\": \"Application\" }," +
+                " { \"id\": \"Docs\", \"name\": \"Docs\", \"type\": \"Url\", \"url\": \"http://127.0.0.1/docs/start.html\" } ] }");
             EditorIca = "[WFClient]\r\nVersion=2\r\n\r\n[ApplicationServers]\r\nEditor=\r\n\r\n[Editor]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#Editor\r\nTitle=Editor\r\n";
             File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), EditorIca);
             File.WriteAllText(Path.Combine(store, "ica", "Desk.ica"), "[ApplicationServers]\r\nDesk=\r\n\r\n[Desk]\r\nInitialProgram=#Desk\r\n");
@@ -39,13 +40,16 @@ namespace Dazzle.Launcher.Tests
             IcaFolder = Path.Combine(Root, "ica-out");
 
             int port = FreePort();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
-            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(Root, "data") + "\"")
+            if (startServer)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            WaitForPort(port);
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
+                server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(Root, "data") + "\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                });
+                WaitForPort(port);
+            }
 
             State = new GlobalState(new PassthroughClientHelper());
             StoreName = "Launch" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -114,7 +118,7 @@ namespace Dazzle.Launcher.Tests
 
         public void Dispose()
         {
-            if (!server.HasExited)
+            if (server != null && !server.HasExited)
             {
                 server.Kill();
                 server.WaitForExit();
