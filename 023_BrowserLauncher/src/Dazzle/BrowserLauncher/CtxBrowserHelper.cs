@@ -151,13 +151,10 @@ namespace Dazzle.BrowserLauncher
                 bool.TryParse(provider.GetProperty(Config.propertyPromptLoginEnabled), out bool promptLogin);
                 configs[provider.ConfigURL] = new StoreConfigurationModel
                 {
-                    tokenServiceURL = provider.GetTokenServiceUrl(),
                     oidcConfiguration = provider.GetProperty(Config.propertyOidcConfiguration),
                     authDomain = provider.GetProperty(Config.propertyAuthDomain),
                     acrValues = provider.GetProperty(Config.propertyAcrValues),
-                    promptLoginEnabled = promptLogin,
-                    storeType = provider.IsCloudAccount() == true ? "cloud" : "onprem",
-                    storeName = provider.FriendlyName
+                    promptLoginEnabled = promptLogin
                 };
             }
 
