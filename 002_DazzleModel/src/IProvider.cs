@@ -32,7 +32,12 @@ namespace Dazzle.Model
 		NoCredsFailure,
 		GeneralFailure,
 		Cancelled,
-		NotAttempted
+		NotAttempted,
+		Unknown,
+		Abandoned,
+		InteractionRequired,
+		Error,
+		LastKnown
 	};
 	public enum ListState
 	{
@@ -69,6 +74,9 @@ namespace Dazzle.Model
         ON_PREM,
         // CLOUD is also known as "web store" or "STF Provider", or "Workspace"
         CLOUD,
+        // The store types as the store flow (the page, the workspace browser) sends them.
+        StoreFlowEnumLib_ONPREM = ON_PREM,
+        StoreFlowEnumLib_CLOUD = CLOUD,
     }
 
     /// <summary>
@@ -228,6 +236,11 @@ namespace Dazzle.Model
 
 		bool GetDisabledByGACS();
 
+		/// <summary>
+		/// The store's handle on the configuration (GACS) client.
+		/// </summary>
+		MeldeTo.CLI.IGacsClientHandleCLI GacsClientHandle { get; set; }
+
 		void SetTotalLeaseSyncTriggerCount(int count);
 
 		string GetTotalLeaseSyncTriggerCount();
@@ -290,7 +303,7 @@ namespace Dazzle.Model
 		/// minimumFrequencyInHours limits how often the server is asked, while cachedOnly means no
 		/// network call at all.
 		/// </summary>
-		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly);
+		LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours = 0, bool cachedOnly = false);
 
 		/// <summary>
 		/// The interval here is in minutes, unlike the hours used by GetLeasePropertiesResponse.
@@ -329,9 +342,9 @@ namespace Dazzle.Model
 		void SetSaasContextInformation(string authDomain, string ngsPolicyUrl, string storeId, string ssoUrl, string contenturl);
 		CallHomeResponseState GetCallHomeResponse(bool allowCredUi, string jsonPayload,
 		int minimumFrequencyInMinutes, bool isSilentLogin = false);
-		Task<Dictionary<string, string>> SendAndReceiveAsync(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile);
-		Task<Dictionary<string, string>> SendAndReceiveAsyncWithToken(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile);
-		void GetDSAuthSecondaryToken(Uri uri, ref string secondaryDSAuthToken);
+		Task<Dictionary<string, string>> SendAndReceiveAsync(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile, bool isSilentLogin = false);
+		Task<Dictionary<string, string>> SendAndReceiveAsyncWithToken(bool allowCredUi, Uri requestUri, Dictionary<string, string> packedHeaders, string data, string method, string saveasfile, bool isSilentLogin = false);
+		void GetDSAuthSecondaryToken(Uri uri, ref string secondaryDSAuthToken, bool allowCredUi = true);
 
 		void SendCancelOrErrorEventToStorefront(string launchCancellationToken, string launchCancelUrl, string cancellationReason, string cancellationReasonText);
 
@@ -351,7 +364,7 @@ namespace Dazzle.Model
 		SessionLaunchEvent sessionLaunchEvent = null,
 		SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties = null);
 		void ShowReconnectionPrompt(int sessionCount, Window mainWindow = null);
-		UserInfo GetUserInfo(bool allowCredUi);
+		UserInfo GetUserInfo(bool allowCredUi = false);
 
 		string GetNgsCookieFromEndPoints(bool allowCredUi, string ngsEndPointUrl, bool isSilentLogin, string storeUrl);
 
@@ -393,7 +406,7 @@ namespace Dazzle.Model
 
 		IList<IResource> GetResourcesCore(bool allowCredUI);
 		IList<IResource> RestoreCachedResourceList();
-		string GetTranslatedUrl();
+		string GetTranslatedUrl(bool allowCredUI = false);
 		Cookie GetSessionCookie();
 
 
