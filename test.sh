@@ -10,7 +10,7 @@ mkdir -p TestResults
 status=0
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   name=$(basename "$dll" .dll)
-  mono "$runner" "$dll" -xml "TestResults/$name.xml" -noshadow || status=1
+  timeout 900 mono "$runner" "$dll" -xml "TestResults/$name.xml" -noshadow || status=1
 done
 python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET
