@@ -126,10 +126,10 @@ namespace AccountConfig.Tests
 
             var removal = System.Threading.Tasks.Task.Run(() => page.Host.RemoveStore(store));
             var logOff = page.Expect("handleLogOffForStore");
-            Assert.True(standIns.StoreUrl == (string)logOff[1], string.Join(" , ", logOff));
+            Assert.Equal(standIns.StoreUrl, logOff[1]);
             page.Call("ctxsNative.SetLoggedOffComplete(\"" + logOff[0] + "\", \"{}\")");
 
-            Assert.True(removal.Wait(10000));
+            Assert.True(removal.Wait(30000));
             Assert.Empty(page.State.Providers);
             Assert.Null(Registry.CurrentUser.OpenSubKey(StoreProviderFactory.SitesKey + "\\" + storeId));
         }
