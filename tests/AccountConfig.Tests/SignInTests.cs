@@ -112,6 +112,19 @@ namespace AccountConfig.Tests
         }
 
         [Fact]
+        public void PageFetch_IsMadeNativelyAndAnsweredToItsCallback()
+        {
+            string url = standIns.ConfigUrl + "settings?url=" + Uri.EscapeDataString("http://127.0.0.1/");
+            page.Call("ctxsNative.fetchWithCallback(\"cb-1\", " + JsonConvert.SerializeObject(new { method = "GET", url }) + ")");
+
+            var reply = page.Expect("fetchComplete");
+            Assert.Equal("cb-1", reply[0]);
+            var result = JObject.Parse((string)reply[1]);
+            Assert.Equal(200, (int)result["statusCode"]);
+            Assert.Contains("Demo Workspace", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)result["body"])));
+        }
+
+        [Fact]
         public void Requests_AreCompletedByTheirOwnIdOnly_AndAbortedByCleanExit()
         {
             var first = Task.Run(() => aml.SendReceive("{\"url\":\"https://store.example/a\"}", "", "{}"));
