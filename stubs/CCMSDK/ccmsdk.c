@@ -269,12 +269,14 @@ EXPORT int32_t CCMTerminateConnectionLeaseSession(int64_t clSession)
     return CCM_NOT_FOUND;
 }
 
-/* ICA profile string of a session's ICA file: 0 server (Address), 1 ConnectionBar, 2 InitialProgram */
+/* ICA profile string of a session's ICA file: 0 server (Address), 1 ConnectionBar, 2 InitialProgram;
+   3 the session's unique id: its published application (desktop), the same for each of its sessions */
 EXPORT int32_t CCMGetIcaProfileString(uint32_t id, uint32_t option, char **out)
 {
     char ica[1024] = "", app[256] = "", v[1024] = "";
     *out = NULL;
     if (!session_value((int)id, "IcaFile", ica, sizeof ica) || !session_value((int)id, "App", app, sizeof app)) return CCM_NOT_FOUND;
+    if (option == 3) { *out = sdup(app); return CCM_OK; }
     const char *key = option == 0 ? "Address" : option == 1 ? "ConnectionBar" : option == 2 ? "InitialProgram" : NULL;
     if (!key) return CCM_INVALID_ARG;
     if (!ccm_read_value(ica, app, key, v, sizeof v) && !ccm_read_value(ica, "WFClient", key, v, sizeof v)) return CCM_NOT_FOUND;
