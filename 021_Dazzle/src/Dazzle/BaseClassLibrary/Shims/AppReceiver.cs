@@ -7,18 +7,13 @@ namespace Dazzle.BaseClassLibrary.Shims
     /// <summary>
     /// The receiver's launch notifications: progress boxes (by id) and launch errors (by
     /// transaction id). Each box and error is written as a line to the console, the program's
-    /// only display here, and kept so that its state can be read back.
+    /// only display here; the error details that go with a launch (codes, breadcrumbs, remedies)
+    /// go to the launch trace.
     /// </summary>
     public static partial class AppReceiver
     {
         private static int lastBoxId;
         private static readonly Dictionary<uint, string> openBoxes = new Dictionary<uint, string>();
-        private static readonly Dictionary<string, Dictionary<string, string>> errors = new Dictionary<string, Dictionary<string, string>>();
-
-        /// <summary>
-        /// Text the boxes and errors show, one line each (the console by default).
-        /// </summary>
-        public static Action<string> Display { get; set; } = Console.WriteLine;
 
         public static uint ShowProgressNotification(string message, string moreInfo, string transactionId, string iconPath, string title, int isCloudAccount)
         {
@@ -104,27 +99,9 @@ namespace Dazzle.BaseClassLibrary.Shims
             SetError(transactionId, "Remedy", remedy);
         }
 
-        /// <summary>
-        /// What was last set for a launch (Message, Code, BreadCrumb, ...), or null.
-        /// </summary>
-        public static string GetErrorValue(string transactionId, string name)
-        {
-            lock (errors)
-            {
-                return errors.TryGetValue(transactionId ?? string.Empty, out var values) && values.TryGetValue(name, out string value) ? value : null;
-            }
-        }
-
         private static void SetError(string transactionId, string name, string value)
         {
-            lock (errors)
-            {
-                if (!errors.TryGetValue(transactionId ?? string.Empty, out var values))
-                {
-                    errors[transactionId ?? string.Empty] = values = new Dictionary<string, string>();
-                }
-                values[name] = value;
-            }
+            Dazzle.Logger.Tracer.Launch.Trace("{0}: {1} = {2}", transactionId, name, value);
         }
 
         private static void Close(uint id)
@@ -142,7 +119,7 @@ namespace Dazzle.BaseClassLibrary.Shims
 
         private static void Show(string line)
         {
-            Display?.Invoke(line);
+            Console.WriteLine(line);
         }
     }
 }
