@@ -147,7 +147,16 @@ namespace Dazzle.Launcher.Tests
                     }
                 }
             }
-            Directory.Delete(Root, true);
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+                // A session engine started by the test may still be writing its session: once more.
+                Thread.Sleep(500);
+                Directory.Delete(Root, true);
+            }
         }
     }
 }

@@ -51,12 +51,13 @@ namespace Dazzle.Launcher.Tests
                 }
                 Assert.Equal(0, connection.CCMLogoffSession(session));
 
-                for (int i = 0; i < 50 && fixture.ReceivedIcaFiles().Length < 2; i++)
+                // The restart hands the ICA file to the engine again, which opens a new session.
+                for (int i = 0; i < 50 && !Sessions(fixture).Any(f => f != first); i++)
                 {
                     Thread.Sleep(100);
                 }
                 Assert.Equal(2, fixture.ReceivedIcaFiles().Length);
-                Assert.DoesNotContain(first, Sessions(fixture));
+                Assert.NotEqual(first, Sessions(fixture).Single());
             }
         }
     }
