@@ -126,22 +126,27 @@ namespace Dazzle
             ProgressUIHandler leaseProgress = ProgressUIHandler.Get(launchId);
             if (leaseFirst && result == LaunchResult.LaunchSuccess && leaseProgress != null)
             {
-                leaseProgress.OnCLResolutionEvent += (sender, e) =>
+                // The session manager answers the lease launch with a resolution event; when the
+                // lease launch did not happen it raises the ICA resume right after it, on the same
+                // thread. No resume within a second of the answer: the lease launched the session.
+                DateTime deadline = DateTime.Now + LeaseOutcomeTimeout;
+                DateTime? answered = null;
+                while (!resumeStarted.IsSet && DateTime.Now < deadline &&
+                       !(answered.HasValue && DateTime.Now - answered.Value > TimeSpan.FromSeconds(1)))
                 {
-                    if (e.state == CLResolutionEventArgs.CLResolutionState.CLCompleted && !resumeStarted.IsSet)
+                    if (!answered.HasValue && leaseProgress.GetCLResolutionTryCount() > 0)
                     {
-                        // The session manager raises the ICA resume right after completing the
-                        // resolution, on the same thread: give it that moment.
-                        ThreadPool.QueueUserWorkItem(_ => { if (!resumeStarted.Wait(1000)) leaseSettled.Set(); });
+                        answered = DateTime.Now;
                     }
-                };
-                if (!leaseSettled.Wait(LeaseOutcomeTimeout))
-                {
-                    Console.Error.WriteLine("No outcome of the connection lease launch of {0} yet", resource.FriendlyName);
+                    Thread.Sleep(50);
                 }
-                else if (resumeStarted.IsSet)
+                if (resumeStarted.IsSet && leaseSettled.Wait(LeaseOutcomeTimeout))
                 {
                     result = resumedResult;
+                }
+                else if (!answered.HasValue)
+                {
+                    Console.Error.WriteLine("No outcome of the connection lease launch of {0} yet", resource.FriendlyName);
                 }
             }
 

@@ -348,6 +348,7 @@ EXPORT int32_t CCMLaunchApplicationViaConnectionLeaseW(int32_t count, name_value
     }
     pthread_mutex_lock(&lock);
     if (!initialized) { pthread_mutex_unlock(&lock); return CCM_NOT_INITIALIZED; }
+    if (next_cl_session == 1) next_cl_session = (int)(getpid() % 20000) * 1000 + 1; /* distinct across processes */
     int cl = next_cl_session++;
     char lease[1400]; snprintf(lease, sizeof lease, "%s/%s.lease", folder, key);
     int have = folder[0] && key[0] && access(lease, R_OK) == 0;
@@ -361,7 +362,7 @@ EXPORT int32_t CCMLaunchApplicationViaConnectionLeaseW(int32_t count, name_value
     }
     if (have && !telemetry) {
         /* the lease opens a session like the engine would, tied to this lease session */
-        int id = 100000 + cl; char f[1100]; session_file(id, f, sizeof f);
+        int id = 100000000 + cl; char f[1100]; session_file(id, f, sizeof f);
         FILE *s = fopen(f, "w");
         if (s) { fprintf(s, "Id=%d\nState=Active\nApp=%s\nTitle=%s\nServer=lease\nUser=%s\nDomain=local\nIcaFile=%s\nAzureAD=0\nClSession=%d\n", id, key, key, getenv("USER") ? getenv("USER") : "user", lease, cl); fclose(s); }
         if (e) e->session = id;

@@ -64,6 +64,28 @@ namespace Dazzle.Launcher.Tests
         }
 
         [Fact]
+        public void LeaseOnlyLaunchWithALeaseOpensTheSessionFromTheLease()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                string leases = Path.Combine(fixture.Root, "leases");
+                fixture.SetConfig("ConnectionLeaseRootFolder", leases);
+                fixture.Store.StoreGuid = "store-guid";
+                fixture.Store.UserGuid = "user-guid";
+                Directory.CreateDirectory(Path.Combine(leases, "store-guid", "user-guid"));
+                File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
+                fixture.State.Resources.Add(new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
+                    "EditorKey", "LeaseOnly", true, "Lease", 1.0));
+
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.LaunchSuccess, result);
+                Assert.Empty(fixture.ReceivedIcaFiles());
+                Assert.Contains("App=EditorKey", File.ReadAllText(Directory.GetFiles(Path.Combine(fixture.CcmStateDir, "sessions"), "*.session").Single()));
+            }
+        }
+
+        [Fact]
         public void LeasePreferredLaunchWithoutLeaseFallsBackToTheIcaFile()
         {
             using (var fixture = new LaunchFixture())
