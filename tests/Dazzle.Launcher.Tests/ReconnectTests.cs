@@ -1,0 +1,54 @@
+using System;
+using System.Windows;
+using Dazzle.BaseClassLibrary.SessionLaunchEvent;
+using Dazzle.Model;
+using Dazzle.ResourceProvider;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dazzle.Launcher.Tests
+{
+    /// <summary>
+    /// Before an ICA launch the program's reconnect action asks the store to reconnect the
+    /// user's sessions; its answer decides whether the launch goes on.
+    /// </summary>
+    public class ReconnectTests
+    {
+        private sealed class ReconnectingStore : StoreProvider
+        {
+            private readonly ReconnectStatus status;
+
+            public ReconnectingStore(IGlobalState state, RegistryKey key, ReconnectStatus status)
+                : base(state, key, new StoreProviderFactory())
+            {
+                this.status = status;
+            }
+
+            public override ReconnectStatus ReconnectUserSessions(bool allowCredUi, string appToLookFor, Window owner = null, Func<string, string, string, string, bool?, uint> Show = null,
+                Action<uint, string, uint, string, bool> UpdateLaunchBox = null, Action<string, string, string, string, string, string> NotifyLaunchError = null,
+                Action<string, string, string> SetLaunchErrorCode = null, Action<string, string> AddBreadCrumb = null, bool isBackgroundSilentLaunch = false,
+                bool isExplicitRefresh = false, SessionLaunchEvent sessionLaunchEvent = null, SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties = null)
+            {
+                return status;
+            }
+        }
+
+        [Theory]
+        [InlineData(ReconnectStatus.Cancel, LaunchResult.Cancelled, false)]
+        [InlineData(ReconnectStatus.InteractiveError, LaunchResult.FailedOther, false)]
+        [InlineData(ReconnectStatus.SilentFailure, LaunchResult.LaunchSuccess, true)]
+        public void ReconnectAnswerDecidesTheLaunch(ReconnectStatus answer, LaunchResult expected, bool launched)
+        {
+            using (var fixture = new LaunchFixture())
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(StoreProviderFactory.SitesKey + "\\" + fixture.Store.ID))
+            {
+                var store = new ReconnectingStore(fixture.State, key, answer);
+
+                LaunchResult result = Program.Launch(fixture.State, store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(expected, result);
+                Assert.Equal(launched, fixture.ReceivedIcaFiles().Length == 1);
+            }
+        }
+    }
+}
