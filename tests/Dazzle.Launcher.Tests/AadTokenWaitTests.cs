@@ -104,7 +104,16 @@ namespace Dazzle.Launcher.Tests
             {
                 ConsolePage.Instance.ScriptCalled -= pageReply;
             }
-            Directory.Delete(root, true);
+            try
+            {
+                Directory.Delete(root, true);
+            }
+            catch (IOException)
+            {
+                // The web view may still be writing its data folder: once more.
+                System.Threading.Thread.Sleep(500);
+                Directory.Delete(root, true);
+            }
         }
     }
 }
