@@ -269,12 +269,14 @@ EXPORT int32_t CCMTerminateConnectionLeaseSession(int64_t clSession)
     return CCM_NOT_FOUND;
 }
 
-/* ICA profile string of a session's ICA file: 0 server (Address), 1 ConnectionBar, 2 InitialProgram */
+/* ICA profile string of a session's ICA file: 0 server (Address), 1 ConnectionBar, 2 InitialProgram;
+   3 the session's unique id: its published application (desktop), the same for each of its sessions */
 EXPORT int32_t CCMGetIcaProfileString(uint32_t id, uint32_t option, char **out)
 {
     char ica[1024] = "", app[256] = "", v[1024] = "";
     *out = NULL;
     if (!session_value((int)id, "IcaFile", ica, sizeof ica) || !session_value((int)id, "App", app, sizeof app)) return CCM_NOT_FOUND;
+    if (option == 3) { *out = sdup(app); return CCM_OK; }
     const char *key = option == 0 ? "Address" : option == 1 ? "ConnectionBar" : option == 2 ? "InitialProgram" : NULL;
     if (!key) return CCM_INVALID_ARG;
     if (!ccm_read_value(ica, app, key, v, sizeof v) && !ccm_read_value(ica, "WFClient", key, v, sizeof v)) return CCM_NOT_FOUND;
@@ -346,6 +348,7 @@ EXPORT int32_t CCMLaunchApplicationViaConnectionLeaseW(int32_t count, name_value
     }
     pthread_mutex_lock(&lock);
     if (!initialized) { pthread_mutex_unlock(&lock); return CCM_NOT_INITIALIZED; }
+    if (next_cl_session == 1) next_cl_session = (int)(getpid() % 20000) * 1000 + 1; /* distinct across processes */
     int cl = next_cl_session++;
     char lease[1400]; snprintf(lease, sizeof lease, "%s/%s.lease", folder, key);
     int have = folder[0] && key[0] && access(lease, R_OK) == 0;
@@ -359,7 +362,7 @@ EXPORT int32_t CCMLaunchApplicationViaConnectionLeaseW(int32_t count, name_value
     }
     if (have && !telemetry) {
         /* the lease opens a session like the engine would, tied to this lease session */
-        int id = 100000 + cl; char f[1100]; session_file(id, f, sizeof f);
+        int id = 100000000 + cl; char f[1100]; session_file(id, f, sizeof f);
         FILE *s = fopen(f, "w");
         if (s) { fprintf(s, "Id=%d\nState=Active\nApp=%s\nTitle=%s\nServer=lease\nUser=%s\nDomain=local\nIcaFile=%s\nAzureAD=0\nClSession=%d\n", id, key, key, getenv("USER") ? getenv("USER") : "user", lease, cl); fclose(s); }
         if (e) e->session = id;
