@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Xml;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.DeliveryServicesClient;
 using Dazzle.DeliveryServicesClient.DeliveryServices;
+using Dazzle.LaunchUtils;
+using Dazzle.LaunchUtils.Utils;
 using Dazzle.Logger;
 using Dazzle.Model;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 
 namespace Dazzle.ResourceProvider
 {
@@ -269,13 +273,81 @@ namespace Dazzle.ResourceProvider
         }
 
         /// <summary>
-        /// This provider keeps no sessions of its own: there is nothing to reconnect, so the
-        /// launch goes on.
+        /// Asks the store for the user's disconnected sessions; one that runs appToLookFor is
+        /// reconnected: its reconnect ICA file goes to the session engine as a launch's does, and
+        /// the answer is Success_AppFound. No such session: Success (the launch goes on). A store
+        /// that cannot tell or a reconnect that fails: SilentFailure (the launch goes on too).
         /// </summary>
         public override ReconnectStatus ReconnectUserSessions(bool allowCredUi, string appToLookFor, Window owner = null, Func<string, string, string, string, bool?, uint> Show = null, Action<uint, string, uint, string, bool> UpdateLaunchBox = null, Action<string, string, string, string, string, string> NotifyLaunchError = null, Action<string, string, string> SetLaunchErrorCode = null, Action<string, string> AddBreadCrumb = null, bool isBackgroundSilentLaunch = false, bool isExplicitRefresh = false, SessionLaunchEvent sessionLaunchEvent = null, SessionLaunchAnalyticsProperties sessionLaunchAnalyticsProperties = null)
         {
-            TraceModule.Trace("No session of {0} to reconnect for {1}", ID, appToLookFor);
-            return ReconnectStatus.Success;
+            string transactionId = sessionLaunchAnalyticsProperties?.TransactionId ?? string.Empty;
+            try
+            {
+                StoreService service = CreateStoreService(allowCredUi);
+                StoreSessionData session = service.GetSessions().FirstOrDefault(s => s.Applications != null &&
+                    s.Applications.Any(a => string.Equals(a, appToLookFor, StringComparison.OrdinalIgnoreCase)));
+                if (session == null)
+                {
+                    TraceModule.Trace("No session of {0} to reconnect for {1}", ID, appToLookFor);
+                    return ReconnectStatus.Success;
+                }
+
+                var launcher = LauncherFactory.GetICALauncher(ICALauncherType.Ccm);
+                launcher.PrepareICA(new LauncherContext
+                {
+                    Content = service.GetReconnectIcaFile(session.Id),
+                    StoreURL = ConfigURL,
+                    StoreSR = ServiceRecordId,
+                    Username = UserName,
+                    LaunchTime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString(),
+                    FileLocation = Config.GetIcaFileCacheDirectory(),
+                });
+                LaunchUtility.ReconnectionInProgress = true;
+                launcher.Launch("Reconnect", transactionId);
+                TraceModule.Trace("Session {0} of {1} reconnected for {2}", session.Id, ID, appToLookFor);
+                AddBreadCrumb?.Invoke(transactionId, "Disconnected session " + session.Id + " running " + appToLookFor + " reconnected");
+                return ReconnectStatus.Success_AppFound;
+            }
+            catch (Exception e)
+            {
+                TraceModule.UninterestingError(e, "Sessions of {0} not reconnected", ID);
+                return ReconnectStatus.SilentFailure;
+            }
+        }
+
+        /// <summary>
+        /// The store's lease properties, kept under the store's key (leaseProperties, with the time
+        /// of their fetch in leasePropertiesTime). They are fetched again unless cachedOnly, or
+        /// unless the kept ones are younger than minimumFrequencyInHours; a store that cannot be
+        /// reached leaves the kept ones (null when there are none).
+        /// </summary>
+        public override LeasePropertiesResponseModel GetLeasePropertiesResponse(bool allowCredUi, int minimumFrequencyInHours, bool cachedOnly = false)
+        {
+            string cached = Get("leaseProperties");
+            bool fresh = DateTime.TryParse(Get("leasePropertiesTime"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime fetched)
+                && DateTime.UtcNow - fetched < TimeSpan.FromHours(minimumFrequencyInHours);
+            if (!cachedOnly && !(fresh && !string.IsNullOrEmpty(cached)))
+            {
+                try
+                {
+                    string json = CreateStoreService(allowCredUi).GetLeaseProperties();
+                    JsonConvert.DeserializeObject<LeasePropertiesResponseModel>(json);
+                    Set("leaseProperties", json);
+                    Set("leasePropertiesTime", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
+                    cached = json;
+                }
+                catch (Exception e)
+                {
+                    TraceModule.UninterestingError(e, "Lease properties of {0} not fetched", ID);
+                }
+            }
+
+            return string.IsNullOrEmpty(cached) ? null : JsonConvert.DeserializeObject<LeasePropertiesResponseModel>(cached);
+        }
+
+        public override string GetCachedLeaseProperties()
+        {
+            return Get("leaseProperties") ?? string.Empty;
         }
 
         public override void ShowReconnectionPrompt(int sessionCount, Window owner = null)

@@ -12,7 +12,10 @@ namespace Dazzle.DeliveryServicesClient
 {
     /// <summary>
     /// The resource service of one store: its resource list at &lt;store&gt;/resources and each
-    /// resource's ICA file at &lt;store&gt;/resources/&lt;id&gt;/launch/ica.
+    /// resource's ICA file at &lt;store&gt;/resources/&lt;id&gt;/launch/ica; the user's disconnected
+    /// sessions at &lt;store&gt;/sessions (each one's reconnect ICA file at
+    /// &lt;store&gt;/sessions/&lt;id&gt;/launch/ica), and the store's lease properties at
+    /// &lt;store&gt;/leaseproperties.
     /// </summary>
     public class StoreService
     {
@@ -40,6 +43,29 @@ namespace Dazzle.DeliveryServicesClient
 
             Tracer.DServices.Trace("{0} lists {1} resource(s)", storeUrl, resources.Count);
             return resources;
+        }
+
+        public IList<StoreSessionData> GetSessions()
+        {
+            DSWebResponse response = Send(new Uri(storeUrl, "sessions"), "application/json");
+            var list = JsonConvert.DeserializeObject<SessionList>(response.ContentAsString());
+            return list?.Sessions ?? new List<StoreSessionData>();
+        }
+
+        /// <summary>
+        /// The ICA file that reconnects the session.
+        /// </summary>
+        public string GetReconnectIcaFile(string sessionId)
+        {
+            return GetIcaFile(new Uri(storeUrl, "sessions/" + Uri.EscapeDataString(sessionId) + "/launch/ica"));
+        }
+
+        /// <summary>
+        /// The store's lease properties, as the JSON document the store sends.
+        /// </summary>
+        public string GetLeaseProperties()
+        {
+            return Send(new Uri(storeUrl, "leaseproperties"), "application/json").ContentAsString();
         }
 
         public Uri IcaLaunchUrlFor(string resourceId)
@@ -109,6 +135,12 @@ namespace Dazzle.DeliveryServicesClient
         {
             [JsonProperty("resources")]
             public List<StoreResourceData> Resources { get; set; }
+        }
+
+        private class SessionList
+        {
+            [JsonProperty("sessions")]
+            public List<StoreSessionData> Sessions { get; set; }
         }
     }
 }

@@ -8,6 +8,10 @@
 //                                                     methods), read without signing in
 //   GET /stores/<store>/ngs/cookie                 -> sets the NGS session cookie of the signed-in
 //                                                     user (NGSSESSION, derived from the user's token)
+//   GET /stores/<store>/sessions                   -> the user's disconnected sessions: sessions.json
+//                                                     ({"sessions":[{"id":..,"applications":[..]}]})
+//   GET /stores/<store>/sessions/<id>/launch/ica   -> the session's reconnect ICA file: sessions/<id>.ica
+//   GET /stores/<store>/leaseproperties            -> the store's lease properties: leaseproperties.json
 // Requests without an Authorization header (given by the AuthManager stand-in) get 401.
 // Usage: mono StoreServer.exe [--port 18080] [--data <folder>]
 using System;
@@ -67,7 +71,9 @@ namespace StoreServer
 
             bool config = parts.Length == 3 && parts[2] == "config.xml";
             bool ngs = parts.Length == 4 && parts[2] == "ngs" && parts[3] == "cookie";
-            if (parts.Length < 3 || parts[0] != "stores" || (parts[2] != "resources" && !config && !ngs) || !IsSafeName(parts[1]))
+            bool sessions = parts.Length >= 3 && parts[2] == "sessions";
+            bool lease = parts.Length == 3 && parts[2] == "leaseproperties";
+            if (parts.Length < 3 || parts[0] != "stores" || (parts[2] != "resources" && !config && !ngs && !sessions && !lease) || !IsSafeName(parts[1]))
             {
                 response.StatusCode = 404;
                 return;
@@ -99,6 +105,26 @@ namespace StoreServer
             {
                 file = Path.Combine(storeFolder, "config.xml");
                 contentType = "text/xml";
+            }
+            else if (lease)
+            {
+                file = Path.Combine(storeFolder, "leaseproperties.json");
+                contentType = "application/json";
+            }
+            else if (sessions && parts.Length == 3)
+            {
+                file = Path.Combine(storeFolder, "sessions.json");
+                contentType = "application/json";
+            }
+            else if (sessions && parts.Length == 6 && parts[4] == "launch" && parts[5] == "ica" && IsSafeName(parts[3]))
+            {
+                file = Path.Combine(storeFolder, "sessions", parts[3] + ".ica");
+                contentType = "application/x-ica";
+            }
+            else if (sessions)
+            {
+                response.StatusCode = 404;
+                return;
             }
             else if (parts.Length == 3)
             {

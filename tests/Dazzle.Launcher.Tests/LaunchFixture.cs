@@ -24,7 +24,7 @@ namespace Dazzle.Launcher.Tests
         public LaunchFixture(bool startServer = true)
         {
             Root = Path.Combine(Path.GetTempPath(), "dazzle-launch-" + Guid.NewGuid().ToString("N"));
-            string store = Path.Combine(Root, "data", "launchstore");
+            string store = StoreFolder = Path.Combine(Root, "data", "launchstore");
             Directory.CreateDirectory(Path.Combine(store, "ica"));
             File.WriteAllText(Path.Combine(store, "resources.json"),
                 "{ \"resources\": [ { \"id\": \"Editor\", \"name\": \"Editor\", \"type\": \"Application\" }," +
@@ -57,6 +57,11 @@ namespace Dazzle.Launcher.Tests
         }
 
         public string Root { get; }
+
+        /// <summary>
+        /// The store stand-in's data folder of this store (resources.json, ica/, sessions.json...).
+        /// </summary>
+        public string StoreFolder { get; }
         public string CcmStateDir { get; }
         public string IcaFolder { get; }
         public string EditorIca { get; }
@@ -86,6 +91,18 @@ namespace Dazzle.Launcher.Tests
         }
 
         private readonly System.Collections.Generic.List<string> configNames = new System.Collections.Generic.List<string>();
+
+        /// <summary>
+        /// The store's server goes down.
+        /// </summary>
+        public void StopServer()
+        {
+            if (server != null && !server.HasExited)
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
 
         private static int FreePort()
         {
@@ -118,11 +135,7 @@ namespace Dazzle.Launcher.Tests
 
         public void Dispose()
         {
-            if (server != null && !server.HasExited)
-            {
-                server.Kill();
-                server.WaitForExit();
-            }
+            StopServer();
             State.Dispose();
             using (RegistryKey dazzle = Registry.CurrentUser.OpenSubKey(DazzleKey, true))
             {

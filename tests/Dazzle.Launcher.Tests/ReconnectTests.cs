@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Model;
@@ -48,6 +49,48 @@ namespace Dazzle.Launcher.Tests
 
                 Assert.Equal(expected, result);
                 Assert.Equal(launched, fixture.ReceivedIcaFiles().Length == 1);
+            }
+        }
+
+        private static string WriteSessions(LaunchFixture fixture)
+        {
+            string reconnectIca = fixture.EditorIca.Replace("Title=Editor", "Title=Editor (reconnected)");
+            Directory.CreateDirectory(Path.Combine(fixture.StoreFolder, "sessions"));
+            File.WriteAllText(Path.Combine(fixture.StoreFolder, "sessions.json"),
+                "{ \"sessions\": [ { \"id\": \"s1\", \"applications\": [ \"Other\" ] }, { \"id\": \"s2\", \"applications\": [ \"Editor\" ] } ] }");
+            File.WriteAllText(Path.Combine(fixture.StoreFolder, "sessions", "s2.ica"), reconnectIca);
+            return reconnectIca;
+        }
+
+        [Fact]
+        public void LaunchOfAnAppWithADisconnectedSessionReconnectsThatSession()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                string reconnectIca = WriteSessions(fixture);
+
+                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                Assert.Equal(LaunchResult.LaunchSuccess, result);
+                Assert.Contains(reconnectIca, fixture.ReceivedIcaFiles());
+            }
+        }
+
+        [Fact]
+        public void StoreAnswersAppFoundOnlyForAnAppInADisconnectedSessionAndFailsSilentlyWhenDown()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                string reconnectIca = WriteSessions(fixture);
+
+                Assert.Equal(ReconnectStatus.Success, Program.Reconnect(fixture.Store, "Desk", null, null, null, null, null, null, null));
+                Assert.Empty(fixture.ReceivedIcaFiles());
+                Assert.Equal(ReconnectStatus.Success_AppFound, Program.Reconnect(fixture.Store, "Editor", null, null, null, null, null, null, null));
+                Assert.Equal(new[] { reconnectIca }, fixture.ReceivedIcaFiles());
+
+                fixture.StopServer();
+                Assert.Equal(ReconnectStatus.SilentFailure, Program.Reconnect(fixture.Store, "Editor", null, null, null, null, null, null, null));
+                Assert.Single(fixture.ReceivedIcaFiles());
             }
         }
     }

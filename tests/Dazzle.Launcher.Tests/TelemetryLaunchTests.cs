@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
@@ -114,6 +115,73 @@ namespace Dazzle.Launcher.Tests
                 var telemetry = new TelemetryLaunch();
 
                 Assert.False(telemetry.DoTelemetryLaunch(Store(fixture, blocker), new LeaseMode(), "Editor", LeaseArgs(), null));
+            }
+        }
+
+        [Fact]
+        public void IcaLaunchSchedulesTheTelemetryLaunchThatTheStoresLeasePropertiesEnable()
+        {
+            var timer = (System.Timers.Timer)typeof(TelemetryLaunch).GetField("telemetryLaunchTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            using (var fixture = new LaunchFixture())
+            {
+                try
+                {
+                    File.WriteAllText(Path.Combine(fixture.StoreFolder, "leaseproperties.json"),
+                        "{ \"properties\": { \"telemetryHeadlessLaunchEnabled\": true, \"telemetryLaunchShadowDelayMins\": 5, \"telemetryLaunchMinTimeIntervalMins\": 60 } }");
+                    string leases = Path.Combine(fixture.Root, "leases");
+                    fixture.SetConfig("ConnectionLeaseRootFolder", leases);
+                    fixture.Store.StoreGuid = "store-guid";
+                    fixture.Store.UserGuid = "user-guid";
+                    fixture.Store.LastClSyncCycleCompletedStatus = "Completed";
+                    Directory.CreateDirectory(Path.Combine(leases, "store-guid", "user-guid"));
+                    File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
+                    fixture.State.Resources.Add(new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
+                        "EditorKey", "IcaFallbackToLease", true, "Lease", 1.0));
+
+                    LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                    Assert.Equal(LaunchResult.LaunchSuccess, result);
+                    Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
+                    Assert.True(timer.Enabled);
+                    Assert.Equal(5 * 60 * 1000, timer.Interval);
+                    timer.Interval = 50;
+                    // The headless launch opens no session: the session manager reports its outcome.
+                    string siteKey = @"HKEY_CURRENT_USER\" + StoreProviderFactory.SitesKey + @"\" + fixture.Store.ID;
+                    object succeeded = null;
+                    for (int i = 0; i < 100 && succeeded == null; i++)
+                    {
+                        Thread.Sleep(100);
+                        succeeded = Registry.GetValue(siteKey, "LastSuccessfulTelemetryLaunchTime", null);
+                    }
+                    Assert.NotNull(succeeded);
+                }
+                finally
+                {
+                    timer.Enabled = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void LeasePropertiesAreKeptAndAskedForAgainAfterTheirFrequency()
+        {
+            using (var fixture = new LaunchFixture())
+            {
+                IProvider store = fixture.Store;
+                string file = Path.Combine(fixture.StoreFolder, "leaseproperties.json");
+                Assert.Null(store.GetLeasePropertiesResponse(false, 0));
+
+                File.WriteAllText(file, "{ \"properties\": { \"telemetryLaunchShadowDelayMins\": 5 } }");
+                Assert.Equal(5, store.GetLeasePropertiesResponse(false, 0).properties.telemetryLaunchShadowDelayMins);
+
+                File.WriteAllText(file, "{ \"properties\": { \"telemetryLaunchShadowDelayMins\": 7 } }");
+                Assert.Equal(5, store.GetLeasePropertiesResponse(false, 1).properties.telemetryLaunchShadowDelayMins);
+                Assert.Equal(5, store.GetLeasePropertiesResponse(false, 0, true).properties.telemetryLaunchShadowDelayMins);
+                Assert.Equal(7, store.GetLeasePropertiesResponse(false, 0).properties.telemetryLaunchShadowDelayMins);
+
+                // The store down: the kept properties stay.
+                fixture.StopServer();
+                Assert.Equal(7, store.GetLeasePropertiesResponse(false, 0).properties.telemetryLaunchShadowDelayMins);
             }
         }
     }
