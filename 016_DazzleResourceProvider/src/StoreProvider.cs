@@ -331,6 +331,7 @@ namespace Dazzle.ResourceProvider
                 try
                 {
                     string json = CreateStoreService(allowCredUi).GetLeaseProperties();
+                    // Only an answer that reads as lease properties replaces the kept one.
                     JsonConvert.DeserializeObject<LeasePropertiesResponseModel>(json);
                     Set("leaseProperties", json);
                     Set("leasePropertiesTime", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
