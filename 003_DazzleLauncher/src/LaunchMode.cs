@@ -744,9 +744,9 @@ namespace Dazzle.Launcher
                     else if (reconnectStatus == ReconnectStatus.Success_AppFound)
                     {
                         Tracer.Launch.Trace("Reconnect found app. abort launch but treat as success");
-                        // The app was found, so a success result is returned, but shouldReturn
-                        // stays false. Whether a launch follows depends on which branch the caller
-                        // is in.
+                        // The app was found and reconnected: the launch is aborted with a success
+                        // result.
+                        shouldReturn = true;
                         launchResult = LaunchResult.LaunchSuccess;
                     }
                     if (reconnectStatus == ReconnectStatus.SilentFailure)

@@ -38,6 +38,7 @@ namespace Dazzle.Launcher.Tests
         [InlineData(ReconnectStatus.Cancel, LaunchResult.Cancelled, false)]
         [InlineData(ReconnectStatus.InteractiveError, LaunchResult.FailedOther, false)]
         [InlineData(ReconnectStatus.SilentFailure, LaunchResult.LaunchSuccess, true)]
+        [InlineData(ReconnectStatus.Success_AppFound, LaunchResult.LaunchSuccess, false)]
         public void ReconnectAnswerDecidesTheLaunch(ReconnectStatus answer, LaunchResult expected, bool launched)
         {
             using (var fixture = new LaunchFixture())
@@ -72,7 +73,7 @@ namespace Dazzle.Launcher.Tests
                 LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
-                Assert.Contains(reconnectIca, fixture.ReceivedIcaFiles());
+                Assert.Equal(new[] { reconnectIca }, fixture.ReceivedIcaFiles());
             }
         }
 
