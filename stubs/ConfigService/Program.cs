@@ -21,41 +21,7 @@ namespace ConfigService
     {
         public static void Main(string[] args)
         {
-            int port = 18090;
-            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--port")
-                {
-                    port = int.Parse(args[i + 1]);
-                }
-                else if (args[i] == "--data")
-                {
-                    data = Path.GetFullPath(args[i + 1]);
-                }
-            }
-
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Console.WriteLine("Configuration service on http://127.0.0.1:{0}/ serving {1}", port, data);
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                try
-                {
-                    Serve(context, data);
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("error: " + e.Message);
-                    context.Response.StatusCode = 500;
-                }
-                finally
-                {
-                    context.Response.Close();
-                }
-            }
+            HttpStandIn.Run(args, 18090, "Configuration service on http://127.0.0.1:{0}/ serving {1}", Serve);
         }
 
         private static void Serve(HttpListenerContext context, string data)

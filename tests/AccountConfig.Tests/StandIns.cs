@@ -18,8 +18,8 @@ namespace AccountConfig.Tests
 
         public StandIns()
         {
-            StorePort = FreePort();
-            ConfigPort = FreePort();
+            StorePort = Loopback.FreePort();
+            ConfigPort = Loopback.FreePort();
             store = Start("StoreServer", StorePort);
             config = Start("ConfigService", ConfigPort);
         }
@@ -38,31 +38,10 @@ namespace AccountConfig.Tests
                 RedirectStandardOutput = true,
                 WorkingDirectory = Path.GetDirectoryName(exe)
             });
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient("127.0.0.1", port))
-                    {
-                        return process;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new InvalidOperationException(name + " did not start");
+            Loopback.WaitForPort(port, name);
+            return process;
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

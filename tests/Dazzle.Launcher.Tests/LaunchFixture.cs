@@ -39,7 +39,7 @@ namespace Dazzle.Launcher.Tests
             Environment.SetEnvironmentVariable("CCM_STATE_DIR", CcmStateDir);
             IcaFolder = Path.Combine(Root, "ica-out");
 
-            int port = FreePort();
+            int port = Loopback.FreePort();
             if (startServer)
             {
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe");
@@ -48,7 +48,7 @@ namespace Dazzle.Launcher.Tests
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                 });
-                WaitForPort(port);
+                Loopback.WaitForPort(port, "Store server");
             }
 
             State = new GlobalState(new PassthroughClientHelper());
@@ -104,34 +104,7 @@ namespace Dazzle.Launcher.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
-        private static void WaitForPort(int port)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, port);
-                        return;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new InvalidOperationException("Store server did not start");
-        }
 
         public void Dispose()
         {

@@ -27,7 +27,7 @@ namespace Dazzle.Tests
             File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n[Editor]\r\nInitialProgram=#Editor\r\n");
             Directory.CreateDirectory(Path.Combine(store, "icons"));
             File.WriteAllBytes(Path.Combine(store, "icons", "Editor.png"), EditorIcon);
-            Port = FreePort();
+            Port = Loopback.FreePort();
             StoreName = "Test" + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
@@ -54,23 +54,7 @@ namespace Dazzle.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, Port);
-                        return;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-
-            throw new InvalidOperationException("Store server did not start");
+            Loopback.WaitForPort(Port, "Store server");
         }
 
         public void StopServer()
@@ -84,14 +68,6 @@ namespace Dazzle.Tests
             server = null;
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

@@ -47,13 +47,13 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 " { \"id\": \"Desk\", \"name\": \"Full Desktop\", \"type\": \"Desktop\" } ] }");
             File.WriteAllText(Path.Combine(store, "ica", "Editor.ica"), "[WFClient]\r\nVersion=2\r\n\r\n[ApplicationServers]\r\nEditor=\r\n\r\n[Editor]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#Editor\r\nTitle=Editor\r\n");
             Environment.SetEnvironmentVariable("CCM_STATE_DIR", Path.Combine(DataFolder, "ccm"));
-            StorePort = FreePort();
+            StorePort = Loopback.FreePort();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoreServer.exe") + "\" --port " + StorePort + " --data \"" + DataFolder + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            WaitForPort(StorePort);
+            Loopback.WaitForPort(StorePort, "Store server");
 
             StoreUrl = AddStore("teststore", storeValues);
             State = Program.CreateState();
@@ -209,35 +209,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
-        private static void WaitForPort(int port)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (var client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, port);
-                        return;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-
-            throw new InvalidOperationException("Store server did not start");
-        }
 
         public void Dispose()
         {

@@ -19,17 +19,9 @@ namespace SSOnChecker.Tests
         private static readonly string Checker = Sandbox.BuiltFile("029_SSOnChecker", "SSOnChecker.exe");
 
         private readonly Sandbox box = new Sandbox();
-        private readonly int port = FreePort();
+        private readonly int port = Loopback.FreePort();
         private Process server;
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private void StartStore(params string[] logonMethods)
         {
