@@ -1,7 +1,8 @@
 namespace System.Runtime.Versioning
 {
     /// <summary>
-    /// net48 polyfill of the platform annotation of modern .NET (no effect).
+    /// net48 polyfill of the platform annotation of modern .NET (no effect), linked into each
+    /// assembly that carries the attribute.
     /// </summary>
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = false)]
     internal sealed class SupportedOSPlatformAttribute : Attribute
