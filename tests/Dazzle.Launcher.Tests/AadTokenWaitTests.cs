@@ -104,15 +104,18 @@ namespace Dazzle.Launcher.Tests
             {
                 ConsolePage.Instance.ScriptCalled -= pageReply;
             }
-            try
+            // The web view may still be writing its data folder: a few more tries, then the temporary folder is left.
+            for (int attempt = 0; attempt < 20; attempt++)
             {
-                Directory.Delete(root, true);
-            }
-            catch (IOException)
-            {
-                // The web view may still be writing its data folder: once more.
-                System.Threading.Thread.Sleep(500);
-                Directory.Delete(root, true);
+                try
+                {
+                    Directory.Delete(root, true);
+                    break;
+                }
+                catch (IOException)
+                {
+                    System.Threading.Thread.Sleep(250);
+                }
             }
         }
     }

@@ -133,15 +133,18 @@ namespace Dazzle.Launcher.Tests
                     }
                 }
             }
-            try
+            // A session engine started by the test may still be writing its session: a few more tries, then the temporary folder is left.
+            for (int attempt = 0; attempt < 20; attempt++)
             {
-                Directory.Delete(Root, true);
-            }
-            catch (IOException)
-            {
-                // A session engine started by the test may still be writing its session: once more.
-                Thread.Sleep(500);
-                Directory.Delete(Root, true);
+                try
+                {
+                    Directory.Delete(Root, true);
+                    break;
+                }
+                catch (IOException)
+                {
+                    System.Threading.Thread.Sleep(250);
+                }
             }
         }
     }
