@@ -26,6 +26,24 @@ namespace Dazzle.Tests
             return state;
         }
 
+        /// <summary>
+        /// Adds the fixture's store, refreshes it once (its disk cache is written), then stops the
+        /// store's server; returns the store's id.
+        /// </summary>
+        internal static string CacheStoreAndStopServer(StoreFixture fixture)
+        {
+            fixture.StartServer();
+            string id;
+            using (var state = new GlobalState(new PassthroughClientHelper()))
+            {
+                id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
+                Program.Refresh(state);
+            }
+
+            fixture.StopServer();
+            return id;
+        }
+
         [Fact]
         public void RefreshListsTheStoreResourcesAndCachesThem()
         {
@@ -52,16 +70,8 @@ namespace Dazzle.Tests
         {
             using (var fixture = new StoreFixture())
             {
-                fixture.StartServer();
-                string id;
-                using (var state = new GlobalState(new PassthroughClientHelper()))
-                {
-                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
-                    Program.Refresh(state);
-                }
-
-                fixture.StopServer();
-                using (GlobalState state = StartWithOnly(id))
+                string id = ProgramJobTests.CacheStoreAndStopServer(fixture);
+                using (GlobalState state = ProgramJobTests.StartWithOnly(id))
                 {
                     Program.Refresh(state);
 

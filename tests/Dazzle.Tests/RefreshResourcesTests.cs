@@ -38,15 +38,7 @@ namespace Dazzle.Tests
         {
             using (var fixture = new StoreFixture())
             {
-                fixture.StartServer();
-                string id;
-                using (var state = new GlobalState(new PassthroughClientHelper()))
-                {
-                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
-                    Program.Refresh(state);
-                }
-
-                fixture.StopServer();
+                string id = ProgramJobTests.CacheStoreAndStopServer(fixture);
                 using (GlobalState state = ProgramJobTests.StartWithOnly(id))
                 {
                     IProvider store = state.GetProviderById(id);
@@ -83,15 +75,7 @@ namespace Dazzle.Tests
         {
             using (var fixture = new StoreFixture())
             {
-                fixture.StartServer();
-                string id;
-                using (var state = new GlobalState(new PassthroughClientHelper()))
-                {
-                    id = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl).ID;
-                    Program.Refresh(state);
-                }
-
-                fixture.StopServer();
+                string id = ProgramJobTests.CacheStoreAndStopServer(fixture);
                 using (GlobalState state = ProgramJobTests.StartWithOnly(id))
                 {
                     IProvider store = state.GetProviderById(id);
