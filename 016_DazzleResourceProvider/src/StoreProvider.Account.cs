@@ -16,6 +16,11 @@ namespace Dazzle.ResourceProvider
         public override void SetPrivateGACSSettingsEndpoint(string url) => Set("PrivateGACSEndpoint", url);
 
         /// <summary>
+        /// Value isCloudAccount; null when the store does not say.
+        /// </summary>
+        public override bool? IsCloudAccount() => GetBool("isCloudAccount");
+
+        /// <summary>
         /// The provider reads value isCloudAccount (IsCloudAccount); the store information that the
         /// settings flow reads names it cloudAccount.
         /// </summary>

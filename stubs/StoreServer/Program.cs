@@ -7,7 +7,8 @@
 //   GET /stores/<store>/config.xml                 -> the store's PNAgent config.xml (its logon
 //                                                     methods), read without signing in
 //   GET /stores/<store>/ngs/cookie                 -> sets the NGS session cookie of the signed-in
-//                                                     user (NGSSESSION, derived from the user's token)
+//                                                     user (NGSSESSION=<store>.<hash of the name and
+//                                                     the user's token>); <store> may name a customer
 //   GET /stores/<store>/sessions                   -> the user's disconnected sessions: sessions.json
 //                                                     ({"sessions":[{"id":..,"applications":[..]}]})
 //   GET /stores/<store>/sessions/<id>/launch/ica   -> the session's reconnect ICA file: sessions/<id>.ica
@@ -57,7 +58,7 @@ namespace StoreServer
                 using (var sha = System.Security.Cryptography.SHA256.Create())
                 {
                     byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(parts[1] + "|" + context.Request.Headers["Authorization"]));
-                    response.AddHeader("Set-Cookie", "NGSSESSION=" + BitConverter.ToString(hash, 0, 16).Replace("-", "") + "; Path=/; HttpOnly");
+                    response.AddHeader("Set-Cookie", "NGSSESSION=" + parts[1] + "." + BitConverter.ToString(hash, 0, 16).Replace("-", "") + "; Path=/; HttpOnly");
                 }
 
                 response.StatusCode = 200;

@@ -102,16 +102,17 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
 
                 JObject reply = onPrem.Reply("onprem");
                 Assert.Equal(5, (int)reply["id"]);
-                Assert.StartsWith("NGSSESSION=", (string)reply["NGSCookie"]);
+                Assert.StartsWith("NGSSESSION=teststore.", (string)reply["NGSCookie"]);
             }
 
-            using (var cloud = new BrowserFixture(("cloudAccount", "True"), ("CustomerId", "teststore"), ("AuthDomain", "127.0.0.1:{port}/stores")))
+            // The customer differs from the store's name: the cookie comes from the customer's path.
+            using (var cloud = new BrowserFixture(("isCloudAccount", "True"), ("CustomerId", "customer42"), ("AuthDomain", "127.0.0.1:{port}/stores")))
             {
                 cloud.Send(Request(6, "cloud", payload: "{\"storeUrl\":\"" + cloud.StoreUrl + "\"}"));
 
                 JObject reply = cloud.Reply("cloud");
                 Assert.Equal(5, (int)reply["id"]);
-                Assert.StartsWith("NGSSESSION=", (string)reply["NGSCookie"]);
+                Assert.StartsWith("NGSSESSION=customer42.", (string)reply["NGSCookie"]);
             }
         }
 
