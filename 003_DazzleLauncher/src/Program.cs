@@ -51,6 +51,12 @@ namespace Dazzle
                         Refresh(state);
                         return 0;
                     case "-addstore" when args.Length == 3:
+                        if (!new StoreProviderFactory().ValidateURLFormat(args[2]))
+                        {
+                            Console.Error.WriteLine("Not a store URL: " + args[2]);
+                            return 2;
+                        }
+
                         IProvider added = AddStore(state, args[1], args[2]);
                         Console.WriteLine("Added store {0}: {1}", added.ID, added.ConfigURL);
                         return 0;
@@ -153,8 +159,9 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// Without assignments, prints the store's settings; each Name=value sets a writable
-        /// setting of the store (ProviderSettings first, then the provider itself).
+        /// Without assignments, prints the store's settings; each Name=value sets a setting that
+        /// the store keeps (ProviderSettings first, then the provider itself). Every assignment is
+        /// checked before any is made: on an error nothing changes.
         /// </summary>
         public static int Settings(GlobalState state, string storeId, string[] assignments)
         {
@@ -165,6 +172,7 @@ namespace Dazzle
                 return 2;
             }
 
+            var changes = new List<Action>();
             foreach (string assignment in assignments)
             {
                 int eq = assignment.IndexOf('=');
@@ -184,12 +192,25 @@ namespace Dazzle
                 }
 
                 string text = assignment.Substring(eq + 1);
-                object value = text.Length == 0 && !property.PropertyType.IsValueType
-                    ? null
-                    : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text);
-                property.SetValue(target, value);
+                object value;
+                try
+                {
+                    value = text.Length == 0 && !property.PropertyType.IsValueType
+                        ? null
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text);
+                }
+                catch (Exception)
+                {
+                    // The converters throw FormatException, ArgumentException or Exception itself.
+                    Console.Error.WriteLine("Not a value of {0}: {1}", property.Name, text);
+                    return 2;
+                }
+
+                object owner = target;
+                changes.Add(() => property.SetValue(owner, value));
             }
 
+            changes.ForEach(change => change());
             Console.WriteLine("Store {0}", provider.ID);
             foreach (string name in new[] { "FriendlyName", "Description", "ConfigURL", "ServiceRecordId", "Enabled", "EnabledUserOverride" })
             {
@@ -204,10 +225,16 @@ namespace Dazzle
             return 0;
         }
 
+        /// <summary>
+        /// A setting the store keeps: a value of its key (StoreProvider) or of its settings key
+        /// (ProviderSettings). ServiceRecordId names those keys; IsMandatory is kept in memory only.
+        /// </summary>
         private static PropertyInfo FindWritable(object target, string name)
         {
             PropertyInfo property = target.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            return property != null && property.CanWrite && property.GetSetMethod() != null ? property : null;
+            bool kept = (property?.DeclaringType == typeof(StoreProvider) || property?.DeclaringType == typeof(ProviderSettings))
+                && property.Name != nameof(IProvider.ServiceRecordId) && property.Name != nameof(IProviderSettings.IsMandatory);
+            return kept && property.CanWrite && property.GetSetMethod() != null ? property : null;
         }
 
         public static int Delete(GlobalState state, string storeId)

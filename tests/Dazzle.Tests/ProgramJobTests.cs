@@ -111,6 +111,33 @@ namespace Dazzle.Tests
         }
 
         [Fact]
+        public void BadInputExitsWith2AndChangesNothing()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                Assert.Equal(2, Program.Main(new[] { "-addstore", fixture.StoreName, "ftp://127.0.0.1/stores/teststore/" }));
+                string id;
+                using (var state = new GlobalState(new PassthroughClientHelper()))
+                {
+                    IProvider store = Program.AddStore(state, fixture.StoreName, fixture.StoreUrl);
+                    id = store.ID;
+
+                    Assert.Equal(2, Program.Settings(state, id, new[] { "Description=changed", "HideStore=maybe" }));
+                    Assert.Equal(2, Program.Settings(state, id, new[] { "Description=changed", "NoSuchSetting=1" }));
+                    Assert.Equal(2, Program.Settings(state, id, new[] { "IsMandatory=false" }));
+                    Assert.Equal(2, Program.Settings(state, id, new[] { "ServiceRecordId=other" }));
+                    Assert.Null(store.Description);
+                }
+
+                using (GlobalState state = StartWithOnly(id))
+                {
+                    Assert.Null(state.GetProviderById(id).Description);
+                    Assert.False(state.GetProviderById(id).Settings.HideStore);
+                }
+            }
+        }
+
+        [Fact]
         public void StoreSettingsWrittenAreReadAtTheNextStart()
         {
             using (var fixture = new StoreFixture())
