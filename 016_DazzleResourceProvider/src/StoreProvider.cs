@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml;
@@ -56,14 +57,27 @@ namespace Dazzle.ResourceProvider
         private string SettingsKey => @"Software\Obrotro\Receiver\SR\Store\" + ServiceRecordId;
 
         /// <summary>
-        /// Also removes the store's cached list and the settings key that this provider made.
+        /// Start of the image cache keys of the store's icons: the store's own, as its service
+        /// record id is (a store added again under the same id gets another).
+        /// </summary>
+        internal string IconKeyPrefix => ImageFileCache.GetKey(ServiceRecordId) + "_";
+
+        /// <summary>
+        /// Also removes the store's cached list, its icons and the settings key that this provider
+        /// made.
         /// </summary>
         public override void Delete()
         {
             string srid = ServiceRecordId;
+            string icons = IconKeyPrefix;
             bool ownKey = RegistryKeyUnderCU != null;
             base.Delete();
             InvalidateCacheFile();
+            foreach (string icon in Directory.Exists(Config.ImageCacheDir) ? Directory.GetFiles(Config.ImageCacheDir, icons + "*") : new string[0])
+            {
+                File.Delete(icon);
+            }
+
             if (ownKey && !string.IsNullOrEmpty(srid))
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\SR\Store\" + srid, false);

@@ -8,7 +8,8 @@ namespace Dazzle.ResourceProvider
 {
     /// <summary>
     /// A resource listed by a store, fetched from its server or restored from the disk cache.
-    /// Its icon is fetched from the store once and kept in the image cache.
+    /// Its icon is fetched from the store once and kept in the image cache under the store's key
+    /// prefix and the icon's address.
     /// </summary>
     public sealed class StoreResource : ResourceImageCacheBase
     {
@@ -66,7 +67,7 @@ namespace Dazzle.ResourceProvider
                 return;
             }
 
-            string key = ImageFileCache.GetKey(RID);
+            string key = store.IconKeyPrefix + ImageFileCache.GetKey(IconUrl.ToString());
             if (!ImageFileCache.Get(key, out string path))
             {
                 byte[] png;

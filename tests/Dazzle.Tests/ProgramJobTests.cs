@@ -88,6 +88,7 @@ namespace Dazzle.Tests
             {
                 string id;
                 string srid;
+                string icon;
                 using (var state = new GlobalState(new PassthroughClientHelper()))
                 {
                     fixture.StartServer();
@@ -95,6 +96,7 @@ namespace Dazzle.Tests
                     id = store.ID;
                     srid = store.ServiceRecordId;
                     Program.Refresh(state);
+                    icon = state.Resources[0].ImageFile32;
 
                     Assert.Equal(0, Program.Delete(state, id));
                     Assert.Empty(state.Providers);
@@ -103,6 +105,7 @@ namespace Dazzle.Tests
                 Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + srid));
                 Assert.False(File.Exists(Path.Combine(Config.CacheDirectory, id + "_Cache.xml")));
+                Assert.False(File.Exists(icon));
                 using (GlobalState state = Program.CreateState())
                 {
                     Assert.Null(state.GetProviderById(id));

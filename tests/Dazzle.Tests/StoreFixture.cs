@@ -86,9 +86,9 @@ namespace Dazzle.Tests
 
                         sites.DeleteSubKeyTree(name, false);
                         File.Delete(Path.Combine(Config.CacheDirectory, name + "_Cache.xml"));
-                        foreach (string rid in new[] { "Editor", "Desk" })
+                        foreach (string icon in Directory.Exists(Config.ImageCacheDir) ? Directory.GetFiles(Config.ImageCacheDir, ResourceProvider.ImageFileCache.GetKey(srid) + "_*") : new string[0])
                         {
-                            File.Delete(Path.Combine(Config.ImageCacheDir, ResourceProvider.ImageFileCache.GetKey(name + "|" + rid) + ".png"));
+                            File.Delete(icon);
                         }
                     }
                 }
