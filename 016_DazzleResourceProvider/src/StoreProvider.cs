@@ -231,12 +231,18 @@ namespace Dazzle.ResourceProvider
             e.SetAttribute("icaUrl", r.IcaLaunchUrl?.ToString() ?? string.Empty);
             e.SetAttribute("iconUrl", (r as StoreResource)?.IconUrl?.ToString() ?? string.Empty);
             e.SetAttribute("order", r.ServerSideDisplayOrder?.ToString() ?? string.Empty);
+            e.SetAttribute("url", r.ContentAddress ?? string.Empty);
+            e.SetAttribute("resourceKey", r.ResourceKey ?? string.Empty);
+            e.SetAttribute("launchPreference", r.LaunchPreference ?? string.Empty);
+            e.SetAttribute("leaseSupported", r.LeaseSupported.ToString());
         }
 
         protected override IResource RestoreResourceFromXml(XmlElement el)
         {
             string icaUrl = el.GetAttribute("icaUrl");
             string iconUrl = el.GetAttribute("iconUrl");
+            // A value the store did not give is written empty and read as none.
+            string Attribute(string name) => el.GetAttribute(name) is string value && value.Length > 0 ? value : null;
             var data = new StoreResourceData
             {
                 Id = el.GetAttribute("id"),
@@ -246,6 +252,10 @@ namespace Dazzle.ResourceProvider
                 Category = el.GetAttribute("category"),
                 IcaLaunchUrl = string.IsNullOrEmpty(icaUrl) ? null : new Uri(icaUrl),
                 IconUrl = string.IsNullOrEmpty(iconUrl) ? null : new Uri(iconUrl),
+                Url = Attribute("url"),
+                ResourceKey = Attribute("resourceKey"),
+                LaunchPreference = Attribute("launchPreference"),
+                LeaseSupported = bool.TryParse(el.GetAttribute("leaseSupported"), out bool leaseSupported) && leaseSupported,
             };
             if (string.IsNullOrEmpty(data.Id))
             {

@@ -114,6 +114,26 @@ namespace Dazzle.Tests
         }
 
         [Fact]
+        public void RefreshWithTheServerStoppedKeepsWhatALaunchReads()
+        {
+            using (var fixture = new StoreFixture())
+            {
+                File.WriteAllText(fixture.ResourcesFile, "{ \"resources\": [ { \"id\": \"Vault\", \"name\": \"Vault\", \"type\": \"Application\", \"resourceKey\": \"VaultKey\"," +
+                    " \"launchPreference\": \"LeaseFallbackToIca\", \"leaseSupported\": true }, { \"id\": \"Wiki\", \"name\": \"Wiki\", \"type\": \"Url\", \"url\": \"http://127.0.0.1/wiki\" } ] }");
+                string id = CacheStoreAndStopServer(fixture);
+                using (GlobalState state = StartWithOnly(id))
+                {
+                    Program.Refresh(state);
+
+                    IResource vault = state.Resources.Single(r => r.FriendlyName == "Vault");
+                    Assert.Equal(("VaultKey", "LeaseFallbackToIca", true, (string)null), (vault.ResourceKey, vault.LaunchPreference, vault.LeaseSupported, vault.ContentAddress));
+                    IResource wiki = state.Resources.Single(r => r.FriendlyName == "Wiki");
+                    Assert.Equal(((string)null, (string)null, false, "http://127.0.0.1/wiki"), (wiki.ResourceKey, wiki.LaunchPreference, wiki.LeaseSupported, wiki.ContentAddress));
+                }
+            }
+        }
+
+        [Fact]
         public void BadInputExitsWith2AndChangesNothing()
         {
             using (var fixture = new StoreFixture())
