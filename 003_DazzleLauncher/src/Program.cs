@@ -187,7 +187,7 @@ namespace Dazzle
 
                 if (eq <= 0 || property == null)
                 {
-                    Console.Error.WriteLine("Not a writable store setting: " + name);
+                    Console.Error.WriteLine("Not a store setting that can be changed: " + name);
                     return 2;
                 }
 
