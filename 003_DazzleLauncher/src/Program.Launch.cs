@@ -6,6 +6,7 @@ using AADSSO;
 using Analytics;
 using Dazzle.Browsers;
 using Dazzle.BaseClassLibrary.ConnectionLease;
+using Dazzle.BaseClassLibrary.CustomException;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Launcher;
 using Dazzle.Launcher.Models;
@@ -117,6 +118,22 @@ namespace Dazzle
                 resumedResult = info.DoLaunch(store, state, mode, context, Reconnect, PostCLExpired, resource, resumeUI, resumeId, helper, clInfo, null, storeBrowseCmd, true);
                 leaseSettled.Set();
             };
+            if (clInfo.LeaseSupported && clInfo.Preference == LaunchPreference.LeaseOnly)
+            {
+                // A lease-only launch has no ICA file to go on with: the session manager's call to
+                // go on by ICA file (or to sign in again) is the failure of the lease launch.
+                EventHandler leaseFailed = (sender, e) =>
+                {
+                    int.TryParse(((LaunchTypeEventArgs)e).errorCode, out int code);
+                    resumedResult = LaunchErrorHandler.Instance.GetCCMExceptiontoLaunchResult(context.TransactionId, new CCMErrorException(code, "Connection lease launch failed"));
+                    resumeStarted.Set();
+                    leaseSettled.Set();
+                };
+                var leaseOnly = new LaunchHandler();
+                leaseOnly.OnRaiseResumeIcaLaunch += leaseFailed;
+                leaseOnly.OnRaiseCLExpired += leaseFailed;
+                LaunchHandler.Add(info.Id, leaseOnly);
+            }
 
             var progressUI = new LaunchProgressUI(resource.RID);
             uint launchId = progressUI.Show(context.TransactionId, string.Empty, resource.FriendlyName, store.IsCloudAccount());

@@ -242,7 +242,7 @@ namespace Dazzle.LaunchUtils
             Tracer.ConnectionLeasing.Trace(correlationId + ":OnConnectionLeaseEvent Event received - " + CCMEventID.ToString());
 
             // A nonzero errorId is only logged here. It matters below only for the value 3006 and
-            // in the arguments of telemetry and reconnect events.
+            // in the arguments of the launch handler's events.
             if (errorId != 0)
             {
                 Tracer.ConnectionLeasing.Error(correlationId + ":Error Code received - " + errorId.ToString());
@@ -338,6 +338,7 @@ namespace Dazzle.LaunchUtils
                 Tracer.ConnectionLeasing.Trace(correlationId + ":Raising an event to initiate ICA Launch");
                 Dazzle.BaseClassLibrary.ConnectionLease.LaunchTypeEventArgs argument = new Dazzle.BaseClassLibrary.ConnectionLease.LaunchTypeEventArgs();
                 argument.launchType = Dazzle.BaseClassLibrary.ConnectionLease.LaunchTypeEventArgs.LaunchTypeEvent.CRDLaunchCompleted;
+                argument.errorCode = errorId.ToString();
                 launchHandler.RaiseEvent(argument);
             }
 

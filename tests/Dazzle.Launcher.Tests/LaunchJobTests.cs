@@ -64,7 +64,7 @@ namespace Dazzle.Launcher.Tests
         }
 
         [Fact]
-        public void LeaseOnlyLaunchWithALeaseOpensTheSessionFromTheLease()
+        public void LeaseOnlyLaunchOpensTheSessionFromTheLeaseAndFailsWithoutOne()
         {
             using (var fixture = new LaunchFixture())
             {
@@ -73,10 +73,14 @@ namespace Dazzle.Launcher.Tests
                 fixture.Store.StoreGuid = "store-guid";
                 fixture.Store.UserGuid = "user-guid";
                 Directory.CreateDirectory(Path.Combine(leases, "store-guid", "user-guid"));
-                File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
                 fixture.State.Resources.Add(new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
                     "EditorKey", "LeaseOnly", true, "Lease", 1.0));
 
+                // No lease: the session manager fails the lease launch, and nothing goes on by ICA file.
+                Assert.Equal(LaunchResult.ICAFileIssue, Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch));
+                Assert.False(Directory.Exists(Path.Combine(fixture.CcmStateDir, "sessions")) && Directory.GetFiles(Path.Combine(fixture.CcmStateDir, "sessions"), "*.session").Any());
+
+                File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
                 LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
