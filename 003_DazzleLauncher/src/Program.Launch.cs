@@ -46,6 +46,12 @@ namespace Dazzle
             {
                 Thread.Sleep(100);
             }
+            // A telemetry launch the launch scheduled (by the store's lease properties) fires
+            // after its shadow delay: the program stays until it fired and its outcome came.
+            while (TelemetryLaunch.Pending)
+            {
+                Thread.Sleep(100);
+            }
             Console.WriteLine("Launch of {0} from store {1}: {2}", args[2], store.ID, result);
             return result == LaunchResult.LaunchSuccess || result == LaunchResult.Success ? 0 : 1;
         }

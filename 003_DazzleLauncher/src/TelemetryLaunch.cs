@@ -6,6 +6,7 @@ using Dazzle.Launcher.Contracts;
 using Dazzle.LaunchUtils;
 using Dazzle.Logger;
 using Dazzle.Launcher.Models;
+using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using LaunchUtils.Launcher;
 using System.Timers;
 using Microsoft.Win32;
@@ -32,6 +33,18 @@ namespace Dazzle.Launcher
         static ElapsedEventHandler? telemetryTimerHandler;
 
         /// <summary>
+        /// When the scheduled launch fired, kept until its outcome came (the session manager's
+        /// telemetry event, or the launch's failure).
+        /// </summary>
+        static DateTime? telemetryLaunchFired;
+
+        /// <summary>
+        /// Whether a scheduled telemetry launch has not fired yet, or fired less than ten seconds
+        /// ago and its outcome has not come.
+        /// </summary>
+        public static bool Pending => telemetryLaunchTimer.Enabled || DateTime.Now - telemetryLaunchFired < TimeSpan.FromSeconds(10);
+
+        /// <summary>
         /// Checks whether the Telemtry launch timer is running.
         /// </summary>
         private bool IsTelemetryLaunchTimerRunning()
@@ -52,6 +65,7 @@ namespace Dazzle.Launcher
             // Stored with DateTime.ToString, in the current culture; reading it back relies on
             // DateTime.TryParse under the same culture.
             Registry.SetValue(@"HKEY_CURRENT_USER\Software\Obrotro\Dazzle\Sites\" + store.ID, "LastSuccessfulTelemetryLaunchTime", DateTime.Now.ToString());
+            telemetryLaunchFired = null;
         }
 
         /// <summary>
@@ -60,6 +74,7 @@ namespace Dazzle.Launcher
         public void OnFailedTelemetryLaunch(object sender, EventArgs e, IProvider store)
         {
             Registry.SetValue(@"HKEY_CURRENT_USER\Software\Obrotro\Dazzle\Sites\" + store.ID, "LastFailedTelemetryLaunchTime", DateTime.Now.ToString());
+            telemetryLaunchFired = null;
         }
 
         /// <summary>
@@ -71,13 +86,17 @@ namespace Dazzle.Launcher
             // fires once even though System.Timers.Timer repeats by default.
             if (IsTelemetryLaunchTimerRunning())
             {
+                telemetryLaunchFired = DateTime.Now;
                 telemetryLaunchTimer.Stop();
 
                 Tracer.ConnectionLeasing.Trace(TraceKind.Verbose, "Telemetry launch Triggered for resource key:{0} with correlationid:{1}.", launchArgs["CL_RESOURCEKEY"], launchArgs["CL_CORRELATIONID"]);
                 // No global state or progress UI and launch id 0, since this launch runs headless.
                 BaseLaunchArgs launchArgsModel = new BaseLaunchArgs(store, obrotroId, null, null, 0, optResource);
                 CLLauncher launcher = LauncherFactory.GetCLLauncher();
-                mode.LaunchViaConnectionLease(launcher, launchArgsModel, launchArgs);
+                if (mode.LaunchViaConnectionLease(launcher, launchArgsModel, launchArgs) != LaunchResult.LaunchSuccess)
+                {
+                    telemetryLaunchFired = null;
+                }
             }
         }
 

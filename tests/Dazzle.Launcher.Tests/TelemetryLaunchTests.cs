@@ -119,7 +119,7 @@ namespace Dazzle.Launcher.Tests
         }
 
         [Fact]
-        public void IcaLaunchSchedulesTheTelemetryLaunchThatTheStoresLeasePropertiesEnable()
+        public void LaunchCommandSchedulesTheTelemetryLaunchThatTheStoresLeasePropertiesEnableAndEndsOnceItsOutcomeCame()
         {
             var timer = (System.Timers.Timer)typeof(TelemetryLaunch).GetField("telemetryLaunchTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             using (var fixture = new LaunchFixture())
@@ -138,22 +138,26 @@ namespace Dazzle.Launcher.Tests
                     fixture.State.Resources.Add(new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
                         "EditorKey", "IcaFallbackToLease", true, "Lease", 1.0));
 
-                    LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+                    // -launch store Editor folder, as the program's start runs it.
+                    int exitCode = -1;
+                    var command = new Thread(() => exitCode = (int)typeof(Program).GetMethod("LaunchCommand", BindingFlags.NonPublic | BindingFlags.Static)
+                        .Invoke(null, new object[] { fixture.State, new[] { Program.LaunchSwitch, fixture.Store.ID, "Editor", fixture.IcaFolder } }));
+                    command.Start();
+                    for (int i = 0; i < 100 && !(timer.Enabled && timer.Interval == 5 * 60 * 1000); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
 
-                    Assert.Equal(LaunchResult.LaunchSuccess, result);
                     Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
                     Assert.True(timer.Enabled);
                     Assert.Equal(5 * 60 * 1000, timer.Interval);
+                    Assert.False(command.Join(1000));
                     timer.Interval = 50;
-                    // The headless launch opens no session: the session manager reports its outcome.
-                    string siteKey = @"HKEY_CURRENT_USER\" + StoreProviderFactory.SitesKey + @"\" + fixture.Store.ID;
-                    object succeeded = null;
-                    for (int i = 0; i < 100 && succeeded == null; i++)
-                    {
-                        Thread.Sleep(100);
-                        succeeded = Registry.GetValue(siteKey, "LastSuccessfulTelemetryLaunchTime", null);
-                    }
-                    Assert.NotNull(succeeded);
+                    // The headless launch opens no session: the session manager reports its outcome,
+                    // and the command ends once it came.
+                    Assert.True(command.Join(15000));
+                    Assert.Equal(0, exitCode);
+                    Assert.NotNull(Registry.GetValue(@"HKEY_CURRENT_USER\" + StoreProviderFactory.SitesKey + @"\" + fixture.Store.ID, "LastSuccessfulTelemetryLaunchTime", null));
                 }
                 finally
                 {
