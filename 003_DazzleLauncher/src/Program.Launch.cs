@@ -10,6 +10,7 @@ using Dazzle.BaseClassLibrary.CustomException;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Launcher;
 using Dazzle.Launcher.Models;
+using Dazzle.LaunchUtils.Utils;
 using Dazzle.Model;
 
 namespace Dazzle
@@ -101,6 +102,9 @@ namespace Dazzle
 
             var mode = new LaunchMode(CtxAnalytics.GetAnalytics(), helper, LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox,
                 LaunchProgressUI.CloseLaunchBox, LaunchProgressUI.NotifyLaunchError, LaunchProgressUI.SetLaunchErrorCode, LaunchProgressUI.AddBreadCrumb, LaunchProgressUI.Cancel);
+            // The ICA file (a reconnect's too) and launch.json go to the folder, taken from the
+            // current directory when relative (LaunchUtility.GetIcaFilePath takes a rooted one).
+            LaunchUtility.StoreBrowseFolder = folder = string.IsNullOrEmpty(folder) ? folder : Path.GetFullPath(folder);
             var context = new LaunchContext
             {
                 ObrotroId = resource.RID,
@@ -177,6 +181,7 @@ namespace Dazzle
             {
                 ErrorHandler.Instance.DisplayLaunchError(new System.Collections.Generic.List<LaunchResult> { result }, context.TransactionId, resource, store, false);
             }
+            LaunchUtility.StoreBrowseFolder = null;
             return result;
         }
 

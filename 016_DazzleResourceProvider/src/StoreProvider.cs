@@ -300,7 +300,7 @@ namespace Dazzle.ResourceProvider
                     StoreSR = ServiceRecordId,
                     Username = UserName,
                     LaunchTime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString(),
-                    FileLocation = Config.GetIcaFileCacheDirectory(),
+                    FileLocation = LaunchUtility.GetIcaFilePath(LaunchUtility.StoreBrowseFolder),
                 });
                 LaunchUtility.ReconnectionInProgress = true;
                 launcher.Launch("Reconnect", transactionId);

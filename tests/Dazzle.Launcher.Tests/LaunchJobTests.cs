@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
@@ -105,12 +106,24 @@ namespace Dazzle.Launcher.Tests
                     "EditorKey", "LeaseFallbackToIca", true, "Lease", 1.0);
                 fixture.State.Resources.Add(resource);
 
-                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+                // The folder given relative to the current directory.
+                string current = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = fixture.Root;
+                LaunchResult result;
+                try
+                {
+                    result = Program.Launch(fixture.State, fixture.Store, "Editor", Path.GetFileName(fixture.IcaFolder), Program.LaunchSwitch);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = current;
+                }
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
                 Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
                 // The store browse command wrote the lease launch arguments next to the ICA file.
                 Assert.Contains("\"CL_RESOURCEKEY\":\"EditorKey\"", File.ReadAllText(Path.Combine(fixture.IcaFolder, "launch.json")));
+                Assert.Equal(fixture.EditorIca, File.ReadAllText(Directory.GetFiles(fixture.IcaFolder, "*.ica").Single()));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Model;
@@ -74,6 +75,7 @@ namespace Dazzle.Launcher.Tests
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
                 Assert.Equal(new[] { reconnectIca }, fixture.ReceivedIcaFiles());
+                Assert.Equal(reconnectIca, File.ReadAllText(Directory.GetFiles(fixture.IcaFolder, "*.ica").Single()));
             }
         }
 

@@ -21,6 +21,12 @@ namespace Dazzle.LaunchUtils.Utils
         public static bool ReconnectionInProgress { get; set; }
 
         /// <summary>
+        /// The folder of the store browse launch under way (-launch store resource folder), empty
+        /// when none: a reconnect during that launch writes its ICA file there (GetIcaFilePath).
+        /// </summary>
+        public static string StoreBrowseFolder { get; set; }
+
+        /// <summary>
         /// The folder an ICA file is written to: the launch command line when it names a folder,
         /// otherwise the ICA file cache folder.
         /// </summary>
