@@ -6,9 +6,11 @@ using AADSSO;
 using Analytics;
 using Dazzle.Browsers;
 using Dazzle.BaseClassLibrary.ConnectionLease;
+using Dazzle.BaseClassLibrary.CustomException;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
 using Dazzle.Launcher;
 using Dazzle.Launcher.Models;
+using Dazzle.LaunchUtils.Utils;
 using Dazzle.Model;
 
 namespace Dazzle
@@ -42,6 +44,12 @@ namespace Dazzle
             // A session launched with Azure AD sign-on gets its token when it asks for it (the
             // session manager's ready event): the program stays for that.
             for (int i = 0; i < 100 && Dazzle.BaseClassLibrary.AADSSO.CcmLaunchHandler.AnyWaiting; i++)
+            {
+                Thread.Sleep(100);
+            }
+            // A telemetry launch the launch scheduled (by the store's lease properties) fires
+            // after its shadow delay: the program stays until it fired and its outcome came.
+            while (TelemetryLaunch.Pending)
             {
                 Thread.Sleep(100);
             }
@@ -94,6 +102,9 @@ namespace Dazzle
 
             var mode = new LaunchMode(CtxAnalytics.GetAnalytics(), helper, LaunchProgressUI.CreateAndShow, LaunchProgressUI.UpdateLaunchBox,
                 LaunchProgressUI.CloseLaunchBox, LaunchProgressUI.NotifyLaunchError, LaunchProgressUI.SetLaunchErrorCode, LaunchProgressUI.AddBreadCrumb, LaunchProgressUI.Cancel);
+            // The ICA file (a reconnect's too) and launch.json go to the folder, taken from the
+            // current directory when relative (LaunchUtility.GetIcaFilePath takes a rooted one).
+            LaunchUtility.StoreBrowseFolder = folder = string.IsNullOrEmpty(folder) ? folder : Path.GetFullPath(folder);
             var context = new LaunchContext
             {
                 ObrotroId = resource.RID,
@@ -117,6 +128,22 @@ namespace Dazzle
                 resumedResult = info.DoLaunch(store, state, mode, context, Reconnect, PostCLExpired, resource, resumeUI, resumeId, helper, clInfo, null, storeBrowseCmd, true);
                 leaseSettled.Set();
             };
+            if (clInfo.LeaseSupported && clInfo.Preference == LaunchPreference.LeaseOnly)
+            {
+                // A lease-only launch has no ICA file to go on with: the session manager's call to
+                // go on by ICA file (or to sign in again) is the failure of the lease launch.
+                EventHandler leaseFailed = (sender, e) =>
+                {
+                    int.TryParse(((LaunchTypeEventArgs)e).errorCode, out int code);
+                    resumedResult = LaunchErrorHandler.Instance.GetCCMExceptiontoLaunchResult(context.TransactionId, new CCMErrorException(code, "Connection lease launch failed"));
+                    resumeStarted.Set();
+                    leaseSettled.Set();
+                };
+                var leaseOnly = new LaunchHandler();
+                leaseOnly.OnRaiseResumeIcaLaunch += leaseFailed;
+                leaseOnly.OnRaiseCLExpired += leaseFailed;
+                LaunchHandler.Add(info.Id, leaseOnly);
+            }
 
             var progressUI = new LaunchProgressUI(resource.RID);
             uint launchId = progressUI.Show(context.TransactionId, string.Empty, resource.FriendlyName, store.IsCloudAccount());
@@ -154,6 +181,7 @@ namespace Dazzle
             {
                 ErrorHandler.Instance.DisplayLaunchError(new System.Collections.Generic.List<LaunchResult> { result }, context.TransactionId, resource, store, false);
             }
+            LaunchUtility.StoreBrowseFolder = null;
             return result;
         }
 

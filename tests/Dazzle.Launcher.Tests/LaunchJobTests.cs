@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Dazzle.BaseClassLibrary.SessionLaunchEvent;
@@ -64,7 +65,7 @@ namespace Dazzle.Launcher.Tests
         }
 
         [Fact]
-        public void LeaseOnlyLaunchWithALeaseOpensTheSessionFromTheLease()
+        public void LeaseOnlyLaunchOpensTheSessionFromTheLeaseAndFailsWithoutOne()
         {
             using (var fixture = new LaunchFixture())
             {
@@ -73,10 +74,14 @@ namespace Dazzle.Launcher.Tests
                 fixture.Store.StoreGuid = "store-guid";
                 fixture.Store.UserGuid = "user-guid";
                 Directory.CreateDirectory(Path.Combine(leases, "store-guid", "user-guid"));
-                File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
                 fixture.State.Resources.Add(new LocalResource(fixture.Store, "Editor", SubscriptionState.Subscribed, "Editor", "", null, null, null, null, false, false, null,
                     "EditorKey", "LeaseOnly", true, "Lease", 1.0));
 
+                // No lease: the session manager fails the lease launch, and nothing goes on by ICA file.
+                Assert.Equal(LaunchResult.ICAFileIssue, Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch));
+                Assert.False(Directory.Exists(Path.Combine(fixture.CcmStateDir, "sessions")) && Directory.GetFiles(Path.Combine(fixture.CcmStateDir, "sessions"), "*.session").Any());
+
+                File.WriteAllText(Path.Combine(leases, "store-guid", "user-guid", "EditorKey.lease"), fixture.EditorIca);
                 LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
@@ -101,12 +106,24 @@ namespace Dazzle.Launcher.Tests
                     "EditorKey", "LeaseFallbackToIca", true, "Lease", 1.0);
                 fixture.State.Resources.Add(resource);
 
-                LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+                // The folder given relative to the current directory.
+                string current = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = fixture.Root;
+                LaunchResult result;
+                try
+                {
+                    result = Program.Launch(fixture.State, fixture.Store, "Editor", Path.GetFileName(fixture.IcaFolder), Program.LaunchSwitch);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = current;
+                }
 
                 Assert.Equal(LaunchResult.LaunchSuccess, result);
                 Assert.Equal(new[] { fixture.EditorIca }, fixture.ReceivedIcaFiles());
                 // The store browse command wrote the lease launch arguments next to the ICA file.
                 Assert.Contains("\"CL_RESOURCEKEY\":\"EditorKey\"", File.ReadAllText(Path.Combine(fixture.IcaFolder, "launch.json")));
+                Assert.Equal(fixture.EditorIca, File.ReadAllText(Directory.GetFiles(fixture.IcaFolder, "*.ica").Single()));
             }
         }
     }
