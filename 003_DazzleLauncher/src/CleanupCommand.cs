@@ -12,6 +12,7 @@ namespace Dazzle
     public static class CleanupCommand
     {
         public const string Switch = "-cleanup";
+        private const string Elevated = "-elevated";
 
         public static int Run(string[] args)
         {
@@ -28,11 +29,12 @@ namespace Dazzle
                 }
             }
 
-            // Per-machine settings are reset only with the rights to do so: ask for them first.
+            // Per-machine settings are reset only with the rights to do so: ask for them once. The copy
+            // started for them gets -elevated and does not ask again (under Mono it is the same user).
             bool perMachine = Cleanup.Control.HasPerMachineInstallOrSettings();
             if (perMachine && !Cleanup.Control.IsRunningAsAdmin)
             {
-                if (Cleanup.Control.SwitchToElevated(string.Join(" ", args)))
+                if (Array.IndexOf(args, Elevated) == -1 && Cleanup.Control.SwitchToElevated(args[0] + " " + Elevated + " " + string.Join(" ", args, 1, args.Length - 1)))
                 {
                     return 0;
                 }

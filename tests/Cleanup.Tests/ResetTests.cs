@@ -175,6 +175,23 @@ namespace Cleanup.Tests
         }
 
         [Fact]
+        public void WithoutTheRightsTheUsersPartIsResetAfterOneAttemptToGainThem()
+        {
+            using (var box = new Sandbox())
+            {
+                UserState s = Seed(box);
+                box.CreateKey(true, IcaClient);
+
+                var (exit, output) = box.Run(DazzleExe, "-cleanup -run cache", asUser: true);
+
+                Assert.True(exit == 0, output);
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "Cleanup done"));
+                Assert.False(File.Exists(s.Cache), output);
+                Assert.True(box.HasKey(true, IcaClient));
+            }
+        }
+
+        [Fact]
         public void ACleanupIdRunsOnce()
         {
             using (var box = new Sandbox())
