@@ -97,6 +97,15 @@ namespace SSOnChecker.Tests
             Assert.Contains("Could not reach", output);
         }
 
+        [Fact]
+        public void ReportsAnErrorForAUrlThatIsNotHttp()
+        {
+            var (exit, output) = box.Run(Checker, "file:///etc/hostname store", Path.GetDirectoryName(Checker));
+
+            Assert.True(exit == 2, output);
+            Assert.Contains("Not an HTTP URL: file:///etc/hostname", output);
+        }
+
         [Theory]
         [InlineData(null, "Returned unexpected Http code: NotFound")]
         [InlineData("<PNAgent_Configuration><Logon>", "Could not parse config.xml")]

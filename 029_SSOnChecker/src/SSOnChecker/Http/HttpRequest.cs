@@ -11,9 +11,14 @@ namespace SSOnChecker.Http
         public Uri Url { get; set; }
 
         /// <inheritdoc />
-        /// <remarks>An error status is returned as a response; a server that cannot be reached throws CheckerException.</remarks>
+        /// <remarks>An error status is returned as a response; a URL that is not HTTP(S) or a server that cannot be reached throws CheckerException.</remarks>
         public HttpResponse GetResponse()
         {
+            if (this.Url.Scheme != Uri.UriSchemeHttp && this.Url.Scheme != Uri.UriSchemeHttps)
+            {
+                throw new CheckerException("Not an HTTP URL: {0}", this.Url);
+            }
+
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(this.Url);
             request.Method = "GET";
             request.UseDefaultCredentials = true;
