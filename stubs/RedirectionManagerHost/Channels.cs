@@ -61,6 +61,20 @@ namespace RedirectionManagerHost
             }
         }
 
+        /// <summary>A device is unplugged: the engine forgets it; false when it knew no such device.</summary>
+        public bool Unplug(string id)
+        {
+            lock (devices)
+            {
+                if (devices.RemoveAll(d => d.Id == id) == 0)
+                {
+                    return false;
+                }
+            }
+            Log($"USB: unplugged {id}");
+            return true;
+        }
+
         protected override void OnOpened()
         {
             Send("<USBDriverStatus>Ready</USBDriverStatus>");

@@ -21,7 +21,7 @@ namespace RedirectionManagerHost
         const string Help = @"commands:
   managers                          list the managers of the session and whether they are active
   add <category> | remove <category> | removeall
-  usb plug <id> <name...>           a device is plugged into this machine
+  usb plug <id> <name...> | usb unplug <id>      a device is plugged into / unplugged from this machine
   usb list | usb attach <id> | usb release <id> | usb generic <id> <true|false>
   usb settings | usb settings <Always|Ask|Ignore new> <Always|Ask|Ignore existing>
   usb inserts | usb answer <id> <yes|no>... | usb send
@@ -100,10 +100,10 @@ namespace RedirectionManagerHost
                 case "events":
                     return string.Join(Environment.NewLine, engine.Events);
                 case "usb":
-                    return Usb(engine, (IUsbManager)controller.GetManager(id, ManagerCategory.USB), w);
+                    return Usb(engine, Manager<IUsbManager>(engine, ManagerCategory.USB), w);
                 case "input":
                 {
-                    var input = (IInputManager)controller.GetManager(id, ManagerCategory.Input);
+                    var input = Manager<IInputManager>(engine, ManagerCategory.Input);
                     if (w.Length > 3)
                     {
                         var settings = new InputSettings();
@@ -115,7 +115,7 @@ namespace RedirectionManagerHost
                 }
                 case "ime":
                 {
-                    var ime = (ILocalIMEManager)controller.GetManager(id, ManagerCategory.LocalIME);
+                    var ime = Manager<ILocalIMEManager>(engine, ManagerCategory.LocalIME);
                     if (w.Length > 1)
                     {
                         var settings = new LocalIMESettings();
@@ -127,7 +127,7 @@ namespace RedirectionManagerHost
                 }
                 case "webcam":
                 {
-                    var webcam = (IWCManager)controller.GetManager(id, ManagerCategory.WC);
+                    var webcam = Manager<IWCManager>(engine, ManagerCategory.WC);
                     if (w.Length > 1)
                     {
                         webcam.SetBEffectEnable(bool.Parse(w[1]));
@@ -136,7 +136,7 @@ namespace RedirectionManagerHost
                 }
                 case "display":
                 {
-                    var display = (IDisplayManager)controller.GetManager(id, ManagerCategory.Display);
+                    var display = Manager<IDisplayManager>(engine, ManagerCategory.Display);
                     if (w.Length > 1)
                     {
                         var settings = new DisplaySettings();
@@ -147,7 +147,7 @@ namespace RedirectionManagerHost
                 }
                 case "layout":
                 {
-                    var layout = (IArtificialMonitorLayoutManager)controller.GetManager(id, ManagerCategory.ArtificialMonitorLayout);
+                    var layout = Manager<IArtificialMonitorLayoutManager>(engine, ManagerCategory.ArtificialMonitorLayout);
                     if (w.Length > 1)
                     {
                         float x = 0;
@@ -168,7 +168,7 @@ namespace RedirectionManagerHost
                 }
                 case "access":
                 {
-                    var access = (IAccessManager)controller.GetManager(id, Category(w[1]));
+                    var access = Manager<IAccessManager>(engine, Category(w[1]));
                     if (w.Length > 2)
                     {
                         access.StoreSettings(new AccessSettings(int.Parse(w[2])));
@@ -192,6 +192,8 @@ namespace RedirectionManagerHost
                         SpinWait.SpinUntil(() => engine.Prompt.Shown != shown, 5000);
                     }
                     return "plugged";
+                case "unplug":
+                    return engine.Usb.Unplug(w[2]) ? "unplugged" : "no device " + w[2];
                 case "list":
                     IUsbDevice[] devices = usb.ListDevices();
                     return devices == null ? "no list (manager inactive)" : string.Join(Environment.NewLine, devices.Cast<UsbDevice>()
@@ -241,6 +243,10 @@ namespace RedirectionManagerHost
         {
             return usb.ListDevices()?.Cast<UsbDevice>().FirstOrDefault(d => d.DeviceId == id) ?? new UsbDevice { DeviceId = id };
         }
+
+        /// <summary>The session's manager of a category; a command for a manager that was removed says so.</summary>
+        static T Manager<T>(SessionEngine engine, ManagerCategory category) where T : class =>
+            engine.Controller.GetManager(engine.SessionId, category) as T ?? throw new InvalidOperationException($"no {category} manager (add {category})");
 
         static ManagerCategory Category(string name) => (ManagerCategory)Enum.Parse(typeof(ManagerCategory), name, true);
     }

@@ -83,10 +83,8 @@ namespace RedirectionManagerHost
 
             var statusChanged = new RedirectionManagerBase.Delegate_for_OnStatusChanged(id => Event($"{category} {(manager.IsActive() ? "active" : "inactive")}"));
             var stopped = new RedirectionManagerBase.Delegate_for_OnStopped(id => Event($"{category} stopped"));
-            keepAlive.Add(statusChanged);
-            keepAlive.Add(stopped);
-            manager.RegisterEventHandler(ManagerEventHandler.OnStatusChanged, Marshal.GetFunctionPointerForDelegate(statusChanged));
-            manager.RegisterEventHandler(ManagerEventHandler.OnStopped, Marshal.GetFunctionPointerForDelegate(stopped));
+            manager.RegisterEventHandler(ManagerEventHandler.OnStatusChanged, Pointer(statusChanged));
+            manager.RegisterEventHandler(ManagerEventHandler.OnStopped, Pointer(stopped));
 
             switch (manager)
             {
@@ -94,7 +92,8 @@ namespace RedirectionManagerHost
                     usb.RegisterUSBInsertNotification(Prompt, IntPtr.Zero);
                     break;
                 case DisplayManager display:
-                    display.RegisterCallback(SettingsCallbackFunction.Get, new DisplayManager.Delegate_for_RetrieveSettings(id =>
+                    // The display and layout callbacks go by native function pointer, as the engine registers them.
+                    display.RegisterCallback(SettingsCallbackFunction.Get, Pointer(new DisplayManager.Delegate_for_RetrieveSettings(id =>
                     {
                         var settings = new DisplaySettings();
                         if (stored.ContainsKey(category))
@@ -102,11 +101,11 @@ namespace RedirectionManagerHost
                             settings.Set(Stored<DisplaySettingsData>(category));
                         }
                         return settings;
-                    }));
-                    display.RegisterCallback(SettingsCallbackFunction.Set, new DisplayManager.Delegate_for_StoreSettings((id, s) => Store(category, s.Get())));
+                    })));
+                    display.RegisterCallback(SettingsCallbackFunction.Set, Pointer(new DisplayManager.Delegate_for_StoreSettings((id, s) => Store(category, s.Get()))));
                     break;
                 case ArtificialMonitorLayoutManager layout:
-                    layout.RegisterCallback(SettingsCallbackFunction.Get, new ArtificialMonitorLayoutManager.Delegate_for_RetrieveSettings(id =>
+                    layout.RegisterCallback(SettingsCallbackFunction.Get, Pointer(new ArtificialMonitorLayoutManager.Delegate_for_RetrieveSettings(id =>
                     {
                         var settings = new ArtificialMonitorLayoutSettings();
                         if (stored.ContainsKey(category))
@@ -114,8 +113,8 @@ namespace RedirectionManagerHost
                             settings.Set(Stored<ArtificialMonitorLayoutSettingsData>(category));
                         }
                         return settings;
-                    }));
-                    layout.RegisterCallback(SettingsCallbackFunction.Set, new ArtificialMonitorLayoutManager.Delegate_for_StoreSettings((id, s) => Store(category, s.Get())));
+                    })));
+                    layout.RegisterCallback(SettingsCallbackFunction.Set, Pointer(new ArtificialMonitorLayoutManager.Delegate_for_StoreSettings((id, s) => Store(category, s.Get()))));
                     break;
                 case WCManager webcam:
                     webcam.RegisterCallback(SettingsCallbackFunction.Get, new WCManager.Delegate_for_RetrieveSettings(id =>
@@ -191,8 +190,14 @@ namespace RedirectionManagerHost
 
         void Register(InteropCallback callbacks, InteropCallbackFunction code, Delegate function)
         {
+            ((IInteropCallback)callbacks).RegisterCallback(code, Pointer(function));
+        }
+
+        /// <summary>A native function pointer for the callback, kept alive as long as the engine.</summary>
+        IntPtr Pointer(Delegate function)
+        {
             keepAlive.Add(function);
-            ((IInteropCallback)callbacks).RegisterCallback(code, Marshal.GetFunctionPointerForDelegate(function));
+            return Marshal.GetFunctionPointerForDelegate(function);
         }
 
         int GetGlobalChannelNumber(int sessionUniqueId, string channelName)

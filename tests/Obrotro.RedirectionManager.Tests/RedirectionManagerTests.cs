@@ -91,6 +91,11 @@ namespace Obrotro.RedirectionManager.Tests
                 usb.ReleaseDevice(Listed(usb, "1-4"));
                 Assert.True(Eventually(() => engine.Usb.Find("1-4").Connection == "Local"));
                 Assert.False(usb.AreDevicesAttached());
+
+                // The engine's last device unplugged: its list is empty.
+                engine.Usb.Unplug("1-2");
+                engine.Usb.Unplug("1-4");
+                Assert.Empty(usb.ListDevices());
             }
         }
 

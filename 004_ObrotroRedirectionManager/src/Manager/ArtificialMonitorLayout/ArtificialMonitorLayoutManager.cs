@@ -2,6 +2,7 @@ using Obrotro.RedirectionManager.Manager.Common;
 using Obrotro.RedirectionManager.COM;
 using Obrotro.Diagnostics.Tracing;
 using System;
+using System.Runtime.InteropServices;
 using System.Security.Permissions;
 
 namespace Obrotro.RedirectionManager.Manager.ArtificialMonitorLayout
@@ -27,11 +28,23 @@ namespace Obrotro.RedirectionManager.Manager.ArtificialMonitorLayout
         }
 
         /// <summary>
-        /// This overload ignores its arguments, so a native pointer registers nothing; callbacks
-        /// take effect only through the Delegate overload.
+        /// Registers a native function as the callback of the code, through the Delegate overload.
         /// </summary>
         public void RegisterCallback(SettingsCallbackFunction code, IntPtr ptrNativeFunction)
         {
+            Type type = null;
+            switch (code)
+            {
+                case SettingsCallbackFunction.Get:
+                    type = typeof(Delegate_for_RetrieveSettings);
+                    break;
+                case SettingsCallbackFunction.Set:
+                    type = typeof(Delegate_for_StoreSettings);
+                    break;
+            }
+
+            // The native function has to stay valid for as long as this delegate can be called.
+            RegisterCallback(code, Marshal.GetDelegateForFunctionPointer(ptrNativeFunction, type));
         }
 
         /// <summary>

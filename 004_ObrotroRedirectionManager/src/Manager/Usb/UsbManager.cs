@@ -34,7 +34,7 @@ namespace Obrotro.RedirectionManager.Manager.Usb
 
         /// <summary>
         /// Reads every "Item" element into deviceListData and keeps their order. If no Item is
-        /// found, deviceListData is left as it was, not emptied. Parsing stops at the first Item
+        /// found, deviceListData becomes an empty list. Parsing stops at the first Item
         /// that ParseItem rejects, and the items accepted before it are kept. The result is always
         /// true.
         /// </summary>
@@ -60,6 +60,10 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                 {
                     deviceListData[count] = deviceQueue.Dequeue();
                 }
+            }
+            else
+            {
+                deviceListData = new UsbDevice[0];
             }
             return true;
         }
