@@ -42,6 +42,8 @@ namespace Dazzle
 
         public static int Main(string[] args)
         {
+            // Crash reports, when the feature flag allows them.
+            new SentryCrashReportingHelper.SentryCrashReporting().InitCrashReporting();
             using (GlobalState state = CreateState())
             {
                 string job = args.Length == 0 ? "-refresh" : args[0].ToLowerInvariant();

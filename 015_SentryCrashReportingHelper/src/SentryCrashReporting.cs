@@ -73,7 +73,8 @@ namespace SentryCrashReportingHelper
             sentrySDK = SentrySdk.Init(options =>
             {
                 options.HttpProxy = WebRequest.GetSystemWebProxy();
-                options.Dsn = dsn;
+                // SENTRY_DSN points the reports at another endpoint (e.g. one on this machine).
+                options.Dsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? dsn;
 
                 options.Release = cwaHelper.GetAppVersionForWindows();
                 if (string.IsNullOrEmpty(options.Release))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -110,6 +111,17 @@ namespace SentryCrashReportingHelper.Tests
             }
         }
 
+        /// <summary>The one report received (waiting up to 5 s) that holds the text.</summary>
+        private string ReportWith(string text)
+        {
+            for (int i = 0; i < 50 && !Received().Any(b => b.Contains(text)); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            return Received().Single(b => b.Contains(text));
+        }
+
         [Fact]
         public void CrashReport_IsSentToTheEndpoint_WhenTheFlagAllowsIt()
         {
@@ -121,14 +133,42 @@ namespace SentryCrashReportingHelper.Tests
             SentryCrashReporting.CaptureExceptionWithScope(new InvalidOperationException("launch blew up"), "while launching");
             SentryCrashReporting.Flush();
 
-            for (int i = 0; i < 50 && !Received().Any(b => b.Contains("launch blew up")); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            string report = Received().Single(b => b.Contains("launch blew up"));
+            string report = ReportWith("launch blew up");
             Assert.StartsWith("/api/1/envelope/", report);
             Assert.Contains("while launching", report);
+        }
+
+        [Fact]
+        public void AnUnhandledExceptionInAJobOfTheProgram_ReachesTheEndpointWithTheProgramsTags()
+        {
+            SetFlag(true);
+            string dazzle = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "003_DazzleLauncher", "bin", "Debug", "Dazzle.exe"));
+            var busy = new TcpListener(IPAddress.Loopback, 0);
+            busy.Start();
+            // The Enterprise Browser channel's port is taken: the job fails with no handler.
+            var psi = new ProcessStartInfo("mono", $"\"{dazzle}\" -browserchannel {((IPEndPoint)busy.LocalEndpoint).Port}")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            psi.EnvironmentVariables["SENTRY_DSN"] = dsn;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process program = Process.Start(psi))
+            {
+                program.StandardInput.Close();
+                var output = program.StandardOutput.ReadToEndAsync();
+                string error = program.StandardError.ReadToEnd();
+                Assert.True(program.WaitForExit(60000) && program.ExitCode != 0, output.Result + error);
+            }
+            busy.Stop();
+
+            string report = ReportWith("Address already in use");
+            Assert.Contains("\"type\":\"System.Net.Sockets.SocketException\"", report);
+            Assert.Contains("\"handled\":false", report);
+            Assert.Contains("\"tags\":{\"process\":\"Dazzle\"", report);
+            Assert.Contains("\"user\":{\"id\":", report);
         }
 
         [Fact]
