@@ -28,6 +28,8 @@ namespace Browsers
             this.friendlyName = friendlyName ?? "browser";
             browserOptions = options;
             page = ConsolePage.Instance;
+            // The page navigates its view as a user's click or a form would: <view>.LoadURL("url").
+            page.AddHostObject(this.friendlyName, this);
         }
 
         public object GetUIElement => this;

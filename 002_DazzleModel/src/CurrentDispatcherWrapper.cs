@@ -28,7 +28,10 @@ namespace Dazzle.Model
         /// <inherits />
         public void Invoke(System.Action a)
         {
-            DispatcherObject.Invoke(a);
+            // Mono's Dispatcher implements none of the synchronous Invoke overloads, and no thread
+            // of the program runs a dispatcher loop: the action runs on the calling thread, as WPF
+            // runs it when called on the dispatcher's own thread.
+            a();
         }
 
         /// <inherits />

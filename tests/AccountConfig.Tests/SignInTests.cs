@@ -40,6 +40,25 @@ namespace AccountConfig.Tests
         }
 
         [Fact]
+        public void SignInView_OpensOnTheLoginUrl_ARedirectCompletesIt_AndExitWebviewClosesIt()
+        {
+            string login = "ctxsNative.openLoginUrl(" + JsonConvert.SerializeObject(new { startUrl = standIns.StoreUrl + "config.xml", referenceUri = StoreRef, webViewType = "idp" }) + ")";
+            page.Call(login);
+            Assert.Equal(Dazzle.BaseClassLibrary.View.Login, page.Host.Window.CurrentView);
+
+            // The identity provider redirects the signed-in page to the program's scheme.
+            string redirect = standIns.ConfigUrl + "logout?post_logout_redirect_uri=" + Uri.EscapeDataString("ctxwinamloauth://done?code=1");
+            page.Call("AuthmanliteLoginView.LoadURL(" + JsonConvert.SerializeObject(redirect) + ")");
+            Assert.Equal(new object[] { "ctxwinamloauth://done/?code=1", StoreRef, "idp" }, page.Expect("ctxs_exit_webview"));
+            Assert.NotEqual(Dazzle.BaseClassLibrary.View.Login, page.Host.Window.CurrentView);
+
+            page.Call(login);
+            page.Call("external.obrotroExitWebview(\"closed\")");
+            Assert.Equal("closed", page.Expect("ctxs_exit_webview")[0]);
+            Assert.NotEqual(Dazzle.BaseClassLibrary.View.Login, page.Host.Window.CurrentView);
+        }
+
+        [Fact]
         public void LoggedOnState_IsTheStateThePageAnswers()
         {
             var request = Task.Run(() => aml.IsLoggedOnToAuthService("https://tokens.example/"));
