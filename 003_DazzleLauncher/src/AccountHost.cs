@@ -60,6 +60,7 @@ namespace Dazzle
             // The page answers AAD SSO token requests through SetAADResponse / SetAADError.
             MainView.SetJavaScriptObjectRepository(AadSso, "aadssoNative", true);
             GacsHandler.Register(state.Providers);
+            Dazzle.BrowserLauncher.CtxBrowserHelper.State = state;
             SessionRecordingIpc.Providers = state.Providers;
             MainView.LoadURL(Config.AboutBlankURI);
         }

@@ -93,6 +93,18 @@ namespace AccountConfig.Tests
         }
 
         [Fact]
+        public void ShouldAddAccountProceed_NotForAStoreThatIsThere()
+        {
+            AddOnPremStore();
+
+            foreach (var (url, proceeds) in new[] { (standIns.StoreUrl, false), (standIns.StoreUrl + "other/", true) })
+            {
+                page.Call("accountConfigNative.shouldAddAccountProceed(\"p\", " + JsonConvert.SerializeObject(new { storeUrl = url }) + ")");
+                Assert.Equal(proceeds, (bool)Page.Json(page.Expect("onShouldAddAccountProceedComplete")[1])["payload"]["status"]);
+            }
+        }
+
+        [Fact]
         public void AddedStoreWithSettingsEndpoint_SettingsAreFetchedAndApplied_ResetRemovesThem()
         {
             string raw = JsonConvert.SerializeObject(new { workspace = new { gacsSettingsEndpoints = new[] { new { name = "public", url = standIns.ConfigUrl + "settings" } } } });
