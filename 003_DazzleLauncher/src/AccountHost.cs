@@ -17,6 +17,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Shared;
 using Stubs.BrowserPage;
+using UtilityDotNet;
 
 namespace Dazzle
 {
@@ -200,6 +201,30 @@ namespace Dazzle
             var args = (SwitchStoreArgs)e;
             var provider = state.Providers.FirstOrDefault(p => p.ServiceRecordId == args.switchUsingStoreId || p.ID == args.switchUsingStoreId || SameUrl(p.ConfigURL, args.switchUsingConfigUrl));
             Window.Display("[account] switch to store: " + (provider?.ID ?? "(none)"));
+            if (provider == null)
+            {
+                return;
+            }
+
+            // The chosen store's account becomes the primary one, as CWAHelper reads it: IsPrimary
+            // "True" on its key, whose subkey is the store's service record id; "False" on the others.
+            using (RegistryKey accounts = Registry.CurrentUser.CreateSubKey(CWAHelper.GalretiaAccountKey))
+            {
+                foreach (string name in accounts.GetSubKeyNames())
+                {
+                    using (RegistryKey account = accounts.OpenSubKey(name, true))
+                    {
+                        account.SetValue(CWAHelper.IsPrimary, bool.FalseString);
+                    }
+                }
+
+                accounts.DeleteSubKeyTree(provider.ID, false);
+                using (RegistryKey account = accounts.CreateSubKey(provider.ID))
+                {
+                    account.SetValue(CWAHelper.IsPrimary, bool.TrueString);
+                    account.CreateSubKey(provider.ServiceRecordId).Dispose();
+                }
+            }
         }
 
         private void ToggleStore(ToggleStoreByGACSArgs args, bool disabled)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Dazzle.Model;
+using UtilityDotNet;
 
 namespace Dazzle
 {
@@ -92,9 +93,19 @@ namespace Dazzle
         public IPassthroughClientHelper PassthroughHelper { get; set; }
 
         /// <summary>
-        /// The primary store, else the first store.
+        /// The primary store (as the store says, else as the user's primary account names it), else
+        /// the first store.
         /// </summary>
-        public IProvider CurrentProvider => Providers.FirstOrDefault(p => p.isPrimaryStore()) ?? Providers.FirstOrDefault();
+        public IProvider CurrentProvider
+        {
+            get
+            {
+                string primary = new CWAHelper().GetPrimaryStoreServiceRecordId();
+                return Providers.FirstOrDefault(p => p.isPrimaryStore())
+                    ?? Providers.FirstOrDefault(p => string.Equals(p.ServiceRecordId, primary, StringComparison.OrdinalIgnoreCase))
+                    ?? Providers.FirstOrDefault();
+            }
+        }
 
         public bool EditStoreDialogClosed => true;
 

@@ -26,6 +26,10 @@ namespace AccountConfig.Tests
         public void Dispose()
         {
             ConfigUtils.DeleteSharedConfigFiles(true);
+            foreach (var provider in page.State.Providers)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(UtilityDotNet.CWAHelper.GalretiaAccountKey + provider.ID, false);
+            }
             page.Dispose();
             DeleteDazzleValues("GACSConfiguredStoreSRID");
         }
@@ -101,6 +105,23 @@ namespace AccountConfig.Tests
             {
                 page.Call("accountConfigNative.shouldAddAccountProceed(\"p\", " + JsonConvert.SerializeObject(new { storeUrl = url }) + ")");
                 Assert.Equal(proceeds, (bool)Page.Json(page.Expect("onShouldAddAccountProceedComplete")[1])["payload"]["status"]);
+            }
+        }
+
+        [Fact]
+        public void SwitchStore_MakesTheChosenStoreCurrent_KeptAsThePrimaryAccount()
+        {
+            AddOnPremStore();
+            page.Host.AddStore("Second", standIns.StoreUrl, false, null, null, FailureCodes.ONPREM_FLOW_ERROR, out var second);
+
+            foreach (var chosen in new[] { second, page.State.Providers.First() })
+            {
+                page.Call("accountConfigNative.sendAction(" + JsonConvert.SerializeObject(chosen.ServiceRecordId) + ")");
+                page.Call("accountConfigNative.getAccounts(\"req\")");
+                var accounts = (JArray)Page.Json(page.Expect("onGetAccountsComplete")[1])["payload"]["accounts"];
+
+                Assert.Equal(chosen.ID, (string)accounts.Single(a => (bool)a["isCurrentStore"])["storeID"]);
+                Assert.Equal(chosen.ServiceRecordId, new UtilityDotNet.CWAHelper().GetPrimaryStoreServiceRecordId(), StringComparer.OrdinalIgnoreCase);
             }
         }
 
