@@ -184,7 +184,10 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 Assert.True(Succeeded(fixture.Reply("upd")));
                 Assert.Equal("CEB", update.source);
 
-                // Cached tokens: kept in AuthmanLite encrypted, handed back decrypted.
+                // Cached tokens: none yet (the page answers null), then kept in AuthmanLite
+                // encrypted and handed back decrypted.
+                fixture.Send(Request(12, "none", payload: "{\"primaryTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));
+                Assert.Equal("No cached token", (string)fixture.Expect(m => (int)m["id"] == 23)["errorInfo"]["errorMessage"]);
                 fixture.Send(Request(16, "p", payload: "{\"primaryTokenEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"token\":\"PRIMARY-1\"}}"));
                 fixture.Send(Request(17, "o", payload: "{\"oidcTokensEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"accessToken\":\"ACCESS-1\",\"refreshToken\":\"REFRESH-1\"}}"));
                 fixture.Send(Request(12, "gp", payload: "{\"primaryTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));

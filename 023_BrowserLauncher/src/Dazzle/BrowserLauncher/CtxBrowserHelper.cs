@@ -89,11 +89,11 @@ namespace Dazzle.BrowserLauncher
         }
 
         /// <summary>
-        /// Sends a cached token entry (JSON, or empty when none is cached) under the given reply id.
+        /// Sends a cached token entry (JSON; empty or null when none is cached) under the given reply id.
         /// </summary>
         public static void SendToken(MessageToBrowser id, string tokenEntry, string errorMessage)
         {
-            JObject entry = string.IsNullOrEmpty(tokenEntry) ? null : JObject.Parse(tokenEntry);
+            JObject entry = string.IsNullOrEmpty(tokenEntry) ? null : JToken.Parse(tokenEntry) as JObject;
             SendResponseMessage(id, entry != null, null, string.IsNullOrWhiteSpace(errorMessage) ? "No cached token" : errorMessage, entry);
         }
 
