@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dazzle.Logger;
 using Dazzle.Model;
+using Dazzle.ResourceProvider;
 using Lanrora.Launcher.WorkspaceBrowser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -31,11 +32,13 @@ namespace Dazzle
         }
 
         /// <summary>
-        /// iconId is the resource's RID; the answer is the file URI of its largest cached icon.
+        /// iconId is the resource's RID; the answer is the file URI of its largest icon, taken from
+        /// the image cache or else from its store.
         /// </summary>
         public void GetFileUri(string requestId, string iconId)
         {
             IResource resource = state.Resources.FirstOrDefault(r => r.RID == iconId);
+            (resource as ResourceImageCacheBase)?.LazyGetIcons();
             string file = resource == null ? null
                 : new[] { resource.ImageFile256, resource.ImageFile48, resource.ImageFile32, resource.ImageFile16 }.FirstOrDefault(f => !string.IsNullOrEmpty(f));
             reply(requestId, JsonConvert.SerializeObject(new { iconId, fileUri = file == null ? null : new Uri(file).AbsoluteUri }));

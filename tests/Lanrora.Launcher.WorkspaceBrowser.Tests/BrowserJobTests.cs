@@ -228,6 +228,25 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         }
 
         [Fact]
+        public void FileUriOfAResourceIsItsIconFile()
+        {
+            using (var fixture = new BrowserFixture())
+            {
+                byte[] icon = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 7 };
+                Directory.CreateDirectory(Path.Combine(fixture.DataFolder, "teststore", "icons"));
+                File.WriteAllBytes(Path.Combine(fixture.DataFolder, "teststore", "icons", "Editor.png"), icon);
+                fixture.Send(Request(25, "enum", fixture.StoreUrl, "{\"preferCached\":false}"));
+                string iconId = (string)fixture.Reply("enum")["payload"]["resources"].First(r => (string)r["name"] == "Editor")["id"];
+
+                fixture.Send(Request(1201, "icon", fixture.StoreUrl, "{\"iconId\":\"" + iconId + "\"}"));
+
+                string file = new Uri((string)fixture.Reply("icon")["payload"]["fileUri"]).LocalPath;
+                Assert.Equal(icon, File.ReadAllBytes(file));
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void LogOffSignsOutOfTheStoreAndAnUnknownStoreFails()
         {
             using (var fixture = new BrowserFixture(("userName", "bob@example.test")))
