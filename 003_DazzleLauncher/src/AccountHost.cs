@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AADSSO;
 using AccountConfig;
 using AccountConfig.SessionRecording;
@@ -68,13 +69,18 @@ namespace Dazzle
 
         /// <summary>
         /// The -page job: the page (the console stand-in) sends script calls from input, one per
-        /// line, until input ends.
+        /// line, until input ends. A job given runs meanwhile on the account side (a store's
+        /// removal, whose sign-out the page answers); when input ends, what the page left
+        /// unanswered is aborted as at exit, and the job is waited for.
         /// </summary>
-        public static int RunPage(GlobalState state, TextReader input)
+        public static int RunPage(GlobalState state, TextReader input, Action<AccountHost> job = null)
         {
             using (var host = new AccountHost(state, Path.Combine(Path.GetTempPath(), "Dazzle.WebView")))
             {
+                Task running = Task.Run(() => job?.Invoke(host));
                 ConsolePage.Instance.Run(input);
+                host.AuthmanLite.CleanExit();
+                running.Wait();
             }
             return 0;
         }

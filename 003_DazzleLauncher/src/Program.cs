@@ -34,7 +34,7 @@ namespace Dazzle
             "Dazzle [-refresh]                      refresh every store's resources and list them\n" +
             "       -addstore <name> <url>          add a store\n" +
             "       -settings <store> [Name=value]  show a store's settings, or change them\n" +
-            "       -delete <store>                 delete a store\n" +
+            "       -delete <store>                 delete a store (its sign-out answered by the page on input)\n" +
             "       -launch <store> <resource> [<folder>]  launch a resource (ICA file written to folder)\n" +
             "       -browserchannel [port]          serve the Enterprise Browser on 127.0.0.1 until input ends\n" +
             "       -cleanup [-once <id>] [-run <steps>] [-norun <steps>]  reset: remove the stores, cache, settings and files\n" +
@@ -57,7 +57,7 @@ namespace Dazzle
                     case "-settings" when args.Length >= 2:
                         return Settings(state, args[1], args.Skip(2).ToArray());
                     case "-delete" when args.Length == 2:
-                        return Delete(state, args[1]);
+                        return Delete(state, args[1], Console.In);
                     case LaunchSwitch when args.Length >= 3:
                         return LaunchCommand(state, args);
                     case "-browserchannel":
@@ -210,7 +210,11 @@ namespace Dazzle
             return property != null && property.CanWrite && property.GetSetMethod() != null ? property : null;
         }
 
-        public static int Delete(GlobalState state, string storeId)
+        /// <summary>
+        /// Removes the store as the account side does (AccountHost.RemoveStore), the page reading
+        /// from input as in the -page job.
+        /// </summary>
+        public static int Delete(GlobalState state, string storeId, System.IO.TextReader page)
         {
             IProvider provider = state.GetProviderById(storeId);
             if (provider == null)
@@ -219,7 +223,7 @@ namespace Dazzle
                 return 2;
             }
 
-            provider.Delete();
+            AccountHost.RunPage(state, page, host => host.RemoveStore(provider));
             Console.WriteLine("Deleted store {0}", storeId);
             return 0;
         }

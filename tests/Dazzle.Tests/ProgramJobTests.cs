@@ -95,10 +95,17 @@ namespace Dazzle.Tests
                     id = store.ID;
                     srid = store.ServiceRecordId;
                     Program.Refresh(state);
+                    using (RegistryKey dazzle = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
+                    {
+                        dazzle.SetValue("GACSConfiguredStoreSRID", srid);
+                    }
 
-                    Assert.Equal(0, Program.Delete(state, id));
+                    Assert.Equal(0, Program.Delete(state, id, TextReader.Null));
                     Assert.Empty(state.Providers);
                 }
+
+                // Removed as the account side removes a store: its configuration settings state too.
+                Assert.Null(Config.ReadValue("GACSConfiguredStoreSRID"));
 
                 Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + srid));
