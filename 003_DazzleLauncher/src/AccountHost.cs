@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AADSSO;
 using AccountConfig;
 using AccountConfig.SessionRecording;
@@ -17,6 +18,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Shared;
 using Stubs.BrowserPage;
+using UtilityDotNet;
 
 namespace Dazzle
 {
@@ -60,19 +62,25 @@ namespace Dazzle
             // The page answers AAD SSO token requests through SetAADResponse / SetAADError.
             MainView.SetJavaScriptObjectRepository(AadSso, "aadssoNative", true);
             GacsHandler.Register(state.Providers);
+            Dazzle.BrowserLauncher.CtxBrowserHelper.State = state;
             SessionRecordingIpc.Providers = state.Providers;
             MainView.LoadURL(Config.AboutBlankURI);
         }
 
         /// <summary>
         /// The -page job: the page (the console stand-in) sends script calls from input, one per
-        /// line, until input ends.
+        /// line, until input ends. A job given runs meanwhile on the account side (a store's
+        /// removal, whose sign-out the page answers); when input ends, what the page left
+        /// unanswered is aborted as at exit, and the job is waited for.
         /// </summary>
-        public static int RunPage(GlobalState state, TextReader input)
+        public static int RunPage(GlobalState state, TextReader input, Action<AccountHost> job = null)
         {
             using (var host = new AccountHost(state, Path.Combine(Path.GetTempPath(), "Dazzle.WebView")))
             {
+                Task running = Task.Run(() => job?.Invoke(host));
                 ConsolePage.Instance.Run(input);
+                host.AuthmanLite.CleanExit();
+                running.Wait();
             }
             return 0;
         }
@@ -199,6 +207,30 @@ namespace Dazzle
             var args = (SwitchStoreArgs)e;
             var provider = state.Providers.FirstOrDefault(p => p.ServiceRecordId == args.switchUsingStoreId || p.ID == args.switchUsingStoreId || SameUrl(p.ConfigURL, args.switchUsingConfigUrl));
             Window.Display("[account] switch to store: " + (provider?.ID ?? "(none)"));
+            if (provider == null)
+            {
+                return;
+            }
+
+            // The chosen store's account becomes the primary one, as CWAHelper reads it: IsPrimary
+            // "True" on its key, whose subkey is the store's service record id; "False" on the others.
+            using (RegistryKey accounts = Registry.CurrentUser.CreateSubKey(CWAHelper.GalretiaAccountKey))
+            {
+                foreach (string name in accounts.GetSubKeyNames())
+                {
+                    using (RegistryKey account = accounts.OpenSubKey(name, true))
+                    {
+                        account.SetValue(CWAHelper.IsPrimary, bool.FalseString);
+                    }
+                }
+
+                accounts.DeleteSubKeyTree(provider.ID, false);
+                using (RegistryKey account = accounts.CreateSubKey(provider.ID))
+                {
+                    account.SetValue(CWAHelper.IsPrimary, bool.TrueString);
+                    account.CreateSubKey(provider.ServiceRecordId).Dispose();
+                }
+            }
         }
 
         private void ToggleStore(ToggleStoreByGACSArgs args, bool disabled)

@@ -97,10 +97,17 @@ namespace Dazzle.Tests
                     srid = store.ServiceRecordId;
                     Program.Refresh(state);
                     icon = state.Resources[0].ImageFile32;
+                    using (RegistryKey dazzle = Registry.CurrentUser.CreateSubKey(Config.DazzleRegistryKey))
+                    {
+                        dazzle.SetValue("GACSConfiguredStoreSRID", srid);
+                    }
 
-                    Assert.Equal(0, Program.Delete(state, id));
+                    Assert.Equal(0, Program.Delete(state, id, TextReader.Null));
                     Assert.Empty(state.Providers);
                 }
+
+                // Removed as the account side removes a store: its configuration settings state too.
+                Assert.Null(Config.ReadValue("GACSConfiguredStoreSRID"));
 
                 Assert.Null(Registry.CurrentUser.OpenSubKey(ResourceProvider.StoreProviderFactory.SitesKey + @"\" + id));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Receiver\SR\Store\" + srid));

@@ -185,7 +185,10 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 Assert.True(Succeeded(fixture.Reply("upd")));
                 Assert.Equal("CEB", update.source);
 
-                // Cached tokens: kept in AuthmanLite encrypted, handed back decrypted.
+                // Cached tokens: none yet (the page answers null), then kept in AuthmanLite
+                // encrypted and handed back decrypted.
+                fixture.Send(Request(12, "none", payload: "{\"primaryTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));
+                Assert.Equal("No cached token", (string)fixture.Expect(m => (int)m["id"] == 23)["errorInfo"]["errorMessage"]);
                 fixture.Send(Request(16, "p", payload: "{\"primaryTokenEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"token\":\"PRIMARY-1\"}}"));
                 fixture.Send(Request(17, "o", payload: "{\"oidcTokensEntry\":{\"referenceUri\":\"" + fixture.StoreUrl + "\",\"accessToken\":\"ACCESS-1\",\"refreshToken\":\"REFRESH-1\"}}"));
                 fixture.Send(Request(12, "gp", payload: "{\"primaryTokenReqData\":{\"authDomain\":\"auth.example.test\",\"referenceUri\":\"" + fixture.StoreUrl + "\"}}"));
@@ -222,6 +225,25 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 JObject reply = fixture.Reply("enum");
                 Assert.Equal(GenericResponse, (int)reply["id"]);
                 Assert.Equal(new[] { "Editor", "Full Desktop" }, reply["payload"]["resources"].Select(r => (string)r["name"]).ToArray());
+            }
+        }
+
+        [Fact]
+        public void FileUriOfAResourceIsItsIconFile()
+        {
+            using (var fixture = new BrowserFixture())
+            {
+                byte[] icon = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 7 };
+                Directory.CreateDirectory(Path.Combine(fixture.DataFolder, "teststore", "icons"));
+                File.WriteAllBytes(Path.Combine(fixture.DataFolder, "teststore", "icons", "Editor.png"), icon);
+                fixture.Send(Request(25, "enum", fixture.StoreUrl, "{\"preferCached\":false}"));
+                string iconId = (string)fixture.Reply("enum")["payload"]["resources"].First(r => (string)r["name"] == "Editor")["id"];
+
+                fixture.Send(Request(1201, "icon", fixture.StoreUrl, "{\"iconId\":\"" + iconId + "\"}"));
+
+                string file = new Uri((string)fixture.Reply("icon")["payload"]["fileUri"]).LocalPath;
+                Assert.Equal(icon, File.ReadAllBytes(file));
+                File.Delete(file);
             }
         }
 
