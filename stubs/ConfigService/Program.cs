@@ -8,7 +8,9 @@
 //                                      refused (401) to a request without an Authorization header.
 //   GET /logout?post_logout_redirect_uri=<uri>   plays an identity provider's sign-out page:
 //                                      redirects (302) to the given URI.
-// Each request is printed. Usage: mono ConfigService.exe [--port 18090] [--data <folder>]
+// Each document is signed with the stand-in's own key and certificate (DocumentSigner, data/signing.pfx
+// and its CA data/signing-ca.cer beside the program): the reply's Signature header. Each request is
+// printed. Usage: mono ConfigService.exe [--port 18090] [--data <folder>]
 using System;
 using System.IO;
 using System.Net;
@@ -19,6 +21,10 @@ namespace ConfigService
 {
     public static class Program
     {
+        /// <summary>The stand-in's own key and certificate, and its CA's certificate, whatever data folder it serves.</summary>
+        private static readonly string SigningKey = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "signing.pfx");
+        private static readonly string SigningCA = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "signing-ca.cer");
+
         public static void Main(string[] args)
         {
             HttpStandIn.Run(args, 18090, "Configuration service on http://127.0.0.1:{0}/ serving {1}", Serve);
@@ -89,6 +95,7 @@ namespace ConfigService
                 return;
             }
             byte[] body = Encoding.UTF8.GetBytes(document);
+            response.AddHeader("Signature", DocumentSigner.Sign(document, SigningKey, SigningCA));
             response.ContentType = "application/json";
             response.ContentLength64 = body.Length;
             response.OutputStream.Write(body, 0, body.Length);

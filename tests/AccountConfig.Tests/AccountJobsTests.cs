@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
+using System.Net;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Dazzle;
 using Dazzle.ResourceProvider;
@@ -96,11 +99,7 @@ namespace AccountConfig.Tests
         public void AddedStoreWithSettingsEndpoint_SettingsAreFetchedAndApplied_ResetRemovesThem()
         {
             string raw = JsonConvert.SerializeObject(new { workspace = new { gacsSettingsEndpoints = new[] { new { name = "public", url = standIns.ConfigUrl + "settings" } } } });
-            string signature;
-            using (var sha = SHA256.Create())
-            {
-                signature = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(raw)));
-            }
+            string signature = ConfigService.DocumentSigner.Sign(raw, StandIns.SigningKey, StandIns.SigningCA);
 
             AddOnPremStore(new
             {
@@ -115,6 +114,48 @@ namespace AccountConfig.Tests
             ConfigUtils.DeleteSharedConfigFiles(true);
             Assert.Null(Config.ReadValue("BrandName"));
             Assert.True(Config.AllowAddStore);
+        }
+
+        /// <summary>
+        /// A document the configuration service signed is accepted as served; a changed payload, a
+        /// signature made with another key in the service's name, and a chain that is not trusted are refused.
+        /// </summary>
+        [Theory]
+        [InlineData("served", true)]
+        [InlineData("changed", false)]
+        [InlineData("wrongKey", false)]
+        [InlineData("untrusted", false)]
+        public void SignedDocument_IsValidOnlyAsTheServiceSignedIt(string signedAs, bool valid)
+        {
+            string payload, signature;
+            using (var client = new WebClient())
+            {
+                payload = client.DownloadString(standIns.ConfigUrl + "discovery?address=http://example.com");
+                signature = client.ResponseHeaders["Signature"];
+            }
+            string forger = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "forger.pfx");
+            switch (signedAs)
+            {
+                case "changed":
+                    payload = payload.Replace("127.0.0.1:18080", "127.0.0.1:18081");
+                    break;
+                case "wrongKey":
+                    // The forger's certificate has the service's name and key identifier but another key.
+                    var signer = new CmsSigner(SubjectIdentifierType.SubjectKeyIdentifier, new X509Certificate2(forger, string.Empty)) { IncludeOption = X509IncludeOption.None };
+                    signer.Certificates.Add(new X509Certificate2(StandIns.SigningKey, string.Empty));
+                    signer.Certificates.Add(new X509Certificate2(StandIns.SigningCA));
+                    var cms = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(payload)), true);
+                    cms.ComputeSignature(signer);
+                    signature = Convert.ToBase64String(cms.Encode());
+                    break;
+                case "untrusted":
+                    signature = ConfigService.DocumentSigner.Sign(payload, forger);
+                    break;
+            }
+
+            page.Call("accountConfigNative.validateCertChainAndPayload(\"v\", " + JsonConvert.SerializeObject(new { signature, payload }) + ")");
+
+            Assert.Equal(valid, (bool)Page.Json(page.Expect("onValidateCertChainAndPayloadComplete")[1])["payload"]["isValid"]);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Xunit;
 
@@ -10,11 +11,17 @@ using Xunit;
 
 namespace AccountConfig.Tests
 {
-    /// <summary>The store server and configuration service stand-ins, started as programs on free ports.</summary>
+    /// <summary>
+    /// The store server and configuration service stand-ins, started as programs on free ports; the
+    /// configuration service's CA is trusted (the user's root store, as the README's setup does) while
+    /// they run.
+    /// </summary>
     public sealed class StandIns : IDisposable
     {
         private readonly Process store;
         private readonly Process config;
+        private readonly X509Certificate2 signingCA = new X509Certificate2(SigningCA);
+        private readonly bool trustedHere;
 
         public StandIns()
         {
@@ -22,16 +29,32 @@ namespace AccountConfig.Tests
             ConfigPort = Loopback.FreePort();
             store = Start("StoreServer", StorePort);
             config = Start("ConfigService", ConfigPort);
+            using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                roots.Open(OpenFlags.ReadWrite);
+                trustedHere = !roots.Certificates.Contains(signingCA);
+                roots.Add(signingCA);
+            }
         }
+
+        /// <summary>The configuration service's own key and certificate, and its CA's certificate.</summary>
+        public static string SigningKey => StubFile("ConfigService", "data/signing.pfx");
+        public static string SigningCA => StubFile("ConfigService", "data/signing-ca.cer");
 
         public int StorePort { get; }
         public int ConfigPort { get; }
         public string StoreUrl => "http://127.0.0.1:" + StorePort + "/stores/demo/";
         public string ConfigUrl => "http://127.0.0.1:" + ConfigPort + "/";
 
+        /// <summary>A file of the stand-in's build output.</summary>
+        public static string StubFile(string name, string file)
+        {
+            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs", name, "bin/Debug", file));
+        }
+
         private static Process Start(string name, int port)
         {
-            string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs", name, "bin/Debug", name + ".exe"));
+            string exe = StubFile(name, name + ".exe");
             var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port)
             {
                 UseShellExecute = false,
@@ -45,6 +68,14 @@ namespace AccountConfig.Tests
 
         public void Dispose()
         {
+            if (trustedHere)
+            {
+                using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+                {
+                    roots.Open(OpenFlags.ReadWrite);
+                    roots.Remove(signingCA);
+                }
+            }
             foreach (var process in new[] { store, config })
             {
                 try

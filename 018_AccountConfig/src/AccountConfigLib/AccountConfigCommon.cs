@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using AccountConfig;
@@ -77,12 +78,7 @@ namespace AccountConfigLib
             bool valid;
             try
             {
-                var cert = new X509Certificate2(Convert.FromBase64String(StripPem(certificate)));
-                using (var chain = new X509Chain())
-                {
-                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                    valid = chain.Build(cert);
-                }
+                valid = IsTrusted(new X509Certificate2(Convert.FromBase64String(StripPem(certificate))), null);
             }
             catch (Exception ex)
             {
@@ -93,8 +89,10 @@ namespace AccountConfigLib
         }
 
         /// <summary>
-        /// Checks a signed payload ({signature, payload}): the signature is the base64 SHA-256 of the
-        /// payload text as the configuration service sends it.
+        /// Checks a signed payload ({signature, payload}): the signature is a detached CMS/PKCS#7
+        /// signature (base64 DER) of the payload text (UTF-8) that carries the signer's certificate
+        /// chain; each signature must verify with its signing certificate's public key, and that
+        /// certificate's chain (with the certificates the signature carries) must be trusted.
         /// </summary>
         public static AccountConfigCallbackResponse ValidateCertChainAndPayload(string jsonParams)
         {
@@ -102,12 +100,33 @@ namespace AccountConfigLib
             bool valid = false;
             if (!string.IsNullOrEmpty(request?.signature) && request.payload != null)
             {
-                using (var sha = SHA256.Create())
+                try
                 {
-                    valid = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(request.payload))) == request.signature;
+                    var cms = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(request.payload)), true);
+                    cms.Decode(Convert.FromBase64String(request.signature));
+                    cms.CheckSignature(true);
+                    valid = cms.SignerInfos.Count > 0 && cms.SignerInfos.Cast<SignerInfo>().All(signer => IsTrusted(signer.Certificate, cms.Certificates));
+                }
+                catch (Exception ex) when (ex is CryptographicException || ex is FormatException)
+                {
+                    Tracer.AccountConfig.Trace("Signature refused: " + ex.Message);
                 }
             }
             return AccountConfigCallbackResponse.GenerateSuccessCallbackPayload(new ValidateCertificateAndPayloadCallback { isValid = valid });
+        }
+
+        /// <summary>Whether the certificate's chain, built with the extra certificates, ends in a trusted root.</summary>
+        private static bool IsTrusted(X509Certificate2 certificate, X509Certificate2Collection extra)
+        {
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                if (extra != null)
+                {
+                    chain.ChainPolicy.ExtraStore.AddRange(extra);
+                }
+                return certificate != null && chain.Build(certificate);
+            }
         }
 
         private static string StripPem(string certificate)
