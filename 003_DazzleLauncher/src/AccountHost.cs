@@ -80,6 +80,7 @@ namespace Dazzle
         private void OnGetAccounts(object sender, EventArgs e)
         {
             var args = (GetAccountsEventArgs)e;
+            Program.LoadStores(state);
             var accounts = state.Providers.Select(p => new AccountDetails
             {
                 storeName = p.FriendlyName,

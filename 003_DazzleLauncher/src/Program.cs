@@ -79,10 +79,20 @@ namespace Dazzle
         public static GlobalState CreateState()
         {
             var state = new GlobalState(new PassthroughClientHelper());
+            LoadStores(state);
+            return state;
+        }
+
+        /// <summary>
+        /// Loads the store keys that have no provider yet (also those another program, the
+        /// receiver, configured since).
+        /// </summary>
+        public static void LoadStores(GlobalState state)
+        {
             var factory = new StoreProviderFactory();
             using (RegistryKey sites = Registry.CurrentUser.CreateSubKey(StoreProviderFactory.SitesKey))
             {
-                foreach (string name in sites.GetSubKeyNames())
+                foreach (string name in sites.GetSubKeyNames().Where(name => state.GetProviderById(name) == null))
                 {
                     using (RegistryKey key = sites.OpenSubKey(name, false))
                     {
@@ -90,8 +100,6 @@ namespace Dazzle
                     }
                 }
             }
-
-            return state;
         }
 
         /// <summary>

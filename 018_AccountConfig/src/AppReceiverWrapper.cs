@@ -1,17 +1,23 @@
 using System;
-using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
 using Dazzle.Logger;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace AccountConfig
 {
     /// <summary>
-    /// The receiver (the session client's own store configuration) as the legacy account flow
-    /// drives it. It runs as the process "Receiver"; when it is not running there is nothing to
-    /// configure, and a configure request is answered at once as failed.
+    /// The receiver (the session client's own store configuration), a separate program, as the
+    /// legacy account flow drives it. On Windows it is reached through its message window
+    /// ("ReceiverMessageWindow"); here through a named pipe of that name: each call is one JSON line
+    /// ({"command": the method's name, its arguments}) answered by one JSON line ({"status", and for a
+    /// configure request the "accounts" it found, "id:name:description;..."}). When no receiver
+    /// answers (5 s), a configure request is answered as failed.
     /// </summary>
     public class AppReceiverWrapper : IAppReceiverWrapper
     {
-        private static bool ReceiverRunning => Process.GetProcessesByName("Receiver").Length > 0;
+        public const string PipeName = "ReceiverMessageWindow";
 
         public void AllowSetForegroundWindow(int processId)
         {
@@ -21,26 +27,49 @@ namespace AccountConfig
         public void ConfigureCR(string url, int flags, int windowHandle, string requestId, bool hideStore)
         {
             Tracer.AccountConfig.Trace("Configure {0} through the receiver (flags {1})", url, flags);
-            if (!ReceiverRunning)
+            JObject reply = Send(new { command = nameof(ConfigureCR), url, flags, requestId, hideStore });
+            var controller = AccountConfigController.GetInstance();
+            if (reply?["accounts"] != null)
             {
-                Tracer.AccountConfig.Error("No receiver to configure {0}", url);
-                AccountConfigController.GetInstance()?.HandleConfigCRResponse((int)ErrorStatus.GeneralError, requestId);
+                controller?.ProcessAccountInfoFromReceiver((string)reply["accounts"]);
             }
+            controller?.HandleConfigCRResponse((int?)reply?["status"] ?? (int)ErrorStatus.GeneralError, requestId);
         }
 
         public void CancelConfigureCR()
         {
-            Tracer.AccountConfig.Trace("Configure request cancelled");
+            Send(new { command = nameof(CancelConfigureCR) });
         }
 
         public void TrustAccount(string ctxAccountId, bool retain)
         {
-            Tracer.AccountConfig.Trace("Account {0} trusted (retain {1})", ctxAccountId, retain);
+            Send(new { command = nameof(TrustAccount), ctxAccountId, retain });
         }
 
         public void SendNotificationToClients()
         {
-            Tracer.AccountConfig.Trace("Receiver clients notified of the account change");
+            Send(new { command = nameof(SendNotificationToClients) });
+        }
+
+        /// <summary>The receiver's answer to one request, or null when no receiver answers.</summary>
+        private static JObject Send(object request)
+        {
+            try
+            {
+                using (var pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
+                {
+                    pipe.Connect(5000);
+                    new StreamWriter(pipe) { AutoFlush = true }.WriteLine(JsonConvert.SerializeObject(request));
+                    string reply = new StreamReader(pipe).ReadLine();
+                    Tracer.AccountConfig.Trace("Receiver answered {0}", reply);
+                    return reply == null ? null : JObject.Parse(reply);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is TimeoutException || ex is JsonException)
+            {
+                Tracer.AccountConfig.Error("No receiver answered: {0}", ex.Message);
+                return null;
+            }
         }
     }
 }

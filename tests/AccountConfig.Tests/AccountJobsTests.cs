@@ -117,6 +117,36 @@ namespace AccountConfig.Tests
         }
 
         /// <summary>
+        /// The legacy flow: the receiver (a separate program) configures the store, the account it
+        /// found is trusted, and the store is among the program's accounts.
+        /// </summary>
+        [Fact]
+        public void LegacyStoreFlow_TheReceiverConfiguresTheStore_ItIsInTheAccounts()
+        {
+            page.Call("accountConfigNative.startLegacyStoreFlow(\"leg\", {\"url\": \"" + standIns.StoreUrl + "\"})");
+            // The account's configuration discovery: the page has none for it.
+            string discovery = (string)page.Expect("performGACSDiscovery")[0];
+            page.Call("accountConfigNative.onPerformGACSDiscoveryComplete(\"" + discovery + "\", {\"status\": 1, \"payload\": {\"errorCode\": 404}})");
+            Assert.Equal(0, (int)Page.Json(page.Expect("onLegacyStoreComplete")[1])["status"]);
+
+            page.Call("accountConfigNative.getAccounts(\"req\")");
+
+            var accounts = (JArray)Page.Json(page.Expect("onGetAccountsComplete")[1])["payload"]["accounts"];
+            Assert.Equal(standIns.StoreUrl, (string)accounts.Single()["storeURL"]);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\Receiver\CtxAccount", false);
+        }
+
+        [Fact]
+        public void LegacyStoreFlow_AStoreThatDoesNotAnswer_FailsWithTheReceiversStatus()
+        {
+            page.Call("accountConfigNative.startLegacyStoreFlow(\"leg\", {\"url\": \"http://127.0.0.1:" + Loopback.FreePort() + "/stores/none/\"})");
+
+            var reply = Page.Json(page.Expect("onLegacyStoreComplete")[1]);
+            Assert.Equal((int)ErrorStatus.NetworkError, (int)reply["payload"]["errorCode"]);
+            Assert.Empty(page.State.Providers);
+        }
+
+        /// <summary>
         /// A document the configuration service signed is accepted as served; a changed payload, a
         /// signature made with another key in the service's name, and a chain that is not trusted are refused.
         /// </summary>

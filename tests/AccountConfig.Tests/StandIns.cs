@@ -12,14 +12,15 @@ using Xunit;
 namespace AccountConfig.Tests
 {
     /// <summary>
-    /// The store server and configuration service stand-ins, started as programs on free ports; the
-    /// configuration service's CA is trusted (the user's root store, as the README's setup does) while
+    /// The store server and configuration service stand-ins, started as programs on free ports, and
+    /// the receiver (on its named pipe); the configuration service's CA is trusted (the user's root store, as the README's setup does) while
     /// they run.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
         private readonly Process store;
         private readonly Process config;
+        private readonly Process receiver;
         private readonly X509Certificate2 signingCA = new X509Certificate2(SigningCA);
         private readonly bool trustedHere;
 
@@ -29,6 +30,7 @@ namespace AccountConfig.Tests
             ConfigPort = Loopback.FreePort();
             store = Start("StoreServer", StorePort);
             config = Start("ConfigService", ConfigPort);
+            receiver = Start("Receiver", 0);
             using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
                 roots.Open(OpenFlags.ReadWrite);
@@ -55,13 +57,16 @@ namespace AccountConfig.Tests
         private static Process Start(string name, int port)
         {
             string exe = StubFile(name, name + ".exe");
-            var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port)
+            var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"" + (port > 0 ? " --port " + port : string.Empty))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 WorkingDirectory = Path.GetDirectoryName(exe)
             });
-            Loopback.WaitForPort(port, name);
+            if (port > 0)
+            {
+                Loopback.WaitForPort(port, name);
+            }
             return process;
         }
 
@@ -76,7 +81,7 @@ namespace AccountConfig.Tests
                     roots.Remove(signingCA);
                 }
             }
-            foreach (var process in new[] { store, config })
+            foreach (var process in new[] { store, config, receiver })
             {
                 try
                 {
