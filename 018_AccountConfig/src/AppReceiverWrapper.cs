@@ -9,11 +9,11 @@ namespace AccountConfig
 {
     /// <summary>
     /// The receiver (the session client's own store configuration), a separate program, as the
-    /// legacy account flow drives it. On Windows it is reached through its message window
-    /// ("ReceiverMessageWindow"); here through a named pipe of that name: each call is one JSON line
-    /// ({"command": the method's name, its arguments}) answered by one JSON line ({"status", and for a
-    /// configure request the "accounts" it found, "id:name:description;..."}). When no receiver
-    /// answers (5 s), a configure request is answered as failed.
+    /// legacy account flow drives it. Its message window is "ReceiverMessageWindow" (window messages
+    /// reach it on Windows only); the calls go through a named pipe of that name, which Mono has too.
+    /// Each call is one JSON line ({"command": the method's name, its arguments}) answered by one JSON
+    /// line ({"status", and for a configure request the "accounts" it found, "id:name:description;..."}).
+    /// When no receiver answers (5 s), a configure request is answered as failed.
     /// </summary>
     public class AppReceiverWrapper : IAppReceiverWrapper
     {
