@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Dazzle.Logger;
 using Shared;
 
@@ -192,6 +193,24 @@ namespace Dazzle.ResourceProvider
             }
 
             return f;
+        }
+
+        /// <summary>
+        /// Removes the images whose keys start with the prefix, from the map and from disk.
+        /// </summary>
+        public static void Remove(string keyPrefix)
+        {
+            lock (s_cacheLock)
+            {
+                s_cache?.Keys.Where(key => key.StartsWith(keyPrefix, StringComparison.Ordinal)).ToList().ForEach(key => s_cache.Remove(key));
+                if (Config.ImageCacheDir != null && Directory.Exists(Config.ImageCacheDir))
+                {
+                    foreach (string f in Directory.GetFiles(Config.ImageCacheDir, keyPrefix + "*"))
+                    {
+                        File.Delete(f);
+                    }
+                }
+            }
         }
 
         public static void Flush()

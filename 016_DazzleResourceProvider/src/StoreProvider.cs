@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml;
@@ -73,10 +72,7 @@ namespace Dazzle.ResourceProvider
             bool ownKey = RegistryKeyUnderCU != null;
             base.Delete();
             InvalidateCacheFile();
-            foreach (string icon in Directory.Exists(Config.ImageCacheDir) ? Directory.GetFiles(Config.ImageCacheDir, icons + "*") : new string[0])
-            {
-                File.Delete(icon);
-            }
+            ImageFileCache.Remove(icons);
 
             if (ownKey && !string.IsNullOrEmpty(srid))
             {
