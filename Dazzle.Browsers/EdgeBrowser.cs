@@ -42,7 +42,7 @@ namespace Browsers
 
         public void SetJavaScriptObjectRepository(object scriptObject, string name, bool isAsync)
         {
-            page.AddHostObject(name, scriptObject);
+            page.AddHostObject(name, scriptObject, isAsync);
         }
 
         public void ExecuteScriptAsync(string functionName, params object[] args)

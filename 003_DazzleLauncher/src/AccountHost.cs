@@ -79,10 +79,21 @@ namespace Dazzle
             {
                 Task running = Task.Run(() => job?.Invoke(host));
                 ConsolePage.Instance.Run(input);
-                host.AuthmanLite.CleanExit();
+                host.PageEnded();
                 running.Wait();
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The page's input has ended: what waits for its answer is aborted as at exit, and the
+        /// page's calls still running are given a moment to end.
+        /// </summary>
+        public void PageEnded()
+        {
+            AuthmanLite.CleanExit();
+            AccountConfig.CleanExit();
+            ConsolePage.Instance.WaitForCalls(TimeSpan.FromSeconds(10));
         }
 
         private void OnGetAccounts(object sender, EventArgs e)

@@ -30,9 +30,10 @@ namespace Dazzle
         public BrowserMessageHandler Handler { get; }
 
         /// <summary>
-        /// Opens the channel on the given port of 127.0.0.1 (0: a free port, see Server.Port).
+        /// Opens the channel on the given port of 127.0.0.1 (0: a free port, see Server.Port). The
+        /// browser's account calls (a store's deletion) go through the program's account side, host.
         /// </summary>
-        public static BrowserChannel Open(GlobalState state, int port)
+        public static BrowserChannel Open(GlobalState state, AccountHost host, int port)
         {
             var server = new WebSocketServer(port);
             var handler = new BrowserMessageHandler { State = state };
@@ -48,7 +49,7 @@ namespace Dazzle
                 CtxBrowserHelper.SendResponseMessage(MessageToBrowser.GenericResponse, true, requestId, "", JToken.Parse(response));
             handler.ReInitializeUI = () => Task.Run(() => RefreshCurrentStore(state));
             handler.SetCookieTransporter(new WebViewCookieJar());
-            handler.cebWSUIHandler = new CebWSUIHandler(state, handler.SendCebWSUICallbackDispatcher);
+            handler.cebWSUIHandler = new CebWSUIHandler(state, host, handler.SendCebWSUICallbackDispatcher);
             handler.Initialized = true;
 
             server.MessageReceived += handler.ProcessMessage;
@@ -76,10 +77,11 @@ namespace Dazzle
         public static int Serve(GlobalState state, int port)
         {
             using (var host = new AccountHost(state, Path.Combine(Path.GetTempPath(), "Dazzle.WebView")))
-            using (BrowserChannel channel = Open(state, port))
+            using (BrowserChannel channel = Open(state, host, port))
             {
                 Console.WriteLine("Enterprise Browser channel on 127.0.0.1:{0}", channel.Server.Port);
                 ConsolePage.Instance.Run(Console.In);
+                host.PageEnded();
             }
 
             return 0;

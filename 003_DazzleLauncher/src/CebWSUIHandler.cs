@@ -18,11 +18,13 @@ namespace Dazzle
     public class CebWSUIHandler : ICebWSUIHandler
     {
         private readonly GlobalState state;
+        private readonly AccountHost host;
         private readonly SendCebWSUICallbackDispatcher reply;
 
-        public CebWSUIHandler(GlobalState state, SendCebWSUICallbackDispatcher reply)
+        public CebWSUIHandler(GlobalState state, AccountHost host, SendCebWSUICallbackDispatcher reply)
         {
             this.state = state;
+            this.host = host;
             this.reply = reply;
         }
 
@@ -102,9 +104,13 @@ namespace Dazzle
             return true;
         }
 
+        /// <summary>
+        /// Removes the store as the account side removes an account (signed out, its settings
+        /// state dropped, then deleted).
+        /// </summary>
         public bool DeleteStore(IProvider provider)
         {
-            provider.Delete();
+            host.RemoveStore(provider);
             return true;
         }
 

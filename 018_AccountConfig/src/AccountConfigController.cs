@@ -191,12 +191,15 @@ namespace AccountConfig
 
             EventManager.Register(
                 new List<string> { "AddStore" },
-                (s, e) =>
+                addStoreHandler = (s, e) =>
                 {
                     AddStore(e);
                 }
             );
         }
+
+        /// <summary>This controller's AddStore handler, unregistered when it is disposed.</summary>
+        private EventHandler addStoreHandler;
 
         public static IAccountConfigController GetInstance()
         {
@@ -245,6 +248,7 @@ namespace AccountConfig
         public void Dispose()
         {
             CleanExit();
+            EventManager.Unregister("AddStore", addStoreHandler);
             Dispatcher = null;
             accConfigBridge = null;
             IsAccountConfigReady = false;

@@ -2,7 +2,8 @@
 // Each input line is one script call "object.method(json args)"; it invokes the object the
 // program registered under that name (SetJavaScriptObjectRepository) and prints its result.
 // Each call that native code makes into the page is printed as "<view>> function(json args)".
-// A line "wait <ms>" makes the page idle that long. Navigations to http(s) URLs are fetched (redirects followed one by one), so a server can
+// A call on an object registered as asynchronous does not hold up the next line: its result is
+// printed when it returns. A line "wait <ms>" makes the page idle that long. Navigations to http(s) URLs are fetched (redirects followed one by one), so a server can
 // redirect the page; any other URL is only printed.
 using System;
 using System.Collections.Concurrent;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -22,6 +24,8 @@ namespace Stubs.BrowserPage
         public static ConsolePage Instance { get; } = new ConsolePage();
 
         private readonly ConcurrentDictionary<string, object> objects = new ConcurrentDictionary<string, object>();
+        private readonly ConcurrentDictionary<string, bool> asyncObjects = new ConcurrentDictionary<string, bool>();
+        private readonly ConcurrentBag<Task> pendingCalls = new ConcurrentBag<Task>();
         private readonly object outputLock = new object();
 
         public TextWriter Output { get; set; } = Console.Out;
@@ -29,9 +33,10 @@ namespace Stubs.BrowserPage
         /// <summary>Raised for each call native code makes into the page: view, function, arguments.</summary>
         public event Action<string, string, object[]> ScriptCalled;
 
-        public void AddHostObject(string name, object obj)
+        public void AddHostObject(string name, object obj, bool isAsync = false)
         {
             objects[name] = obj;
+            asyncObjects[name] = isAsync;
             Print($"[page] object registered: {name}");
         }
 
@@ -144,7 +149,10 @@ namespace Stubs.BrowserPage
             return token.ToObject(type);
         }
 
-        /// <summary>Reads script calls until the input ends, printing each result or error.</summary>
+        /// <summary>
+        /// Reads script calls until the input ends, printing each result or error. Calls on
+        /// asynchronous objects may still run when it returns (see WaitForCalls).
+        /// </summary>
         public void Run(TextReader input)
         {
             string line;
@@ -161,15 +169,36 @@ namespace Stubs.BrowserPage
                     System.Threading.Thread.Sleep(ms);
                     continue;
                 }
-                try
+                int open = line.IndexOf('(');
+                int dot = open < 0 ? -1 : line.LastIndexOf('.', open);
+                if (dot > 0 && asyncObjects.TryGetValue(line.Substring(0, dot).Trim(), out bool isAsync) && isAsync)
                 {
-                    var result = Call(line);
-                    Print("< " + (result == null ? "undefined" : JsonConvert.SerializeObject(result)));
+                    string call = line;
+                    pendingCalls.Add(Task.Run(() => Answer(call)));
                 }
-                catch (Exception ex)
+                else
                 {
-                    Print("! " + ex.GetType().Name + ": " + ex.Message);
+                    Answer(line);
                 }
+            }
+        }
+
+        /// <summary>Waits, at most the time given, for the calls on asynchronous objects that are still running.</summary>
+        public void WaitForCalls(TimeSpan timeout)
+        {
+            Task.WaitAll(pendingCalls.ToArray(), timeout);
+        }
+
+        private void Answer(string line)
+        {
+            try
+            {
+                var result = Call(line);
+                Print("< " + (result == null ? "undefined" : JsonConvert.SerializeObject(result)));
+            }
+            catch (Exception ex)
+            {
+                Print("! " + ex.GetType().Name + ": " + ex.Message);
             }
         }
 

@@ -150,6 +150,47 @@ namespace AccountConfig.Tests
         }
 
         /// <summary>
+        /// The -page job: a store found for an address runs GACS discovery, which waits for the
+        /// page's answer; meanwhile the page goes on reading, lists the accounts and answers it.
+        /// </summary>
+        [Fact]
+        public void PageJob_ThePageAnswersTheDiscoveryThatWaitsForIt_AndListsTheAccounts()
+        {
+            string dazzle = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../003_DazzleLauncher/bin/Debug/Dazzle.exe"));
+            var psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + dazzle + "\" -page") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (var program = System.Diagnostics.Process.Start(psi))
+            {
+                program.StandardInput.WriteLine("accountConfigNative.setAddressDiscoveredStoreUrls(" + JsonConvert.SerializeObject(new { address = "jane@acme.test", isEmail = true, storeUrls = new[] { new { storeUrl = standIns.StoreUrl, type = "serviceURL", isSelected = true, gacsStoreAllowType = "multiple" } } }) + ")");
+                program.StandardInput.Flush();
+                string line;
+                while ((line = program.StandardOutput.ReadLine()) != null && !line.Contains("performGACSDiscovery("))
+                {
+                }
+                string discovery = line?.Split('"')[1];
+                program.StandardInput.WriteLine("accountConfigNative.getAccounts(\"g1\")");
+                program.StandardInput.WriteLine("accountConfigNative.onPerformGACSDiscoveryComplete(\"" + discovery + "\", " + JsonConvert.SerializeObject(new
+                {
+                    status = 0,
+                    payload = new { storeUrls = new[] { new { isSelected = true, settingsAvailability = "settingsAvailable" } }, gacsSettingsEndpoints = new { @public = new { url = standIns.ConfigUrl + "settings" } } }
+                }) + ")");
+                program.StandardInput.WriteLine("wait 3000");
+                program.StandardInput.Close();
+                var output = program.StandardOutput.ReadToEndAsync();
+                bool ended = program.WaitForExit(30000);
+                if (!ended)
+                {
+                    program.Kill();
+                }
+
+                Assert.True(ended && program.ExitCode == 0, output.Result);
+                Assert.Contains("onGetAccountsComplete(\"g1\"", output.Result);
+            }
+
+            Program.LoadStores(page.State);
+            Assert.Equal(standIns.ConfigUrl + "settings", page.State.Providers.Single(p => p.ConfigURL == standIns.StoreUrl).GetPublicGACSSettingsEndpoint());
+        }
+
+        /// <summary>
         /// The legacy flow: the receiver (a separate program) configures the store, the account it
         /// found is trusted, and the store is among the program's accounts.
         /// </summary>

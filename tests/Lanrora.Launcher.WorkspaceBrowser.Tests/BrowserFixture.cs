@@ -67,7 +67,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                 Host = new AccountHost(State, Path.Combine(DataFolder, "webview"));
             }
 
-            Channel = BrowserChannel.Open(State, 0);
+            Channel = BrowserChannel.Open(State, Host, 0);
             browser.ConnectAsync(new Uri("ws://127.0.0.1:" + Channel.Server.Port + "/"), CancellationToken.None).Wait();
             new Thread(Receive) { IsBackground = true }.Start();
         }

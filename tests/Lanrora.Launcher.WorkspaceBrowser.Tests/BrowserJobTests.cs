@@ -262,14 +262,29 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
         }
 
         [Fact]
-        public void DeleteStoreRemovesItFromTheRegistryAndAnUnknownStoreFails()
+        public void DeleteStoreSignsItOutAndRemovesItFromTheRegistryAndAnUnknownStoreFails()
         {
-            using (var fixture = new BrowserFixture())
+            using (var fixture = new BrowserFixture(true))
             {
+                // The page answers the store's sign-out.
+                var page = (AuthmanliteMainBridge)ConsolePage.Instance.GetHostObject("ctxsNative");
+                var signedOut = new List<string>();
+                Action<string, string, object[]> asPage = (view, function, args) =>
+                {
+                    if (function == "handleLogOffForStore")
+                    {
+                        signedOut.Add((string)args[1]);
+                        System.Threading.Tasks.Task.Run(() => page.SetLoggedOffComplete((string)args[0], "{}"));
+                    }
+                };
+                ConsolePage.Instance.ScriptCalled += asPage;
+                fixture.OnDispose(() => ConsolePage.Instance.ScriptCalled -= asPage);
+                page.AuthmanLiteReady("{}");
                 string id = fixture.State.Providers.Single().ID;
                 fixture.Send(Request(27, "del", fixture.StoreUrl));
 
                 Assert.True(Succeeded(fixture.Reply("del")));
+                Assert.Equal(new[] { fixture.StoreUrl }, signedOut);
                 Assert.Empty(fixture.State.Providers);
                 using (RegistryKey sites = Registry.CurrentUser.OpenSubKey(StoreProviderFactory.SitesKey))
                 {
