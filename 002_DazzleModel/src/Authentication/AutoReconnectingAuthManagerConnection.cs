@@ -211,9 +211,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        retVal = currentConnection.IsLoggedOnToAuthService(authTokenServiceUrl);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            retVal = currentConnection.IsLoggedOnToAuthService(authTokenServiceUrl);
+                        }
                     }
                 }
                 else
@@ -263,7 +266,12 @@ namespace Dazzle.Model.Authentication
             {
                 // The first attempt runs without the lock; only the rebuild and retry are
                 // serialized.
-                action(currentConnection);
+                IAuthManagerConnection connection;
+                lock (lockObject)
+                {
+                    connection = currentConnection;
+                }
+                action(connection);
             }
             catch (ConnectionException e)
             {
