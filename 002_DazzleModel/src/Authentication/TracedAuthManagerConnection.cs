@@ -377,7 +377,7 @@ namespace Dazzle.Model.Authentication
         // example 86400 becomes one day after the epoch in UTC.
         if (!t.IsSession)
         {
-            t.Expires = DateTimeOffset.FromUnixTimeSeconds(amCookie.Expiry).DateTime;
+            t.Expires = DateTimeOffset.FromUnixTimeSeconds(amCookie.Expiry).UtcDateTime;
         }
 
         return t;
