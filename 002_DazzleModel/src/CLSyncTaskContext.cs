@@ -61,10 +61,11 @@ namespace Dazzle.Model
         /// <returns></returns>
         public bool IsValid()
         {
-            // Endpoints must not be null, because endpoints.IsValid() is called on it and would
-            // throw. dsAuthToken is deliberately not checked, since it may be null.
+            // A context without endpoints is invalid. dsAuthToken is deliberately not checked,
+            // since it may be null.
             return !string.IsNullOrWhiteSpace(customerId) &&
                 !string.IsNullOrWhiteSpace(deviceId) &&
+                endpoints != null &&
                 endpoints.IsValid() &&
                 !string.IsNullOrWhiteSpace(storeGuid) &&
                 !string.IsNullOrWhiteSpace(userId);
