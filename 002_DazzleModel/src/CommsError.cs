@@ -132,9 +132,9 @@ namespace Dazzle.Model
         /// </summary>
         public bool UpdateCredentialsAndRetry
         {
-            // The two operands are identical, so this is true exactly when there is any
-            // credentials failure, Cancelled included.
-            get { return CredentialsProblem != CredentialsFailure.None && CredentialsProblem != CredentialsFailure.None; }
+            // This is true exactly when there is a credentials failure other than
+            // Cancelled.
+            get { return CredentialsProblem != CredentialsFailure.None && CredentialsProblem != CredentialsFailure.Cancelled; }
         }
 
         /// <summary>
