@@ -62,9 +62,10 @@ namespace Dazzle.Launcher
         }
 
         /// <summary>
-        /// Sends one CAS event per failure result. store, launchContext and optResource are
-        /// dereferenced inside the try, so any exception is logged here and is never passed to the
-        /// caller. Success entries are removed from the caller's list.
+        /// Sends one CAS event per failure result; without optResource the events carry no
+        /// resource name. store and launchContext are dereferenced inside the try, so any exception
+        /// is logged here and is never passed to the caller. Success entries are removed from the
+        /// caller's list.
         /// </summary>
         public void SendLaunchFailureEventsToCAS(List<BaseClassLibrary.SessionLaunchEvent.LaunchResult> launchResults, Model.IProvider store, Models.LaunchContext launchContext, Model.IResource optResource)
         {
@@ -86,7 +87,7 @@ namespace Dazzle.Launcher
                         analyticsProperties.TransactionId = launchContext.TransactionId;
                         analyticsProperties.UserSAMAccountName = store.UserName;
                         analyticsProperties.ResourceId = launchContext.ObrotroId;
-                        analyticsProperties.ResourceName = optResource.FriendlyName;
+                        analyticsProperties.ResourceName = optResource?.FriendlyName;
                         analyticsProperties.CwaVersion = helper.GetAppVersionForWindows();
                         analyticsProperties.WindowsVersion = helper.GetOSTypeForWindows();
 
