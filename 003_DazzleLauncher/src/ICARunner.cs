@@ -141,8 +141,9 @@ namespace Dazzle.Launcher
                                 Tracer.ConnectionLeasing.AOLogUserActivityInfo(Config.SupportabilityPrefix + Config.SupportabilityLaunch + " TransactionId - " + transactionId + ". Preference is IcaFallbackToLease, Launching through ICA File");
                                 result = mode.LaunchViaICAFile(launchArgs, launchOptions);
                                 // Lease fallback runs only for ICA results outside the list in
-                                // IsLeaseLaunchFeasible. Success and connectivity, policy or lock
-                                // failures return the ICA result unchanged.
+                                // IsLeaseLaunchFeasible. Success, a connection to the current
+                                // session and connectivity, policy or lock failures return the ICA
+                                // result unchanged.
                                 if (IsLeaseLaunchFeasible(result))
                                 {
                                     List<LaunchResult> results = new List<LaunchResult>() { result };
@@ -226,6 +227,7 @@ namespace Dazzle.Launcher
         private static bool IsLeaseLaunchFeasible(LaunchResult result)
         {
             if (result == LaunchResult.LaunchSuccess ||
+                LaunchResult.LaunchedApplicationCurrentSession == result ||
                 LaunchResult.UserCannotClaimBecauseUserRedirectionAlreadyOccurred == result ||
                 LaunchResult.AppLocked == result ||
                 LaunchResult.PolicyViolation == result ||

@@ -397,10 +397,8 @@ namespace Dazzle.Launcher
                 );
 
             int ccmSessionId = 0;
-            // IsCloudAccount().Value throws InvalidOperationException when the value is null. The
-            // flags are checked first, so the throw can only happen when both flags are on.
-            // Outside the try, that exception reaches the caller.
-            if (Config.WorkspaceControlReconnectionPromptEnabled && launchArgs.BaseLaunchArgs.Store.IsCloudAccount().Value && Config.SupportWorkspaceControl)
+            // A null IsCloudAccount() value counts as not cloud, so this branch is not taken.
+            if (Config.WorkspaceControlReconnectionPromptEnabled && launchArgs.BaseLaunchArgs.Store.IsCloudAccount() == true && Config.SupportWorkspaceControl)
             {
                 // In this branch the launch runs before the reconnect. shouldReturn is ignored and
                 // a reconnect failure is only traced, so the launch result is what gets returned.
@@ -688,8 +686,7 @@ namespace Dazzle.Launcher
             if (launchArgs.IcaReconnectAction != null)
             {
                 string appName = LaunchUtility.GetInternalNameFromICAFileContent(icacontent);
-                // This result can later be overwritten by the reconnect outcome, since the
-                // reconnect still runs after this check.
+                // A connection to the current session is aborted here, before any reconnect runs.
                 if (!launchArgs.BaseLaunchArgs.State.PassthroughHelper.IsAppLaunchAllowed(appName))
                 {
                     string error = string.Format(
@@ -697,6 +694,8 @@ namespace Dazzle.Launcher
                         appName);
                     Tracer.Launch.Trace(error);
                     launchResult = LaunchResult.LaunchedApplicationCurrentSession;
+                    shouldReturn = true;
+                    return launchResult;
                 }
 
                 // VPrefer flag will be true when Store domain is not a cloud domain. It is false otherwise.
