@@ -272,6 +272,13 @@ namespace Obrotro.RedirectionManager
                     catch (Exception err)
                     {
                         Log.TraceError("Failed to add manager to the list: {0}", err.Message);
+                        manager.Stop();
+                        if (newThread != null && !newThread.Join(1500))
+                        {
+                            Log.TraceError("Failed to stop manager thread.  Trying abort.");
+                            newThread.Abort();
+                        }
+                        manager.Dispose();
                     }
                 }
             }
