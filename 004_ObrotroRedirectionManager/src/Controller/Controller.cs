@@ -329,13 +329,20 @@ namespace Obrotro.RedirectionManager.Controller
                         ManagerKey mgrKey = new ManagerKey(sessionUniqueId, type);
                         ManagerUnit mgrInstance = new ManagerUnit(opThread, opManager);
                         // Dictionary.Add throws ArgumentException if the same session id and
-                        // category are already present. That exception is caught below and only
-                        // logged.
+                        // category are already present. That exception is caught below, logged,
+                        // and the new manager is stopped and disposed.
                         Managers.Add(mgrKey, mgrInstance);
                     }
                     catch (Exception e)
                     {
                         MyTraceModuleController.TraceError("Failed to add manager to the list: {0}", e);
+                        opManager.Stop();
+                        if (opThread != null && opThread.IsAlive && !opThread.Join(1500))
+                        {
+                            MyTraceModuleController.TraceError("Failed to stop manager thread.  Trying abort.");
+                            opThread.Abort();
+                        }
+                        opManager.Dispose();
                     }
 
                 }
