@@ -60,6 +60,8 @@ namespace Obrotro.RedirectionManager
                                 // The lock is held while all fields change, so the waiter sees one
                                 // complete reply. Pulse before Exit wakes it.
                                 Monitor.Enter(_settingsdata);
+                                try
+                                {
 
                                 // ReadToFollowing only moves forward, so tags are expected in this
                                 // order. A missing tag leaves the reader at the end, so every
@@ -95,7 +97,11 @@ namespace Obrotro.RedirectionManager
                                 }
 
                                 Monitor.Pulse(_settingsdata);
+                                }
+                                finally
+                                {
                                 Monitor.Exit(_settingsdata);
+                                }
                             }
                             break;
 
