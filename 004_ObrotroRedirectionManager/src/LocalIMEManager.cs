@@ -72,6 +72,8 @@ namespace Obrotro.RedirectionManager
                                 // that order, reading forward only. Enum.Parse is case-sensitive
                                 // and throws for a name not defined in the enum.
                                 Monitor.Enter(SettingsData);
+                                try
+                                {
 
                                 if (reader.ReadToFollowing("FeatureState"))
                                     SettingsData.FeatureState = (LocalIMEMode)(System.Enum.Parse(typeof(LocalIMEMode), reader.ReadString()));
@@ -83,7 +85,11 @@ namespace Obrotro.RedirectionManager
                                     SettingsData.IsIMEPageShown = (IMEPageShownMode)(System.Enum.Parse(typeof(IMEPageShownMode), reader.ReadString()));
 
                                 Monitor.Pulse(SettingsData);
-                                Monitor.Exit(SettingsData);
+                                }
+                                finally
+                                {
+                                    Monitor.Exit(SettingsData);
+                                }
                             }
                             break;
 
