@@ -58,6 +58,8 @@ namespace Obrotro.RedirectionManager.Manager.Input
                         if (reader.Name == "RespRelativeMouseData")
                         {
                             System.Threading.Monitor.Enter(_settingsdata);
+                            try
+                            {
                             // As in the IME manager, fields are optional but must appear in this
                             // order, since ReadToFollowing never moves back.
                             if (reader.ReadToFollowing("HostSupported"))
@@ -94,7 +96,11 @@ namespace Obrotro.RedirectionManager.Manager.Input
                             // Wakes RetrieveSettings. Pulse must come before Exit, while the lock
                             // is still held.
                             System.Threading.Monitor.Pulse(_settingsdata);
-                            System.Threading.Monitor.Exit(_settingsdata);
+                            }
+                            finally
+                            {
+                                System.Threading.Monitor.Exit(_settingsdata);
+                            }
                         }
                         else
                         {
