@@ -85,13 +85,15 @@ namespace Obrotro.RedirectionManager.Manager.LocalIME
                                 // The lock is taken before parsing so a waiting RetrieveSettings
                                 // cannot read a half-filled SettingsData.
                                 Monitor.Enter(SettingsData);
+                                try
+                                {
                                 // Each field is optional, and one that is missing keeps its
                                 // earlier value; ReadToFollowing only moves forward, so the host
                                 // must send the fields in this order.
                                 if (reader.ReadToFollowing("FeatureState"))
                                 {
                                     // Enum.Parse throws on a name it does not know, and when that
-                                    // happens the Pulse and Exit below never run.
+                                    // happens the Exit below still runs.
                                     SettingsData.FeatureState = (LocalIMEMode)Enum.Parse(
                                                 typeof(LocalIMEMode), reader.ReadString());
                                 }
@@ -110,7 +112,11 @@ namespace Obrotro.RedirectionManager.Manager.LocalIME
                                 // Pulse wakes the thread blocked in RetrieveSettings. It must come
                                 // before Exit, because Pulse requires the caller to hold the lock.
                                 Monitor.Pulse(SettingsData);
-                                Monitor.Exit(SettingsData);
+                                }
+                                finally
+                                {
+                                    Monitor.Exit(SettingsData);
+                                }
                                 break;
                             default:
                                 // The whole payload is logged, not just the tag, so an unexpected
