@@ -246,29 +246,37 @@ namespace Obrotro.RedirectionManager
 				if (pipeHandle.IsClosed == false)
 				{
 					data = new byte[count];
+					int offset = 0;
 
-					Monitor.Enter(readLock);
-
-					// Process the callback on a dedicated thread.
-					IAsyncResult asyncResult = pipeFStream.BeginRead(data, 0, count, readAsyncCallback, readLock);
-
-					// Wait for data to attempt the read.
-					Monitor.Wait(readLock);
-
-					Monitor.Exit(readLock);
-
-					try
+					while (offset < count)
 					{
-						// Ensure data was in the stream, the pipe won't block the reads.
-						if (pipeFStream.EndRead(asyncResult) == 0)
+						Monitor.Enter(readLock);
+
+						// Process the callback on a dedicated thread.
+						IAsyncResult asyncResult = pipeFStream.BeginRead(data, offset, count - offset, readAsyncCallback, readLock);
+
+						// Wait for data to attempt the read.
+						Monitor.Wait(readLock);
+
+						Monitor.Exit(readLock);
+
+						try
 						{
-							data = new byte[0];
-							PipeStateChange(false);
+							// Ensure data was in the stream, the pipe won't block the reads.
+							int bytesRead = pipeFStream.EndRead(asyncResult);
+							if (bytesRead == 0)
+							{
+								data = new byte[0];
+								PipeStateChange(false);
+								break;
+							}
+							offset += bytesRead;
 						}
-					}
-					catch
-					{
-						PipeStateChange(false);
+						catch
+						{
+							PipeStateChange(false);
+							break;
+						}
 					}
 				}
 				else
@@ -315,7 +323,7 @@ namespace Obrotro.RedirectionManager
 
 					// Format a correct 'size' tag.
 					sb.Append("<Size>0x");
-					sb.Append(data.Length.ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
+					sb.Append(buffer.Length.ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
 					sb.Append("</Size>");
 					sb.Append(data);
 
