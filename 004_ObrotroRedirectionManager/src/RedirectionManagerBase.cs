@@ -525,9 +525,9 @@ namespace Obrotro.RedirectionManager
 
 					// Get the data
 					var dataBuffer = readDataTask.Result.buffer;
-					if (readDataTask.Result.bytesRead == 0)
+					if (readDataTask.Result.bytesRead != size)
 					{
-						throw new Exception("Read zero bytes from the pipe: [PipeName: " + PipeName + "]");
+						throw new Exception("Read fewer bytes than the announced size from the pipe: [PipeName: " + PipeName + "]");
 					}
 
 					return dataBuffer;
@@ -553,7 +553,12 @@ namespace Obrotro.RedirectionManager
 		private async System.Threading.Tasks.Task<(byte[] buffer, int bytesRead)> ReadAsync(int count, System.Threading.CancellationToken cancelToken)
 		{
 			byte[] buffer = new byte[count];
-			int bytesRead = await pipeFStream.ReadAsync(buffer, 0, buffer.Length, cancelToken);
+			int bytesRead = 0;
+			int read;
+			while (bytesRead < count && (read = await pipeFStream.ReadAsync(buffer, bytesRead, count - bytesRead, cancelToken)) > 0)
+			{
+				bytesRead += read;
+			}
 			return (buffer, bytesRead);
 		}
 
@@ -634,7 +639,7 @@ namespace Obrotro.RedirectionManager
 					// Format a correct 'size' tag.
 					StringBuilder temp = new StringBuilder();
 					temp.Append("<Size>0x");
-					temp.Append(data.Length.ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
+					temp.Append(Encoding.UTF8.GetByteCount(data).ToString("X8", System.Globalization.NumberFormatInfo.InvariantInfo));
 					temp.Append("</Size>");
 					temp.Append(data);
 					WriteImpl(Encoding.UTF8.GetBytes(temp.ToString()));
