@@ -117,6 +117,8 @@ namespace Obrotro.RedirectionManager.Manager.Common
         /// </summary>
         public async void RunAsync()
         {
+          try
+          {
           _WaitForCancelAsync = _CancelTsc.Task;
           var channelReadyTask = WaitForChannelReadyAsync(_cancelTokenSource.Token);
             var waitNamedPipeTask = WaitForNamedPipeReadyAsync(_cancelTokenSource.Token);
@@ -126,6 +128,11 @@ namespace Obrotro.RedirectionManager.Manager.Common
             {
                 await ReceiveLoopAsync(_cancelTokenSource.Token);
             }
+          }
+          catch (Exception ex)
+          {
+              TraceModule.TraceError("Exception: {0}", ex.Message);
+          }
         }
 
         private async Task WaitForChannelReadyAsync(CancellationToken cancelToken)
@@ -300,7 +307,7 @@ namespace Obrotro.RedirectionManager.Manager.Common
                 {
                     var message = new StringBuilder();
                     message.Append("<Size>0x");
-                    message.Append(data.Length.ToString("X8", NumberFormatInfo.InvariantInfo));
+                    message.Append(System.Text.Encoding.UTF8.GetByteCount(data).ToString("X8", NumberFormatInfo.InvariantInfo));
                     message.Append("</Size>");
                     message.Append(data);
                     WriteImpl(System.Text.Encoding.UTF8.GetBytes(message.ToString()));
