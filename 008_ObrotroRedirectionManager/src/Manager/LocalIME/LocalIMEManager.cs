@@ -66,10 +66,12 @@ namespace Obrotro.RedirectionManager.Manager.LocalIME
                         // Takes the same lock RetrieveSettings waits on, so the Pulse below wakes
                         // that waiting thread.
                         Monitor.Enter(SettingsData);
+                        try
+                        {
                         if (xml.ReadToFollowing("FeatureState"))
                         {
-                            // Enum.Parse throws on an unknown name and the lock is then not
-                            // released.
+                            // Enum.Parse throws on an unknown name; the lock is still released
+                            // below.
                             SettingsData.FeatureState = (LocalIMEMode)Enum.Parse(typeof(LocalIMEMode), xml.ReadString());
                         }
 
@@ -85,7 +87,11 @@ namespace Obrotro.RedirectionManager.Manager.LocalIME
 
                         // Wakes the thread in RetrieveSettings once all fields are filled in.
                         Monitor.Pulse(SettingsData);
-                        Monitor.Exit(SettingsData);
+                        }
+                        finally
+                        {
+                            Monitor.Exit(SettingsData);
+                        }
 
                         break;
 
