@@ -109,6 +109,8 @@ namespace Obrotro.RedirectionManager.Manager.Usb {
                                                             }
                                                             device.Release = Release;
                                                           
+                                                        } else {
+                                                            return false;
                                                         }
 														if(xReader.ReadToFollowing("USBInterfaceList")) {
 														    XmlReader reader = xReader.ReadSubtree();
@@ -514,6 +516,12 @@ namespace Obrotro.RedirectionManager.Manager.Usb {
             // Marking the manager inactive first makes new requests give up before the pipe is
             // torn down by base.Stop.
             isActive = false;
+            Monitor.Enter(DeviceListLock);
+            Monitor.PulseAll(DeviceListLock);
+            Monitor.Exit(DeviceListLock);
+            Monitor.Enter(SettingsData);
+            Monitor.PulseAll(SettingsData);
+            Monitor.Exit(SettingsData);
             OnStatusActiveChanged();
             OnStopped();
             base.Stop();
