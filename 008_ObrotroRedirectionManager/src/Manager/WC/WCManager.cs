@@ -195,7 +195,8 @@ namespace Obrotro.RedirectionManager.Manager.WC
                     {
                         // Taken only after GetBEffectEnable releases the lock inside Wait.
                         Monitor.Enter(wcBEffectEnabled);
-
+                        try
+                        {
                         if (xr.ReadToFollowing("BEffectEnabled"))
                         {
                             // Any text other than a case-insensitive "true" counts as disabled.
@@ -209,7 +210,11 @@ namespace Obrotro.RedirectionManager.Manager.WC
                         // The pulse is sent even when the flag element is missing, so the waiting
                         // caller returns at once with the previous value.
                         Monitor.Pulse(wcBEffectEnabled);
+                        }
+                        finally
+                        {
                         Monitor.Exit(wcBEffectEnabled);
+                        }
                     }
                     else
                     {
