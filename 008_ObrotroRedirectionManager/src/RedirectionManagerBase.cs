@@ -344,9 +344,9 @@ namespace Obrotro.RedirectionManager
                         return null;
 
                     var (buffer, data) = readDataTask.Result;
-                    if (data == 0)
+                    if (data != size)
                     {
-                        throw new Exception("Read zero bytes from the pipe: [PipeName: " + PipeName + "]");
+                        throw new Exception("Read fewer bytes than the announced size from the pipe: [PipeName: " + PipeName + "]");
                     }
 
                     return buffer;
@@ -363,7 +363,12 @@ namespace Obrotro.RedirectionManager
         private async Task<(byte[], int)> ReadAsync(int count, CancellationToken cancelToken)
         {
             byte[] buffer = new byte[count];
-            int read = await pipeFStream.ReadAsync(buffer, 0, buffer.Length, cancelToken).ConfigureAwait(false);
+            int read = 0;
+            int chunk;
+            while (read < count && (chunk = await pipeFStream.ReadAsync(buffer, read, count - read, cancelToken).ConfigureAwait(false)) > 0)
+            {
+                read += chunk;
+            }
             return (buffer, read);
         }
 
@@ -413,7 +418,7 @@ namespace Obrotro.RedirectionManager
                         var builder = new StringBuilder();
 
                         builder.Append(@"<Size>0x");
-                        builder.Append(data.Length.ToString("X8", NumberFormatInfo.InvariantInfo));
+                        builder.Append(Encoding.UTF8.GetByteCount(data).ToString("X8", NumberFormatInfo.InvariantInfo));
                         builder.Append(@"</Size>");
                         builder.Append(data);
 
