@@ -490,7 +490,7 @@ namespace UtilityDotNet
             {
                 if ((regKey = registryServices.OpenSubKey(GetUninstallRegPath(), registryBase)) != null)
                 {
-                    retVal = registryServices.GetStringValue(regKey, installTypeRegKey, null, true).Equals(storeWin32App, StringComparison.OrdinalIgnoreCase);
+                    retVal = string.Equals(registryServices.GetStringValue(regKey, installTypeRegKey, null, true), storeWin32App, StringComparison.OrdinalIgnoreCase);
                     if(retVal) 
                         break;
                 }
