@@ -26,6 +26,11 @@ namespace Dazzle.LaunchUtils
         /// first.
         /// </summary>
         private static bool eventSubscribed = false;
+        /// <summary>
+        /// Holds the instance whose callbacks were handed to native code, so its delegates are
+        /// never collected while native code may still call them.
+        /// </summary>
+        private static CCMviaCCMSDK subscribedInstance = null;
         public bool SessionShareingEventReceived
         {
             get { return this.sessionSharingEventReceived; }
@@ -94,6 +99,7 @@ namespace Dazzle.LaunchUtils
             // and the method still returns 65540.
             if (waitForEvents && !eventSubscribed)
             {
+                subscribedInstance = this;
                 // Session, application, connection and sharing events are wired only when this
                 // flag is on. Connection lease and SSO subscriptions below happen either way.
                 if (Config.IsNewLaunchExpEnabled)
