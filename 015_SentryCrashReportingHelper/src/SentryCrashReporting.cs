@@ -125,6 +125,10 @@ namespace SentryCrashReportingHelper
         public bool IsSentryFlagDisabled()
         {
             bool b = false;
+            using (RegistryKey? policyKey = registryServices.OpenSubKey(disableThirdPartyRegPath, RegistryBase.HKLM))
+            {
+                b = registryServices.GetDwordValue(policyKey, disableThirdPartyKey, 0) == 1;
+            }
             if (!b)
             {
                 // The false argument is passed as the default when the flag cannot be read, so
