@@ -57,11 +57,15 @@ namespace Dazzle.ResourceProvider
         {
             int i1 = Symbols.CustomIndexOf(c1, StringComparison.Ordinal);
             int i2 = Symbols.CustomIndexOf(c2, StringComparison.Ordinal);
+            if (i2 < 0)
+            {
+                i2 = Symbols.Length;
+            }
 
             // Rounds up, so for '0' and '2' it picks '1', and for adjacent '0' and '1' it returns
             // '1', equal to c2.
             int d = (i2 - i1 + 1) / 2 + i1;
-            return Symbols[d];
+            return d < Symbols.Length ? Symbols[d] : c2;
         }
 
         private static string GenNext(string order)
