@@ -1645,7 +1645,7 @@ namespace Dazzle.ResourceProvider
                                 Config.ReInitRequiredConfigFlags();
 
                                 // Now remove the disabled apps as per config
-                                if (!Config.ShowDisabledShortcuts)
+                                if (!Config.ShowDisabledShortcuts && networkResources != null)
                                 {
                                     // ToList takes a snapshot, so removing from networkResources
                                     // does not change the sequence being enumerated.
