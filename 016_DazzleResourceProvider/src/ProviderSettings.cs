@@ -516,6 +516,7 @@ namespace Dazzle.ResourceProvider
         {
             get
             {
+                Load();
                 return _EnableStartMenuFolder;
             }
         }
