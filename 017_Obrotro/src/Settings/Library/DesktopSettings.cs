@@ -106,9 +106,9 @@ namespace Obrotro.Settings.Library
             {
                 this._desktopModeChanged += value;
 
-                // A new listener thread is started on every add, even when one is already running,
-                // so several subscriptions give several threads competing for the same auto-reset
-                // event.
+                // A new listener thread is started only when no thread reference is held, so
+                // several subscriptions share one thread.
+                if (this._desktopModeChanged_Thread != null) return;
                 this._desktopModeChanged_Thread = new Thread(() =>
                 {
                     // The loop checks for subscribers only after each wait returns, so after the
@@ -135,6 +135,7 @@ namespace Obrotro.Settings.Library
                     }
                 });
 
+                this._desktopModeChanged_Thread.IsBackground = true;
                 this._desktopModeChanged_Thread.Start();
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -194,7 +195,7 @@ namespace Obrotro.Settings.Library
             {
                 this._displayModeChanged += value;
 
-                // Unlike DesktopModeChanged, a second thread is started only when no thread
+                // As for DesktopModeChanged, a second thread is started only when no thread
                 // reference is held.
                 if (this._displayModeChanged_Thread == null)
                 {
