@@ -84,6 +84,10 @@ namespace Obrotro.Settings.Library
                     globalSettings.SetSetting("DisableDisconnectWarning", (bool)_DisableDisconnectWarning);
                 if (_DisableICOFocusFix != null)
                     globalSettings.SetSetting("DisableICOFocusFix", (bool)_DisableICOFocusFix);
+                if (_ExtendConnectScreenMS != null)
+                    globalSettings.SetSetting("ExtendConnectScreenMS", (int)_ExtendConnectScreenMS);
+                if (_PreventCgpWarnings != null)
+                    globalSettings.SetSetting("PreventCgpWarnings", (bool)_PreventCgpWarnings);
                 if (_PreventAlwaysOnTopWindowPopover != null)
                     globalSettings.SetSetting("PreventAlwaysOnTopWindowPopover", (int)_PreventAlwaysOnTopWindowPopover);
                 globalSettings.Commit();
