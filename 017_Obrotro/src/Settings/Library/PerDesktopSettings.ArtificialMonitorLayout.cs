@@ -73,8 +73,9 @@ namespace Obrotro.Settings.Library
         {
             get
             {
-                // Every read reloads from the registry and replaces the value the setter stored.
-                LoadMonitorLayoutFromRegistry();
+                // A read reloads from the registry unless the setter stored a value not yet saved.
+                if (!artificialMonitorLayout_Changed)
+                    LoadMonitorLayoutFromRegistry();
                 return _artificialMonitorLayout;
             }
             set
@@ -132,6 +133,8 @@ namespace Obrotro.Settings.Library
                     }
                 }
             }
+
+            artificialMonitorLayout_Changed = false;
         }
 
         private void LoadMonitorLayoutFromRegistry()
