@@ -362,9 +362,9 @@ public readonly record struct MultiMonitorCustomLayout(
     {
         if (layout == null) throw new ArgumentNullException(nameof(layout));
 
-        // Splits on the same '|' that ToString joins with, so a serialized layout round-trips. A
-        // string with no '|' yields one token.
-        var rects = layout.Split('|').Select(MultiMonitorDisplayInfo.Parse).ToArray();
+        // Splits on the same '|' that ToString joins with, so a serialized layout round-trips.
+        // Empty tokens are dropped, so the empty string that ToString gives for Empty yields none.
+        var rects = layout.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(MultiMonitorDisplayInfo.Parse).ToArray();
         if (rects is null || rects.Length == 0)
         {
             return Empty;
