@@ -181,8 +181,9 @@ namespace Obrotro.Settings.Library
         {
             get
             {
-                // Every read reloads from the store and replaces the value the setter stored.
-                LoadMultiMonitorCustomLayout();
+                // Reads reload from the store unless the setter stored a value not yet committed.
+                if (!_multiMonitorCustomLayoutChanged)
+                    LoadMultiMonitorCustomLayout();
                 return _multiMonitorCustomLayout;
             }
             set
