@@ -45,9 +45,9 @@ internal class RegistryDataStore2
         // ?..
         _userSettingsKey = Registry.CurrentUser.CreateSubKey(_baseRegistryKeyPath + uniqueId);
         _machineSettingsKey = Registry.LocalMachine.OpenSubKey(_baseRegistryKeyPath + uniqueId);
-        // string.GetHashCode is randomized per process on .NET, so this hash matches only within
-        // the same process.
-        UniqueIdHash = uniqueId.GetHashCode();
+        // A deterministic hash is used so that every process derives the same value for the same
+        // unique ID.
+        UniqueIdHash = GetStableHash(uniqueId);
     }
 
     #endregion
@@ -91,6 +91,20 @@ internal class RegistryDataStore2
         // Passing false makes deleting an absent value a no-op. After a delete, GetSetting falls
         // back to the machine value.
         _userSettingsKey?.DeleteValue(name, false);
+    }
+
+    private static int GetStableHash(string value)
+    {
+        unchecked
+        {
+            var hash = 17;
+            foreach (var c in value)
+            {
+                hash = hash * 31 + c;
+            }
+
+            return hash;
+        }
     }
 
     #endregion
