@@ -1678,16 +1678,15 @@ namespace AccountConfig
                             privateGacsSettingsEndpoint = ConfigUtils.GetWorkspaceGacsSettingsEndPoint(performGacsDiscoveryResponse?.GacsSettingsEndpoints?.privateEndPoint?.url);
                         }
 
-                        var accounts = accountInfo.GetDiscoveredAccountList();
-                        // The endpoints are registered for the first discovered account, which is
-                        // not necessarily the one being trusted.
+                        // The endpoints are registered for the selected account, which is the
+                        // one being trusted.
                         AddEndpointsHandler?.Invoke(this, new AddEndpointsEventArgs()
                         {
                             PublicGACSEndpoint = publicGacsSettingsEndpoint,
                             PrivateGACSEndpoint = privateGacsSettingsEndpoint,
-                            FtuUrl = accounts[0].ftuURL,
-                            DiscoveryUrl = accounts[0].storeURL,
-                            AccountId = accounts[0].ctxAccountId,
+                            FtuUrl = account.ftuURL,
+                            DiscoveryUrl = account.storeURL,
+                            AccountId = account.ctxAccountId,
                             GACSStoreAllowType = addingStoreType
                         });
                     }
