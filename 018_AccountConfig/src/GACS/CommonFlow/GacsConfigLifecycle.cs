@@ -82,7 +82,7 @@ namespace AccountConfig.GACS.CommonFlow
                     }
 
                     var callback = CreateGacsDiscoveryDocumentCallback(reqId, address, accConfigBridge, taskCompletionSources);
-                    // Errors inside this call are logged and swallowed, so the task source
+                    // Errors inside this call are logged and rethrown, so the task source
                     // completes only through the callback or the catch here.
                     CallAsyncFetchDiscoveryDocument(address, callback);
 
@@ -209,6 +209,7 @@ namespace AccountConfig.GACS.CommonFlow
             catch (Exception ex)
             {
                 Log.LogErrorWithAOT(Tracer.GACS, Config.SupportabilityGACS, $"Failed to call GACS AsyncFetchDiscoveryDocument for address: {address}", ex);
+                throw;
             }
         }
 
