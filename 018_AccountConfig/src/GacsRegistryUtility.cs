@@ -225,7 +225,7 @@ namespace AccountConfig
                     {
                         // Local time in DateTimeFormat, such as "2024-05-01T13:05:09" shape;
                         // reading it back with GetLastUpdatedTime yields a local DateTime.
-                        var currentDateTime = DateTime.Now.ToString(DateTimeFormat);
+                        var currentDateTime = DateTime.Now.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
                         registryKey.SetValue(valueName, currentDateTime, RegistryValueKind.String);
                         registryKey.Close();
 
