@@ -146,6 +146,12 @@ namespace AccountConfig.SessionRecording
                     var messagePrefixLength = new byte[4];
                     // A read can return fewer than 4 bytes.
                     var bytesRead = await pipeClient.ReadAsync(messagePrefixLength, 0, 4);
+                    var prefixRead = bytesRead;
+                    while (bytesRead > 0 && prefixRead < 4)
+                    {
+                        bytesRead = await pipeClient.ReadAsync(messagePrefixLength, prefixRead, 4 - prefixRead);
+                        prefixRead += bytesRead;
+                    }
 
                     // Zero bytes means the server closed the pipe; Stop ends the loop by clearing
                     // isConnectionAlive.
