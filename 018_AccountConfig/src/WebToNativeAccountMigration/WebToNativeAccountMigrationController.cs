@@ -90,8 +90,8 @@ namespace AccountConfig.WebToNativeAccountMigration
                 return false;
             }
 
-            gatewayUrl = gatewayUrl.TrimEnd('/');
-            storeUrl = storeUrl.TrimEnd('/');
+            gatewayUrl = (gatewayUrl ?? string.Empty).TrimEnd('/');
+            storeUrl = (storeUrl ?? string.Empty).TrimEnd('/');
 
             // An already configured matching store always wins over adding a new one.
             IProvider provider = getExistingProvider(state, storeUrl, gatewayUrl);
