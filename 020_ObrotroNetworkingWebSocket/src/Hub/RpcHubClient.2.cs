@@ -435,8 +435,6 @@ namespace Obrotro.Networking.WebSocket.Hub
                             UpdateVirtualConnections(m_rpcClient, true, rpcHubConnection, request);
                         }
                     }
-                    else
-                        connectionsRevision = rpcHubConnection.GetConnectionsRevision();
 
                     Log.Hub.TraceInformation(m_tcms,
                         "RpcHubClient.RpcClient_ClientDisconnectedAsync - [ConnectionId='{0}', HostId='{1}', Uri='{2}'], " +
