@@ -264,10 +264,10 @@ namespace Obrotro.Networking.WebSocket.Hub
         {
             lock (ThisLock)
             {
-                // Forcing clears the known revision, so any positive new revision passes the check
+                // Forcing clears the known and pending revisions, so any positive new revision passes the check
                 // below even if it equals the current one.
                 if (force)
-                    m_serversListRevision = 0L;
+                    m_serversListRevisionToFetch = m_serversListRevision = 0L;
 
                 // A refresh is scheduled only when the revision is newer than both the held and
                 // the pending revision, and only after the timer exists. Repeated notices for the
