@@ -462,9 +462,9 @@ namespace Obrotro.Networking.WebSocket.Hub
         {
             if (serversList == null)
             {
-                // This call dereferences properties, so it needs a non-null properties value
-                // whenever serversList is null.
-                var value = properties.GetValueOrDefault<string>("RemoteUri", true) ?? suggestedServer;
+                // A null properties value skips the "RemoteUri" lookup and falls back to the
+                // suggested host id.
+                var value = properties?.GetValueOrDefault<string>("RemoteUri", true) ?? suggestedServer;
                 if (value != null)
                 {
                     try
