@@ -1077,10 +1077,9 @@ namespace Obrotro.Networking.WebSocket.Hub
             {
                 // Mirror of the ordinal rule: a caller sorting before this host should have been
                 // dialed by us, so it is rejected with 409 as a wake-up signal and the sequenced
-                // timer runs at once, which makes this gateway connect out. This compare ignores
-                // case while the dial rule uses plain ordinal, so ids differing only in case are
-                // treated alike here only.
-                if (string.Compare(eventArgs.HostId, m_hostId, StringComparison.OrdinalIgnoreCase) < 0)
+                // timer runs at once, which makes this gateway connect out. This compare uses the
+                // same plain ordinal ordering as the dial rule, so both sides agree on who dials.
+                if (string.CompareOrdinal(eventArgs.HostId, m_hostId) < 0)
                 {
                     // The description must match the text WakeUpPeersAsync looks for, or the
                     // caller treats the reject as a failure and keeps retrying.
