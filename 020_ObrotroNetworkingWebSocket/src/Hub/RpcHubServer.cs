@@ -294,7 +294,6 @@ namespace Obrotro.Networking.WebSocket.Hub
             }
             using (Log.Hub.TraceEntryExit(new TC(m_tcms, 433, nameof(RefreshServersListAsync), TraceFilePath), "RpcHubServer.RefreshServersListAsync - Force={0}", force))
             {
-                var request = new RpcHubRefreshServersListRequest() { NewRevisionNumber = newRevision, Force = force };
                 var results = new ConcurrentDictionary<RpcHubConnection, Object>();
                 var delay = 0;
                 var interval = (int)staggerInterval.TotalMilliseconds;
@@ -313,7 +312,7 @@ namespace Obrotro.Networking.WebSocket.Hub
                                 // refresh at staggered times. With a 500 ms interval they get 500,
                                 // 1000, 1500 ms and so on. The order follows the semaphore, not
                                 // the connection order.
-                                request.Delay = TimeSpan.FromMilliseconds(Interlocked.Add(ref delay, interval));
+                                var request = new RpcHubRefreshServersListRequest() { NewRevisionNumber = newRevision, Force = force, Delay = TimeSpan.FromMilliseconds(Interlocked.Add(ref delay, interval)) };
                                 long currentRevision = 0L;
                                 Log.Hub.TraceInformation(new TC(m_tcms, 453, nameof(RefreshServersListAsync), TraceFilePath), "RpcHubServer.RefreshServersListAsync - [HostId='{0}', ConnectionId='{1}'] Sending...", rpcHubConnection.HostId, rpcHubConnection.ConnectionId);
                                 using (Log.Hub.TracePerformance(new TC(m_tcms, 454, nameof(RefreshServersListAsync), TraceFilePath),
