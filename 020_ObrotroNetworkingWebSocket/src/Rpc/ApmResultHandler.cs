@@ -206,8 +206,12 @@ namespace Obrotro.Networking.WebSocket.Rpc
             }
 
             // OnCallFailed runs before the task faults and the callback fires, and its exceptions
-            // are not caught.
-            Connection.m_owner.OnCallFailed(Connection, this, exception);
+            // are logged.
+            try { Connection.m_owner.OnCallFailed(Connection, this, exception); }
+            catch (Exception e)
+            {
+                Log.Rpc.TraceError("ApmResultHandler.TrySetException - Connection owner's OnCallFailed failed. Error: {0}", e);
+            }
             Tcs.SetException(exception);
             try { m_callback?.Invoke(Tcs.Task); }
             catch (Exception e)
