@@ -57,9 +57,15 @@ namespace Obrotro.Networking.WebSocket.Rpc
                 return false;
 
             Reply = reply;
-            // The cast runs before any inspector is called, so a reply of the wrong type throws
-            // here and leaves Target claimed with the task never completed.
-            var result = (TResult)reply.Result;
+            // The cast runs before any inspector is called, so a reply of the wrong type faults
+            // the task here without running any inspector.
+            TResult result;
+            try { result = (TResult)reply.Result; }
+            catch (Exception e)
+            {
+                Tcs.SetException(e);
+                return true;
+            }
 
             // When a connection inspector exists it runs first and the per-call inspector second,
             // both under the same RpcContext value.
