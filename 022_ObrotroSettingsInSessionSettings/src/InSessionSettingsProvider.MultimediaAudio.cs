@@ -316,7 +316,7 @@ namespace Obrotro.Settings.InSessionSettingsProvider
                 NoiseSuppressionLevel noiseSuppressionLevel = NoiseSuppressionLevel.Off;
 
                 string fullRegistryPath = $@"{RegKey_AudioSettings}\{_sessionName_Audio}";
-                using RegistryKey? key = Registry.CurrentUser.OpenSubKey(fullRegistryPath, writable: false);
+                using RegistryKey? key = Registry.CurrentUser.OpenSubKey(fullRegistryPath, writable: true);
                 if (key != null)
                 {
                     object? regValue = key.GetValue(RegKeyName_NoiseSuppressionLevel);
@@ -324,8 +324,7 @@ namespace Obrotro.Settings.InSessionSettingsProvider
                     {
                         if (regValue is not int)
                         {
-                            // The key was opened read-only, so this delete throws; the catch then
-                            // reports the whole read as Failure.
+                            // A value of the wrong type is removed and the level stays Off.
                             key.DeleteValue(RegKeyName_NoiseSuppressionLevel, false); // Delete invalid value to avoid future errors, but don't throw if it doesn't exist
                         }
                         else
