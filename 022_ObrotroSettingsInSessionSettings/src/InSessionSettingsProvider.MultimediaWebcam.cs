@@ -130,7 +130,18 @@ namespace Obrotro.Settings.InSessionSettingsProvider
                     return roSetting;
                 }
 
-                // Enabled is written without checking the registry locks that the getter applies.
+                // The same registry locks that the getter applies prevent the value from being changed.
+                var disableEffectsInSession = (int)(Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Obrotro\HDXRealTime", RegKeyName_DisableBackgroundEffectFilter, 0) ?? 0);
+                var enableEffectsByPolicy = (int)(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\HDXRealTime", RegKeyName_EnforceBackgroundEffect, 0) ?? 0);
+                if ((disableEffectsInSession != 0) || (enableEffectsByPolicy != 0))
+                {
+                    roSetting.Status = Status.Failure;
+                    roSetting.Message = "Webcam background blur setting is disabled.";
+                    roSetting.Data = null;
+                    TraceModule.TraceInformation(roSetting.Message);
+                    return roSetting;
+                }
+
                 webcamManager.SetBEffectEnable(boolValue);
 
                 roSetting.Status = Status.Success;
