@@ -214,8 +214,8 @@ namespace AuthmanLite
             try
             {
                 // The log-off URLs are recorded before the waiter is released, so ClearState and
-                // ClearStateForStore see them when IdpLogOut runs. If parsing throws, the request
-                // is not completed here, and its waiter stays blocked until CleanExit.
+                // ClearStateForStore see them when IdpLogOut runs. If parsing throws, the error is
+                // logged and the request is still completed, so its waiter is released.
                 webLogOffHandler.AddWebLogOffUrls(webLogoffUrlParams);
 
                 Tracer.AML.Trace(TraceKind.Info, "SetLoggedOffComplete called for id : " + id);
@@ -228,6 +228,11 @@ namespace AuthmanLite
             catch (Exception ex)
             {
                 Tracer.AML.Error($"Error occurred while parsing weblogoffparams during SetLoggedOffComplete: {ex}.");
+
+                if (requestMap.TryRemove(id, out IAMLRequestContext context))
+                {
+                    context.GotResponse();
+                }
             }
         }
 
