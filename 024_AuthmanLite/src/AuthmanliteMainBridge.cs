@@ -47,8 +47,8 @@ namespace AuthmanLite
         }
 
         /// <summary>
-        /// async void: an exception thrown here cannot be awaited by the script caller and escapes
-        /// to the synchronization context.
+        /// async void: the script caller cannot await it, so failures are logged here rather than
+        /// thrown.
         /// </summary>
         public async void fetchWithCallback(string callBackId, string inputJSON)
         {
@@ -60,14 +60,21 @@ namespace AuthmanLite
             catch (Exception ex)
             {
                 Tracer.AML.Error($"Exception while deserializing input json: {inputJSON} into dictionary: {ex}");
-                throw new Exception("Invalid input");
+                return;
             }
-            // A JSON "null" input deserializes to null without throwing, so the null-forgiving
-            // operator does not guard Fetch.
-            var resultDict = await HTTPFetch.Fetch(fetchParamsObj!);
-            // The result goes back under "fetchComplete" with the same callBackId the script
-            // supplied.
-            InvokeScriptOnAML("fetchComplete", callBackId, JsonConvert.SerializeObject(resultDict));
+            try
+            {
+                // A JSON "null" input deserializes to null without throwing, so the null-forgiving
+                // operator does not guard Fetch.
+                var resultDict = await HTTPFetch.Fetch(fetchParamsObj!);
+                // The result goes back under "fetchComplete" with the same callBackId the script
+                // supplied.
+                InvokeScriptOnAML("fetchComplete", callBackId, JsonConvert.SerializeObject(resultDict));
+            }
+            catch (Exception ex)
+            {
+                Tracer.AML.Error($"Exception while fetching: {ex}");
+            }
         }
 
         /// <summary>
@@ -382,12 +389,15 @@ namespace AuthmanLite
             }
             else
             {
-                // Each deferred call adds its own handler, and nothing here removes it, so it runs
-                // again on every later ready event.
-                parent.AuthmanLiteReadyEvent += (sender1, e1) =>
+                // Each deferred call adds its own handler, which removes itself when it runs, so
+                // the call is sent on the first ready event only.
+                EventHandler handler = null;
+                handler = (sender1, e1) =>
                 {
+                    parent.AuthmanLiteReadyEvent -= handler;
                     InvokeScriptOnAML(name, args);
                 };
+                parent.AuthmanLiteReadyEvent += handler;
 
             }
         }
