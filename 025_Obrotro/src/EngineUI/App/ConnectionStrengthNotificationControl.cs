@@ -51,7 +51,7 @@ namespace Obrotro.EngineUI.App
             if (oldScore > newScore)
             {
                 ToolBarEventLogger.LogCSINotificationEventToTap();
-                Block_Description.Text = _description;
+                Block_Description.Text = string.Format(_description, _scores[(int)oldScore], _scores[(int)newScore]);
                 // Stopping and resetting before starting restarts the countdown from zero when
                 // another drop arrives while the popup is already showing.
                 _dismissTimer?.Stop();
