@@ -175,7 +175,7 @@ namespace Obrotro.EngineUI.App
             else
             {
                 // Position-only move; the integer cast drops fractions, so 10.7 becomes 10.
-                this.Move((int)x, (int)y);
+                WindowExtensions.Move(this, (int)x, (int)y);
             }
         }
 
