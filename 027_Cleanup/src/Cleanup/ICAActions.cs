@@ -42,6 +42,8 @@ namespace Cleanup
                         psi.RedirectStandardError = psi.RedirectStandardOutput = true;
                         psi.UseShellExecute = false;
                         Process proc = Process.Start(psi);
+                        proc.BeginOutputReadLine();
+                        proc.BeginErrorReadLine();
                         proc.WaitForExit();
                     });
             }
