@@ -482,7 +482,20 @@ namespace Cleanup
                     }
 
                     // The child is opened writable so its own entries can be deleted.
-                    CleanClasses(rk.OpenSubKey(subkey, true));
+                    try
+                    {
+                        using (Microsoft.Win32.RegistryKey child = rk.OpenSubKey(subkey, true))
+                        {
+                            if (child != null)
+                            {
+                                CleanClasses(child);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Tracer.CleanUp.Error(ex, "Opening registry " + rk.Name + @"\" + subkey);
+                    }
                 }
                 foreach (string val in rk.GetValueNames())
                 {
