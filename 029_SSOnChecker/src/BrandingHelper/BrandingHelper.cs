@@ -184,16 +184,16 @@ namespace BrandingHelper
                 {
                     string strInstallPath = GetInstallPath(isIndependentBrowser);
 
-                    // Without a registry install path, the current working directory is used as
+                    // Without a registry install path, the executable's folder is used as
                     // the second candidate.
                     string strFinalInstallPath =
                         String.IsNullOrEmpty(strInstallPath) ?
-                        Path.Combine(Directory.GetCurrentDirectory(), strBrandLibraryName) :
+                        Path.Combine(mainProcessPath, strBrandLibraryName) :
                         Path.Combine(strInstallPath, dllFolder, strBrandLibraryName);
 
-                    // Search order: the executable's folder, then the install or working
-                    // directory, then the subfolder beside the executable, then the same subfolder
-                    // one level up. The first successful load wins.
+                    // Search order: the executable's folder, then the install directory or the
+                    // executable's folder, then the subfolder beside the executable, then the
+                    // same subfolder one level up. The first successful load wins.
                     if (!String.IsNullOrEmpty(mainProcessPath))
                     {
                         _hObrotroBrandHelper = LoadLibrary(Path.Combine(mainProcessPath, strBrandLibraryName));
