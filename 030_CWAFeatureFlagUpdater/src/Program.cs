@@ -94,6 +94,11 @@ namespace CWAFeatureFlagUpdater
                                 // An existing value is deleted first so a flag whose type changed
                                 // (for example from string to number) is rewritten with the new
                                 // registry kind instead of clashing with the old one.
+                                int intValue = 0;
+                                if (flag.Value.Type == LdValueType.Number && !int.TryParse(flag.Value.ToString(), out intValue))
+                                {
+                                    continue;
+                                }
                                 if (newkey.GetValue(flag.Key) != null)
                                 {
                                     newkey.DeleteValue(flag.Key);
@@ -104,9 +109,8 @@ namespace CWAFeatureFlagUpdater
                                     case LdValueType.Number:
                                         // Number flags are stored as DWORD, so only whole values
                                         // that fit in a 32-bit int parse; a fractional or larger
-                                        // number throws and the outer catch abandons the remaining
-                                        // flags.
-                                        newkey.SetValue(flag.Key, int.Parse(flag.Value.ToString()), RegistryValueKind.DWord);
+                                        // number is skipped and its stored value is kept.
+                                        newkey.SetValue(flag.Key, intValue, RegistryValueKind.DWord);
                                         break;
                                     case LdValueType.Bool:
                                     case LdValueType.String:
