@@ -52,6 +52,25 @@ namespace Obrotro.Settings.Library.Tests
         }
 
         [Fact]
+        public void Layout_ReadBeforeCommit_IsTheNewOne_AndIsSaved()
+        {
+            string desktopId = "test-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                var settings = new PerDesktopSettings(desktopId);
+                settings.MultiMonitorCustomLayout = Layout(A);
+                Assert.Equal(A, Assert.Single(settings.MultiMonitorCustomLayout.Displays).Bounds);
+                settings.Commit();
+
+                Assert.Equal(A, Assert.Single(new PerDesktopSettings(desktopId).MultiMonitorCustomLayout.Displays).Bounds);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotro\XenDesktop\DesktopViewer\" + desktopId, false);
+            }
+        }
+
+        [Fact]
         public void EncodeAndDecode_UseTheIndexesOfTheConnectedMonitors()
         {
             displays.Use(displays.Mirrored);
