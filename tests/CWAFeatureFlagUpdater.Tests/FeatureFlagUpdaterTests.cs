@@ -130,6 +130,19 @@ namespace CWAFeatureFlagUpdater.Tests
         }
 
         [Fact]
+        public void FractionalNumberFlagKeepsItsStoredValue_AndTheNextFlagsAreWritten()
+        {
+            registry.Set(Registry.CurrentUser, FeaturePath, "FfNumber", 7);
+
+            using (new FlagService(@"{""environments"": {""YOUR_LAUNCHDARKLY_PROD_MOBILE_KEY"": {
+                ""FfNumber"": {""value"": 2.5}, ""FfText"": {""value"": ""prod""}}}}"))
+                RunMain();
+
+            Assert.Equal(7, Feature("FfNumber"));
+            Assert.Equal("prod", Feature("FfText"));
+        }
+
+        [Fact]
         public void StoreUrlsAreTheHostsOfTheStoresConfigUrls()
         {
             AddStore("ffStoreA", "sr-ff-a", "https://FfStore.Example.com/Citrix/Store/discovery");
