@@ -33,7 +33,20 @@ namespace Obrotro.Networking.WebSocket.Rpc
                 return false;
 
             Reply = reply;
-            var result = (TResult)reply.Result;
+            // A reply of the wrong type faults the task and fires the callback without running
+            // any inspector.
+            TResult result;
+            try { result = (TResult)reply.Result; }
+            catch (Exception e)
+            {
+                Tcs.SetException(e);
+                try { m_callback?.Invoke(Tcs.Task); }
+                catch (Exception ce)
+                {
+                    Log.Rpc.TraceError("ApmResultHandler.TrySetResult - APM callback failed. Error: {0}", ce);
+                }
+                return true;
+            }
 
             var replyInInspector = Connection.m_replyInInspector;
             if (replyInInspector != null)
