@@ -237,9 +237,13 @@ namespace Obrotro.Networking.WebSocket.Rpc
                 }
             }
 
-            // The owner is notified before the task faults; unlike the cancel path, an exception
-            // from OnCallFailed is not caught and would leave the task uncompleted.
-            Connection.m_owner.OnCallFailed(Connection, this, exception);
+            // The owner is notified before the task faults; an exception from OnCallFailed is
+            // logged.
+            try { Connection.m_owner.OnCallFailed(Connection, this, exception); }
+            catch (Exception e)
+            {
+                Log.Rpc.TraceError("AsyncResultHandler.TrySetException - Connection owner's OnCallFailed failed. Error: {0}", e);
+            }
             Tcs.SetException(exception);
             return true;
         }
