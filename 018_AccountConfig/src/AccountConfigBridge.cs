@@ -38,9 +38,17 @@ namespace AccountConfig
         /// <summary>An HTTP request made natively for the page; the result goes to fetchComplete.</summary>
         public async void fetch(string id, string inputJSON)
         {
-            var fetchParams = JsonConvert.DeserializeObject<FetchParams>(inputJSON);
-            var result = await HTTPFetch.Fetch(fetchParams);
-            Invoke("fetchComplete", id, JsonConvert.SerializeObject(result));
+            // async void: a failure is logged here, as nothing can catch it above.
+            try
+            {
+                var fetchParams = JsonConvert.DeserializeObject<FetchParams>(inputJSON);
+                var result = await HTTPFetch.Fetch(fetchParams);
+                Invoke("fetchComplete", id, JsonConvert.SerializeObject(result));
+            }
+            catch (Exception ex)
+            {
+                Tracer.AccountConfig.Error(ex, "Error in the page's fetch {0}", id);
+            }
         }
 
         public void writeTrace(string traceInfo)
