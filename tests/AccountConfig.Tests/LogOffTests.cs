@@ -83,5 +83,19 @@ namespace AccountConfig.Tests
             Assert.True(logOff.Wait(20000));
             Assert.Equal(provider.ConfigURL, page.Expect("ctxs_exit_webview")[0]);
         }
+
+        [Fact]
+        public void LogOff_Ends_WhenThePagesSignOutUrlsCannotBeRead()
+        {
+            var provider = AddChainedLogOffStore();
+            var logOff = Task.Run(() => page.Host.AuthmanLite.ClearStateForStore(provider));
+            var args = page.Expect("handleLogOffForStore");
+
+            // The sign-out URL comes as a plain string instead of an object with weblogoffUrl.
+            var urls = JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, object> { { provider.ConfigURL, standIns.ConfigUrl + "logout" } });
+            page.Call("ctxsNative.SetLoggedOffComplete(\"" + args[0] + "\", " + JsonConvert.SerializeObject(urls) + ")");
+
+            Assert.True(logOff.Wait(10000));
+        }
     }
 }
