@@ -521,9 +521,9 @@ namespace Obrotro.RedirectionManager.Manager.Common
                     if (!KeepAlive) return null;
 
                     (buffer, numBytesRead) = readDataTask.Result;
-                    if (numBytesRead == 0)
+                    if (numBytesRead != size)
                     {
-                        throw new Exception("Read zero bytes from the pipe: [PipeName: " + PipeName + "]");
+                        throw new Exception("Read fewer bytes than the announced size from the pipe: [PipeName: " + PipeName + "]");
                     }
 
                     return buffer;
@@ -540,7 +540,11 @@ namespace Obrotro.RedirectionManager.Manager.Common
         private async Task<(byte[], Int32)> ReadAsync(int count, CancellationToken cancelToken)
         {
             var buffer = new Byte[count];
-            Int32 numBytesRead = await pipeFStream.ReadAsync(buffer, 0, buffer.Length, cancelToken).ConfigureAwait(true);
+            Int32 numBytesRead = 0, read;
+            while (numBytesRead < count && (read = await pipeFStream.ReadAsync(buffer, numBytesRead, count - numBytesRead, cancelToken).ConfigureAwait(true)) > 0)
+            {
+                numBytesRead += read;
+            }
             return (buffer, numBytesRead);
         }
 
