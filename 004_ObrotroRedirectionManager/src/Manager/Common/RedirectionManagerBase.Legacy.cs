@@ -220,23 +220,31 @@ namespace Obrotro.RedirectionManager.Manager.Common
                 if (!pipeHandle.IsClosed)
                 {
                     buffer = new Byte[count];
+                    int offset = 0;
 
-                    Monitor.Enter(readLock);
-                    var ar = pipeFStream.BeginRead(buffer, 0, count, readAsyncCallback, readLock);
-                    Monitor.Wait(readLock);
-                    Monitor.Exit(readLock);
-
-                    try
+                    while (offset < count)
                     {
-                        if (pipeFStream.EndRead(ar) == 0)
+                        Monitor.Enter(readLock);
+                        var ar = pipeFStream.BeginRead(buffer, offset, count - offset, readAsyncCallback, readLock);
+                        Monitor.Wait(readLock);
+                        Monitor.Exit(readLock);
+
+                        try
                         {
-                            buffer = new byte[0];
-                            this.PipeStateChange(false);
+                            int bytesRead = pipeFStream.EndRead(ar);
+                            if (bytesRead == 0)
+                            {
+                                buffer = new byte[0];
+                                this.PipeStateChange(false);
+                                break;
+                            }
+                            offset += bytesRead;
                         }
-                    }
-                    catch
-                    {
-                        this.PipeStateChange(false);
+                        catch
+                        {
+                            this.PipeStateChange(false);
+                            break;
+                        }
                     }
                 }
                 else
