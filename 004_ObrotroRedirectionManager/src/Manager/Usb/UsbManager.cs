@@ -697,14 +697,20 @@ namespace Obrotro.RedirectionManager.Manager.Usb
         }
 
         /// <summary>
-        /// Marks the manager inactive and raises both events before the base class stops the
-        /// channel. It does not pulse the monitors.
+        /// Marks the manager inactive, wakes any thread waiting in ListDevices or RetrieveSettings
+        /// and raises both events before the base class stops the channel.
         /// </summary>
         public override void Stop()
         {
             using (TraceModule<MyTraceModuleInstaller>.TraceEntryExit(new TC()))
             {
                 isActive = false;
+                Monitor.Enter(DeviceListLock);
+                Monitor.PulseAll(DeviceListLock);
+                Monitor.Exit(DeviceListLock);
+                Monitor.Enter(SettingsData);
+                Monitor.PulseAll(SettingsData);
+                Monitor.Exit(SettingsData);
                 OnStatusActiveChanged();
                 OnStopped();
                 base.Stop();
