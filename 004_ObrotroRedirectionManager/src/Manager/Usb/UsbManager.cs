@@ -272,10 +272,16 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                             // before Exit, so the waiter can only resume once the new list is
                             // fully written.
                             Monitor.Enter(DeviceListLock);
+                            try
+                            {
                             XmlReader xrItem = reader.ReadSubtree();
                             ParseItemList(ref xrItem, ref DeviceListData);
                             Monitor.Pulse(DeviceListLock);
-                            Monitor.Exit(DeviceListLock);
+                            }
+                            finally
+                            {
+                                Monitor.Exit(DeviceListLock);
+                            }
                             break;
                         }
 
@@ -285,6 +291,8 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                             // waits on. Both fields are updated under the lock before the pulse
                             // wakes the caller.
                             Monitor.Enter(SettingsData);
+                            try
+                            {
                             if (reader.ReadToFollowing("NewDevices"))
                             {
                                 string readOnly = reader.GetAttribute("ReadOnly");
@@ -304,7 +312,11 @@ namespace Obrotro.RedirectionManager.Manager.Usb
                                 SettingsData.ExistingDevices = UsbSettings.FromString(reader.ReadString());
                             }
                             Monitor.Pulse(SettingsData);
-                            Monitor.Exit(SettingsData);
+                            }
+                            finally
+                            {
+                                Monitor.Exit(SettingsData);
+                            }
                             break;
                         }
 
