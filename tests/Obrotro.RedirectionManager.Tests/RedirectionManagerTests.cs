@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Obrotro.RedirectionManager.COM;
 using Obrotro.RedirectionManager.Manager.ArtificialMonitorLayout;
 using Obrotro.RedirectionManager.Manager.Display;
@@ -192,6 +193,23 @@ namespace Obrotro.RedirectionManager.Tests
                 Assert.Equal("Buffered", engine.Ime.Mode);
                 Assert.Equal(LocalIMEMode.Buffered, read.IMEMode);
                 Assert.Equal(IMEPageShownMode.Yes, read.IMEPageShownMode);
+            }
+        }
+
+        [Fact]
+        public void LocalIme_ReplyWithAnUnknownMode_DoesNotBlockLaterRetrieves()
+        {
+            using (SessionEngine engine = Start(ManagerCategory.LocalIME))
+            {
+                Assert.True(engine.WaitActive(ManagerCategory.LocalIME));
+                var ime = (ILocalIMEManager)engine.Controller.GetManager(engine.SessionId, ManagerCategory.LocalIME);
+                engine.Ime.Mode = "buffered";
+
+                Assert.True(Task.Run(() => ime.RetrieveSettings()).Wait(15000));
+
+                engine.Ime.Mode = "Seamless";
+                Assert.True(engine.WaitActive(ManagerCategory.LocalIME));
+                Assert.Equal(LocalIMEMode.Seamless, ime.RetrieveSettings().Get().IMEMode);
             }
         }
 
