@@ -243,9 +243,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        retVal = currentConnection.GenerateTrampolineUrl(serviceUrl, authenticationFlags, optionalReferenceUrl, ref outTrampolineUrl);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            retVal = currentConnection.GenerateTrampolineUrl(serviceUrl, authenticationFlags, optionalReferenceUrl, ref outTrampolineUrl);
+                        }
                     }
                 }
                 else
@@ -367,9 +370,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        currentConnection.GetSessionCookie(url, ref sessionCookie);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            currentConnection.GetSessionCookie(url, ref sessionCookie);
+                        }
                     }
                 }
                 else
@@ -393,9 +399,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        cookies = currentConnection.GetCookiesForDomain(domain);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            cookies = currentConnection.GetCookiesForDomain(domain);
+                        }
                     }
                 }
                 else
@@ -418,9 +427,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        currentConnection.AddCookies(cookies);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            currentConnection.AddCookies(cookies);
+                        }
                     }
                 }
                 else
@@ -443,9 +455,12 @@ namespace Dazzle.Model.Authentication
                 {
                     using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
                     {
-                        DestroyConnection();
-                        CreateNewConnection();
-                        retVal = currentConnection.GetTranslatedUrl(serviceUrl, authenticationFlags, out outTranslatedUrl);
+                        lock (lockObject)
+                        {
+                            DestroyConnection();
+                            CreateNewConnection();
+                            retVal = currentConnection.GetTranslatedUrl(serviceUrl, authenticationFlags, out outTranslatedUrl);
+                        }
                     }
                 }
                 else
