@@ -569,6 +569,7 @@ namespace Dazzle.ResourceProvider
         {
             get
             {
+                Load();
                 return this._storeConfigStatus;
             }
             set
