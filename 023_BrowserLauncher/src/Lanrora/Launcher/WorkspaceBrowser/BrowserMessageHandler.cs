@@ -302,9 +302,8 @@ namespace Lanrora.Launcher.WorkspaceBrowser
                 {
                     // ExpirationDate is in Unix seconds. A value outside the range DateTimeOffset
                     // supports throws ArgumentOutOfRangeException, which drops the whole message.
-                    // DateTimeOffset.DateTime yields UTC clock time with Kind Unspecified.
                     DateTimeOffset cookie_expiry = DateTimeOffset.FromUnixTimeSeconds(workspaceBrowserCookie.ExpirationDate);
-                    sso_cookie.Expires = cookie_expiry.DateTime;
+                    sso_cookie.Expires = cookie_expiry.UtcDateTime;
                 }
                 sso_cookie.IsHttpOnly = workspaceBrowserCookie.HttpOnly;
                 sso_cookie.Name = workspaceBrowserCookie.Name;
