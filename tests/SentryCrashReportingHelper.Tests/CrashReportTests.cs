@@ -24,6 +24,7 @@ namespace SentryCrashReportingHelper.Tests
         private const string ModulesKey = @"Software\Obrotro\Receiver\Modules\FeatureFlagHelper.dll";
         private const string FeatureKey = @"SOFTWARE\Obrotro\Receiver\Feature";
         private const string Flag = "isSentryCrashReportingEnabled";
+        private const string PolicyKey = @"SOFTWARE\Policies\Obrotro\ICA Client\Compliance\Disable3rdPartyData";
 
         private readonly HttpListener listener = new HttpListener();
         private readonly List<string> bodies = new List<string>();
@@ -55,6 +56,7 @@ namespace SentryCrashReportingHelper.Tests
             SentrySdk.Close();
             listener.Close();
             Registry.LocalMachine.DeleteSubKeyTree(ModulesKey, false);
+            Registry.LocalMachine.DeleteSubKeyTree(PolicyKey, false);
             using (RegistryKey feature = Registry.CurrentUser.OpenSubKey(FeatureKey, true))
             {
                 feature?.DeleteValue(Flag, false);
@@ -175,6 +177,25 @@ namespace SentryCrashReportingHelper.Tests
         public void NoCrashReport_IsSent_WhenTheFlagIsOff()
         {
             SetFlag(false);
+            var reporting = new SentryCrashReporting();
+            Assert.True(reporting.IsSentryFlagDisabled());
+
+            reporting.InitCrashReporting(dsn, "Tests");
+            SentryCrashReporting.CaptureExceptionWithScope(new InvalidOperationException("launch blew up"), "while launching");
+            SentryCrashReporting.Flush();
+            Thread.Sleep(500);
+
+            Assert.Empty(Received());
+        }
+
+        [Fact]
+        public void NoCrashReport_IsSent_WhenTheMachinePolicyDisablesThirdPartyData()
+        {
+            SetFlag(true);
+            using (RegistryKey policy = Registry.LocalMachine.CreateSubKey(PolicyKey))
+            {
+                policy.SetValue("DisableSend", 1, RegistryValueKind.DWord);
+            }
             var reporting = new SentryCrashReporting();
             Assert.True(reporting.IsSentryFlagDisabled());
 
