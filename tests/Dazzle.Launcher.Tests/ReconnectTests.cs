@@ -54,6 +54,30 @@ namespace Dazzle.Launcher.Tests
             }
         }
 
+        [Fact]
+        public void LaunchWhoseIcaFileConnectsToTheAppOfTheCurrentSessionIsAborted()
+        {
+            Environment.SetEnvironmentVariable("SESSIONNAME", "ICA-TCP#1");
+            Environment.SetEnvironmentVariable("PUBLISHEDNAME", "Notes");
+            try
+            {
+                using (var fixture = new LaunchFixture())
+                {
+                    File.WriteAllText(Path.Combine(fixture.StoreFolder, "ica", "Editor.ica"), fixture.EditorIca.Replace("Editor", "Notes"));
+
+                    LaunchResult result = Program.Launch(fixture.State, fixture.Store, "Editor", fixture.IcaFolder, Program.LaunchSwitch);
+
+                    Assert.Equal(LaunchResult.LaunchedApplicationCurrentSession, result);
+                    Assert.Empty(fixture.ReceivedIcaFiles());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SESSIONNAME", null);
+                Environment.SetEnvironmentVariable("PUBLISHEDNAME", null);
+            }
+        }
+
         private static string WriteSessions(LaunchFixture fixture)
         {
             string reconnectIca = fixture.EditorIca.Replace("Title=Editor", "Title=Editor (reconnected)");
