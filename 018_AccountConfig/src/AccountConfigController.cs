@@ -1311,13 +1311,13 @@ namespace AccountConfig
         /// </summary>
         private void InformReceiverToClearCreds()
         {
-            var num = (int)NativeMethodsWrapper.RegisterWindowMessage("ClearAllCredentials");
-            var num2 = NativeMethodsWrapper.FindWindow("ReceiverMessageClass", "ReceiverMessageWindow");
-            if (num2 != IntPtr.Zero)
+            var clearCredsMessage = (int)NativeMethodsWrapper.RegisterWindowMessage("ClearAllCredentials");
+            var receiverWindow = NativeMethodsWrapper.FindWindow("ReceiverMessageClass", "ReceiverMessageWindow");
+            if (receiverWindow != IntPtr.Zero)
             {
                 Tracer.UI.Trace("Informing receiver to clear creds");
                 SentryCrashReporting.AddBreadCrumb("Thread ID: " + Thread.CurrentThread.Name + ", Informing receiver to clear creds", "SelfService", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.Info);
-                NativeMethodsWrapper.PostMessage(num2, num, IntPtr.Zero, IntPtr.Zero);
+                NativeMethodsWrapper.PostMessage(receiverWindow, clearCredsMessage, IntPtr.Zero, IntPtr.Zero);
             }
 
             Receiver.CancelConfigureCR();
