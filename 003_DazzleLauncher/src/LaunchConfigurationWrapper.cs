@@ -51,7 +51,7 @@ namespace Dazzle.Launcher
                 byte[] pBuf = new byte[cdbData];
                 RegQueryValueEx(subKey, "UNCEnabled", IntPtr.Zero, out type, pBuf, ref cdbData);
 
-                if (type == (int)4)
+                if (type == 4)
                     isUNCEnabled = BitConverter.ToInt32(pBuf, 0) != 0;
             }
             finally
