@@ -26,6 +26,21 @@ namespace Dazzle.Model.Authentication
         private readonly Func<IAuthManagerConnection> createConnection;
         private readonly object lockObject = new object();
 
+        /// <summary>
+        /// The connection, read under the lock, so that a call waits for a rebuild in progress
+        /// instead of reading the field while it is null.
+        /// </summary>
+        private IAuthManagerConnection Connection
+        {
+            get
+            {
+                lock (lockObject)
+                {
+                    return currentConnection;
+                }
+            }
+        }
+
         public AutoReconnectingAuthManagerConnection()
             : this(CreateTracedAuthManagerConnection)
         {
@@ -203,7 +218,7 @@ namespace Dazzle.Model.Authentication
             {
                 // Only IPC_CALL_FAILED triggers one rebuild and one retry; if the retry fails
                 // again its exception goes to the caller.
-                retVal = currentConnection.IsLoggedOnToAuthService(authTokenServiceUrl);
+                retVal = Connection.IsLoggedOnToAuthService(authTokenServiceUrl);
             }
             catch (ConnectionException e)
             {
@@ -235,7 +250,7 @@ namespace Dazzle.Model.Authentication
             AuthenticationResult retVal = 0;
             try
             {
-                retVal = currentConnection.GenerateTrampolineUrl(serviceUrl, authenticationFlags, optionalReferenceUrl, ref outTrampolineUrl);
+                retVal = Connection.GenerateTrampolineUrl(serviceUrl, authenticationFlags, optionalReferenceUrl, ref outTrampolineUrl);
             }
             catch (ConnectionException e)
             {
@@ -267,14 +282,9 @@ namespace Dazzle.Model.Authentication
         {
             try
             {
-                // The first attempt runs without the lock; only the rebuild and retry are
-                // serialized.
-                IAuthManagerConnection connection;
-                lock (lockObject)
-                {
-                    connection = currentConnection;
-                }
-                action(connection);
+                // The first attempt runs outside the lock (only the connection is read under
+                // it); the rebuild and retry are serialized.
+                action(Connection);
             }
             catch (ConnectionException e)
             {
@@ -338,7 +348,7 @@ namespace Dazzle.Model.Authentication
         {
             try
             {
-                return currentConnection.CreateAMHttpRequest();
+                return Connection.CreateAMHttpRequest();
             }
             catch (ConnectionException e)
             {
@@ -347,7 +357,7 @@ namespace Dazzle.Model.Authentication
                     // The empty action only rebuilds the connection; the real call is repeated
                     // below, outside the lock.
                     ReplaceConnectionAndRetry(_ => { });
-                    return currentConnection.CreateAMHttpRequest();
+                    return Connection.CreateAMHttpRequest();
                 }
                 throw;
             }
@@ -362,7 +372,7 @@ namespace Dazzle.Model.Authentication
         {
             try
             {
-                currentConnection.GetSessionCookie(url, ref sessionCookie);
+                Connection.GetSessionCookie(url, ref sessionCookie);
             }
             catch (ConnectionException e)
             {
@@ -391,7 +401,7 @@ namespace Dazzle.Model.Authentication
             List<Cookie> cookies = new List<Cookie>();
             try
             {
-                cookies = currentConnection.GetCookiesForDomain(domain);
+                cookies = Connection.GetCookiesForDomain(domain);
             }
             catch (ConnectionException e)
             {
@@ -419,7 +429,7 @@ namespace Dazzle.Model.Authentication
         {
             try
             {
-                currentConnection.AddCookies(cookies);
+                Connection.AddCookies(cookies);
             }
             catch (ConnectionException e)
             {
@@ -447,7 +457,7 @@ namespace Dazzle.Model.Authentication
             AuthenticationResult retVal = 0;
             try
             {
-                retVal = currentConnection.GetTranslatedUrl(serviceUrl, authenticationFlags, out outTranslatedUrl);
+                retVal = Connection.GetTranslatedUrl(serviceUrl, authenticationFlags, out outTranslatedUrl);
             }
             catch (ConnectionException e)
             {
