@@ -177,15 +177,7 @@ namespace SentryCrashReportingHelper.Tests
         public void NoCrashReport_IsSent_WhenTheFlagIsOff()
         {
             SetFlag(false);
-            var reporting = new SentryCrashReporting();
-            Assert.True(reporting.IsSentryFlagDisabled());
-
-            reporting.InitCrashReporting(dsn, "Tests");
-            SentryCrashReporting.CaptureExceptionWithScope(new InvalidOperationException("launch blew up"), "while launching");
-            SentryCrashReporting.Flush();
-            Thread.Sleep(500);
-
-            Assert.Empty(Received());
+            AssertACrashSendsNothing();
         }
 
         [Fact]
@@ -196,6 +188,12 @@ namespace SentryCrashReportingHelper.Tests
             {
                 policy.SetValue("DisableSend", 1, RegistryValueKind.DWord);
             }
+            AssertACrashSendsNothing();
+        }
+
+        /// <summary>Reporting counts as disabled, and a crash after its start sends nothing.</summary>
+        private void AssertACrashSendsNothing()
+        {
             var reporting = new SentryCrashReporting();
             Assert.True(reporting.IsSentryFlagDisabled());
 
