@@ -204,7 +204,7 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
                     }
                 }
             }
-            catch (AggregateException)
+            catch (Exception ex) when (ex is AggregateException || ex is ObjectDisposedException)
             {
             }
         }
@@ -221,6 +221,9 @@ namespace Lanrora.Launcher.WorkspaceBrowser.Tests
             {
             }
 
+            // A socket left open keeps its keep-alive timer, which Mono's timer thread may be
+            // sorting when the test domain unloads; that hangs the test run.
+            browser.Dispose();
             Channel.Dispose();
             Host?.Dispose();
             foreach (IProvider added in State.Providers.Where(p => !storeIds.Contains(p.ID)).ToList())
