@@ -10,7 +10,15 @@ mkdir -p TestResults
 status=0
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   name=$(basename "$dll" .dll)
-  timeout 900 mono "$runner" "$dll" -xml "TestResults/$name.xml" -noshadow || status=1
+  # Mono can crash or hang while it unloads the test domain, after every test has run (its timer
+  # thread aborted in the middle of a sort). No results file is written then, and the run is
+  # repeated once; a run that wrote its results stands.
+  for attempt in 1 2; do
+    rm -f "TestResults/$name.xml"
+    timeout 300 mono "$runner" "$dll" -xml "TestResults/$name.xml" -noshadow && break
+    if [ -f "TestResults/$name.xml" ] || [ $attempt = 2 ]; then status=1; break; fi
+    echo "$name: no results written; running it again"
+  done
 done
 python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET
