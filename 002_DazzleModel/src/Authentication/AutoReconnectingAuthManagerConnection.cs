@@ -224,15 +224,7 @@ namespace Dazzle.Model.Authentication
             {
                 if (e.ReasonForFailure == AuthManagerError.IPC_CALL_FAILED)
                 {
-                    using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
-                    {
-                        lock (lockObject)
-                        {
-                            DestroyConnection();
-                            CreateNewConnection();
-                            retVal = currentConnection.IsLoggedOnToAuthService(authTokenServiceUrl);
-                        }
-                    }
+                    ReplaceConnectionAndRetry(connection => retVal = connection.IsLoggedOnToAuthService(authTokenServiceUrl));
                 }
                 else
                 {
@@ -407,15 +399,7 @@ namespace Dazzle.Model.Authentication
             {
                 if (e.ReasonForFailure == AuthManagerError.IPC_CALL_FAILED)
                 {
-                    using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
-                    {
-                        lock (lockObject)
-                        {
-                            DestroyConnection();
-                            CreateNewConnection();
-                            cookies = currentConnection.GetCookiesForDomain(domain);
-                        }
-                    }
+                    ReplaceConnectionAndRetry(connection => cookies = connection.GetCookiesForDomain(domain));
                 }
                 else
                 {
@@ -435,15 +419,7 @@ namespace Dazzle.Model.Authentication
             {
                 if (e.ReasonForFailure == AuthManagerError.IPC_CALL_FAILED)
                 {
-                    using (Tracer.AuthMan.Block("Attempting to replace connection and retry"))
-                    {
-                        lock (lockObject)
-                        {
-                            DestroyConnection();
-                            CreateNewConnection();
-                            currentConnection.AddCookies(cookies);
-                        }
-                    }
+                    ReplaceConnectionAndRetry(connection => connection.AddCookies(cookies));
                 }
                 else
                 {
