@@ -49,22 +49,7 @@ namespace Obrotro.Settings.InSessionSettingsProvider
                 // affect whether it can be edited.
                 bool backgroundBlurPolicyState = webcamManager.GetBEffectEnable();
 
-                // Check if background effect methods are enabled
-                bool enabled = true;
-
-                // Check if DisableBackgroundEffectFilter is set to condition the enable state
-                string rootKey               = @"HKEY_CURRENT_USER\SOFTWARE\Obrotro\HDXRealTime";
-                // Registry.GetValue returns null when the key is missing and the default when only
-                // the value is missing; both are treated as 0. A value that is not a DWORD makes
-                // the cast throw.
-                var    disableEffectsInSession = (int)(Registry.GetValue(rootKey, RegKeyName_DisableBackgroundEffectFilter, 0) ?? 0);
-
-                // Check if EnforceBackgroundEffect is set to condition the enable state
-                rootKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\HDXRealTime";
-                var enableEffectsByPolicy = (int)(Registry.GetValue(rootKey, RegKeyName_EnforceBackgroundEffect, 0) ?? 0);
-                // Either the per-user disable flag or the machine enforce flag locks the control.
-                if ((disableEffectsInSession != 0) || (enableEffectsByPolicy != 0))
-                    enabled = false;
+                bool enabled = BackgroundEffectsEnabled();
 
                 roSetting.Status = Status.Success;
                 roSetting.Message = $"Webcam background blur setting retrieved successfully: {backgroundBlurPolicyState}";
@@ -131,9 +116,7 @@ namespace Obrotro.Settings.InSessionSettingsProvider
                 }
 
                 // The same registry locks that the getter applies prevent the value from being changed.
-                var disableEffectsInSession = (int)(Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Obrotro\HDXRealTime", RegKeyName_DisableBackgroundEffectFilter, 0) ?? 0);
-                var enableEffectsByPolicy = (int)(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\HDXRealTime", RegKeyName_EnforceBackgroundEffect, 0) ?? 0);
-                if ((disableEffectsInSession != 0) || (enableEffectsByPolicy != 0))
+                if (!BackgroundEffectsEnabled())
                 {
                     roSetting.Status = Status.Failure;
                     roSetting.Message = "Webcam background blur setting is disabled.";
@@ -165,6 +148,31 @@ namespace Obrotro.Settings.InSessionSettingsProvider
             }
 
             return roSetting;
+        }
+
+        /// <summary>
+        /// Whether the background effect control can be edited: the per-user disable flag or the
+        /// machine enforce flag locks it.
+        /// </summary>
+        private bool BackgroundEffectsEnabled()
+        {
+            // Check if background effect methods are enabled
+            bool enabled = true;
+
+            // Check if DisableBackgroundEffectFilter is set to condition the enable state
+            string rootKey               = @"HKEY_CURRENT_USER\SOFTWARE\Obrotro\HDXRealTime";
+            // Registry.GetValue returns null when the key is missing and the default when only
+            // the value is missing; both are treated as 0. A value that is not a DWORD makes
+            // the cast throw.
+            var    disableEffectsInSession = (int)(Registry.GetValue(rootKey, RegKeyName_DisableBackgroundEffectFilter, 0) ?? 0);
+
+            // Check if EnforceBackgroundEffect is set to condition the enable state
+            rootKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\HDXRealTime";
+            var enableEffectsByPolicy = (int)(Registry.GetValue(rootKey, RegKeyName_EnforceBackgroundEffect, 0) ?? 0);
+            // Either the per-user disable flag or the machine enforce flag locks the control.
+            if ((disableEffectsInSession != 0) || (enableEffectsByPolicy != 0))
+                enabled = false;
+            return enabled;
         }
 
         /// <summary>
