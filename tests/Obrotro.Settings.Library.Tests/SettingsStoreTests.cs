@@ -200,6 +200,14 @@ namespace Obrotro.Settings.Library.Tests
             var settings = new DesktopSettings(0, null);
             settings.DesktopMode = DesktopMode.Fullscreen;
             Assert.Equal(DesktopMode.Windowed, settings.DesktopMode);
+
+            // With no event to wait on, a listener hears nothing (it is not called over and over).
+            int calls = 0;
+            DesktopSettings.SettingsChangedEventHandler<DesktopMode> handler = (sender, args) => Interlocked.Increment(ref calls);
+            settings.DesktopModeChanged += handler;
+            Thread.Sleep(300);
+            settings.DesktopModeChanged -= handler;
+            Assert.Equal(0, calls);
         }
     }
 }

@@ -75,13 +75,13 @@ namespace Obrotro.Settings.Library
             // Event names hold only the session id, not the unique id, so every process in the
             // same session opens the same named event and sees each other's Set calls.
             string EVENT_DesktopMode = $@"Obrotro.Settings.DesktopMode.{_ccmSessionId}";
-            // Auto-reset means each Set wakes only one waiter, so only one listener across all
-            // processes is released per change.
-            this._desktopModeChanged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset, EVENT_DesktopMode);
+            // Manual-reset, so each Set releases every waiting listener across all processes; a
+            // listener resets the event once it is awake.
+            this._desktopModeChanged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, EVENT_DesktopMode);
             Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DesktopMode);
 
             string EVENT_DisplayMode = $@"Obrotro.Settings.DisplaySetting.{_ccmSessionId}";
-            this._displayModeChnaged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset, EVENT_DisplayMode);
+            this._displayModeChnaged_GlobalEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, EVENT_DisplayMode);
             Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Created global event: {0}", EVENT_DisplayMode);
         }
 
@@ -115,10 +115,16 @@ namespace Obrotro.Settings.Library
                     // last remove the thread stays blocked until the event is next set.
                     while (this._desktopModeChanged != null)
                     {
+                        // Without the event (the store did not initialize) there is nothing to wait on.
+                        if (this._desktopModeChanged_GlobalEventHandle == null) {
+                            Tracing.TraceModule<MyTraceModuleInstaller>.TraceError("Required handle is null, error!");
+                            return;
+                        }
 
                         Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Waiting for DesktopMode to change.");
 
                         this._desktopModeChanged_GlobalEventHandle?.WaitOne();
+                        this._desktopModeChanged_GlobalEventHandle?.Reset();
 
                         Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("DesktopMode has change.");
 
@@ -214,6 +220,7 @@ namespace Obrotro.Settings.Library
                             // Waking through the cancel handle still falls through to the Invoke
                             // below; the loop then exits only if no subscriber remains.
                             WaitHandle.WaitAny(new WaitHandle[] { this._displayModeChnaged_GlobalEventHandle, _cancelHandle });
+                            this._displayModeChnaged_GlobalEventHandle.Reset();
 
                             Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("DisplayMode has changed.");
 
