@@ -112,6 +112,19 @@ namespace AccountConfig.Tests
         }
 
         [Fact]
+        public void WebToNativeMigration_GatewayUrlWithAPath_FindsTheAccountOfThatPath()
+        {
+            Program.AddStore(page.State, "proxy", "https://gateway.example.com/proxy");
+            Dazzle.Model.IProvider vpn = Program.AddStore(page.State, "vpn", "https://gateway.example.com/vpn");
+
+            var migration = new AccountConfig.WebToNativeAccountMigration.WebToNativeAccountMigrationController(null, null);
+
+            Assert.Same(vpn, migration.GetProvider(page.State, string.Empty, "https://gateway.example.com/vpn/"));
+            // A gateway URL without a path still finds an account on its host.
+            Assert.NotNull(migration.GetProvider(page.State, string.Empty, "https://gateway.example.com"));
+        }
+
+        [Fact]
         public void SwitchStore_MakesTheChosenStoreCurrent_KeptAsThePrimaryAccount()
         {
             AddOnPremStore();

@@ -166,9 +166,11 @@ namespace AccountConfig.WebToNativeAccountMigration
                 Uri ftuUri = new Uri(configUrl.TrimEnd('/').ToLowerInvariant());
 
                 bool isFtuMatching = string.Equals(gatewayUrl, ftuUrl?.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
-                // This branch matches on scheme and host alone, so any path on the configured URL
-                // is ignored. An exact match against the service URL is accepted as well.
-                bool isGatewayMatching = gatewayUri.Scheme == ftuUri.Scheme && gatewayUri.Host == ftuUri.Host;
+                // Scheme and host must match; a gateway URL with a path must also have the
+                // configured URL's path, so accounts on one host that differ by path stay apart. An
+                // exact match against the service URL is accepted as well.
+                bool isGatewayMatching = gatewayUri.Scheme == ftuUri.Scheme && gatewayUri.Host == ftuUri.Host
+                    && (gatewayUri.AbsolutePath == "/" || gatewayUri.AbsolutePath == ftuUri.AbsolutePath.TrimEnd('/'));
 
                 return isFtuMatching || isGatewayMatching;
             }
