@@ -234,6 +234,7 @@ namespace Obrotro.Settings.Library
                         }
                     });
 
+                    this._displayModeChanged_Thread.IsBackground = true;
                     this._displayModeChanged_Thread.Start();
                 }
             }
