@@ -124,7 +124,7 @@ namespace Obrotro.Settings.Library
                         Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("Waiting for DesktopMode to change.");
 
                         this._desktopModeChanged_GlobalEventHandle?.WaitOne();
-                        this._desktopModeChanged_GlobalEventHandle?.Reset();
+                        this._desktopModeChanged_GlobalEventHandle.Reset();
 
                         Tracing.TraceModule<MyTraceModuleInstaller>.TraceInformation("DesktopMode has change.");
 
